@@ -1,0 +1,11 @@
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Mutable holder; Message starts null and TimeMs zero until assigned.
+/// </summary>
+internal class ToastItem 
+{
+	public string Message;
+	public float TimeMs;
+}
