@@ -1,0 +1,83 @@
+// Stand-in for Unity Ads and Unity Analytics: ads report shown, analytics records the calls.
+using System;
+
+namespace UnityEngine.Advertisements
+{
+    public enum ShowResult
+    {
+        Failed,
+        Skipped,
+        Finished,
+    }
+
+    public class ShowOptions
+    {
+        public Action<ShowResult> resultCallback { get; set; }
+    }
+
+    public static class Advertisement
+    {
+        public enum DebugLevel
+        {
+            None,
+            Error,
+            Warning,
+            Info,
+            Debug,
+        }
+
+        static Advertisement() => EngineLoop.Resetting += () =>
+        {
+            isInitialized = false;
+            ShowCount = 0;
+        };
+
+        public static DebugLevel debugLevel { get; set; }
+        public static bool isSupported => true;
+        public static bool isInitialized { get; private set; }
+
+        /// <summary>How many ads were shown.</summary>
+        public static int ShowCount { get; private set; }
+
+        public static void Initialize(string gameId, bool testMode) => isInitialized = true;
+
+        public static bool IsReady(string placementId) => isInitialized;
+
+        public static void Show(string placementId) => ShowCount++;
+
+        /// <summary>The ad counts as watched to the end: Finished is reported on the next frame.</summary>
+        public static void Show(string placementId, ShowOptions showOptions)
+        {
+            ShowCount++;
+            if (showOptions?.resultCallback != null) EngineLoop.RunNextFrame(() => showOptions.resultCallback(ShowResult.Finished));
+        }
+    }
+}
+
+namespace UnityEngine.Analytics
+{
+    public enum Gender
+    {
+        Male,
+        Female,
+        Unknown,
+    }
+
+    public enum AnalyticsResult
+    {
+        Ok,
+        NotInitialized,
+    }
+
+    public static class Analytics
+    {
+        /// <summary>The last gender passed to SetUserGender, if any.</summary>
+        public static Gender? UserGender { get; private set; }
+
+        public static AnalyticsResult SetUserGender(Gender gender)
+        {
+            UserGender = gender;
+            return AnalyticsResult.Ok;
+        }
+    }
+}
