@@ -107,7 +107,7 @@ public class GroupController : MonoBehaviour
     {
         Loading.Show();
 
-        string uri = "https://api.game-service.example/list-ip";
+        string uri = HostInfo.LIST_URL;
         WWWForm form = new WWWForm();
         form.AddField("secret", "YOUR_SECRET");
 
