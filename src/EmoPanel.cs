@@ -57,7 +57,7 @@ public class EmoPanel : MonoBehaviour {
         // The emoticon text is sent as an ordinary chat message, then chat scrolls to the newest
         // line.
         this.PanelChat.SendText(item.ContentLb.text);
-        this.PanelChat.SortToBottom();
+        this.PanelChat.SortToBottom(false, 1);
         this.Hide();
     }
 }

@@ -1,0 +1,4 @@
+namespace MCommon
+{
+    public enum EngineState { START, END }
+}
