@@ -241,8 +241,8 @@ namespace MCommon
             bool inCheck = false;
             if (turn == PieceColor.RED)
             {
-                // When a side has already given MAX_CHECK checks in a row, the filter changes: a
-                // move that lets this piece attack the enemy king again is dropped.
+                // When a side has already given MAX_CHECK checks in a row, a move that lets this
+                // piece attack the enemy king again is dropped as well.
                 if (this.nRedCheck == Controller.MAX_CHECK) {
                     inCheck = true;
                 }
@@ -299,7 +299,7 @@ namespace MCommon
                             break;
                         }
                     }
-                    if (canAdd) {
+                    if (canAdd && !CheckBoss()) {
                         moves.Add(pos);
                     }
 
@@ -407,6 +407,7 @@ namespace MCommon
                 }
                 if (nRedCheck == Controller.MAX_CHECK + 1)
                 {
+                    nRedCheck--;
                     return true;
                 }
 
@@ -430,6 +431,7 @@ namespace MCommon
                 }
                 if (nBlackCheck == Controller.MAX_CHECK + 1)
                 {
+                    nBlackCheck--;
                     return true;
                 }
             }

@@ -109,8 +109,8 @@ namespace MCommon
 									
 									return CommandMessage.ERROR;
 								}
-								// The streak counters are updated here even when the move is later
-								// rejected.
+								// The streak counters are updated here; a refused sixth check leaves
+								// the streak at five.
 								bool opBossKilled = this.controller.CheckOpBoss(piece);
 								if (opBossKilled) {
 									this.board.BoardBeforeVirtualMove(piece, newPiece, currentX, currentY, newPosX, newPosY);
