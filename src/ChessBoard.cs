@@ -264,6 +264,7 @@ public class ChessBoard : MonoBehaviour , GUIInterface,IBoard
         // server.
         if (engine.reportPromotePiece (choice) != null) {
             DoMove (engine.game.getLastMoveStr ());
+            testGameOver ();
         }
     }
 
