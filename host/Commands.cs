@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// One user's act per line. Objects are named by their name or by the end of their path
-/// ("Dialog1Btn/Title").
+/// ("Dialog1Btn/Title"), and NAME#N picks the Nth of several.
 ///   press OBJECT METHOD [ARGS]   call a public method of a component on the object (a button)
 ///   click OBJECT [X Y]           tap the object (its OnClick), at screen point X Y if given
 ///   type OBJECT TEXT             type into an input
@@ -122,15 +122,24 @@ public class Commands
     }
 
     /// <summary>
-    /// The object whose path ends with the name; active ones win over hidden ones.
+    /// The object whose path ends with the name; active ones win over hidden ones. NAME#N is the
+    /// Nth of several (from 0), such as the clones of a prefab.
     /// </summary>
     public static GameObject Find(string name)
     {
+        int n = -1;
+        int hash = name.LastIndexOf('#');
+        if (hash > 0)
+        {
+            n = int.Parse(name.Substring(hash + 1));
+            name = name.Substring(0, hash);
+        }
         var all = new List<(string path, GameObject go)>();
         foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
             Walk(root, "", all);
         var found = all.Where(x => x.path == name || x.path.EndsWith("/" + name)).ToList();
         if (found.Count > 1) found = found.Where(x => x.go.activeInHierarchy).ToList();
+        if (n >= 0 && n < found.Count) return found[n].go;
         if (found.Count == 1) return found[0].go;
         throw new ArgumentException((found.Count == 0 ? "no object " : "more than one ") + name
             + (found.Count > 1 ? ": " + string.Join(", ", found.Select(x => x.path)) : ""));
@@ -181,6 +190,8 @@ public class Commands
                         break;
                 }
             }
+            if (shown.Length == 0 && go.transform.childCount == 0 && go.GetComponents<Component>().Length == 1)
+                shown.Append(" *");
             if (shown.Length > 0) output.WriteLine(path.Replace("GroupController/", "") + ":" + shown);
         }
         output.WriteLine("--");

@@ -42,6 +42,7 @@ public static class Scene
         { "PanelCreateMatch.GamesList", new[] { typeof(GamesPopUpList) } },
         { "PanelCreateMatchOffline.GamesList", new[] { typeof(GamesPopUpList) } },
         { "PanelMiniProfile.Avatar", new[] { typeof(UIButton) } },
+        { "PanelProfile.PlLanguage", new[] { typeof(LanguagePopUpList) } },
         { "ChatItem.Avatar", new[] { typeof(ChatItemAvatarClick) } },
         { "ChatItem.AvatarCreator", new[] { typeof(ChatItemAvatarClick) } },
         { "ChatItem.AvatarPlayer1", new[] { typeof(ChatItemAvatarClick) } },
@@ -92,7 +93,7 @@ public static class Scene
             if (extraComponents.TryGetValue("GroupController." + f.Name, out var extras))
                 foreach (var extra in extras) c.gameObject.AddComponent(extra);
             f.SetValue(controller, c);
-            panels.TryAdd(f.FieldType, c);
+            if (!IsWidget(f.FieldType)) panels.TryAdd(f.FieldType, c);
             top.Add((c, f));
         }
         foreach (var (type, parent) in extraPanels)
@@ -151,11 +152,17 @@ public static class Scene
         var offline = controller.GetComponentInChildren<PanelCreateMatchOffline>();
         Hook(offline.GamesList, offline.OnGameChange);
         Hook(controller.Setting.SoundToggle, controller.Setting.OnSoundSettingChange);
+        var profile = controller.MainProfile;
+        foreach (var field in new Component[] { profile.TfNickname, profile.TfEmail, profile.TfStatus, profile.PlNationality, profile.PlLanguage, profile.PlGender, profile.MaleToggle, profile.FemaleToggle, profile.BlockChat })
+            Hook(field, profile.OnInfoChange);
+        controller.LoginGroup.IsLoginPanel = true;
+        foreach (Gender gender in Enum.GetValues(typeof(Gender)))
+            profile.PlGender.AddItem(gender.ToString(), gender);
 
-        // Panels that open on demand start hidden, as they are in the scene.
-        foreach (var c in controller.GetComponentsInChildren<MonoBehaviour>())
+        // Panels that open on demand, and masks, start hidden, as they are in the scene.
+        foreach (var c in controller.GetComponentsInChildren<Transform>())
         {
-            if (c.GetType().GetMethods().Any(m => m.Name == "Show") || c is GeneralBoard || c is SukoduBoard)
+            if (c.gameObject.name.EndsWith("Mask") || c.gameObject.GetComponents<MonoBehaviour>().Any(m => m is GeneralBoard || m is SukoduBoard || m.GetType().GetMethods().Any(x => x.Name == "Show")))
                 c.gameObject.SetActive(false);
         }
     }
@@ -180,7 +187,7 @@ public static class Scene
     /// </summary>
     static void Fill(Component c, List<Component> owners)
     {
-        if (c.GetType().Assembly != game || c.GetType().Namespace != null || c.GetType().Name.StartsWith("UI") && !(c is UIEquipmentSlot))
+        if (c.GetType().Assembly != game || c.GetType().Namespace != null || IsWidget(c.GetType()))
             return;
         bool inPrefab = c.transform.IsChildOfOrSelf(prefabs);
         foreach (var f in Fields(c.GetType()))
@@ -248,6 +255,11 @@ public static class Scene
             .First(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t));
         return ((Component)Make(type, field, prefabs, new List<Component>())).gameObject;
     }
+
+    /// <summary>
+    /// NGUI's widgets: the scene fills only the project's own components.
+    /// </summary>
+    static bool IsWidget(Type t) => (t.Name.StartsWith("UI") || t.Name.StartsWith("Tween")) && t != typeof(UIEquipmentSlot);
 
     static IEnumerable<FieldInfo> Fields(Type t) =>
         t.GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => !f.IsInitOnly);

@@ -106,8 +106,9 @@ public class World : IDisposable
 
     public void Dispose()
     {
-        EngineLoop.Reset();
+        NetworkService.GetInstance().OnDisconnected = null;
         NetworkService.GetInstance().Disconnect();
+        EngineLoop.Reset();
         Server.Dispose();
         File.Delete(PlayerPrefs.FilePath);
     }

@@ -1,5 +1,6 @@
 // Stand-in game server: accounts, sessions, profiles, name lookups and the small connector routes.
 using System;
+using System.Collections.Generic;
 using SimpleJSON;
 
 namespace GameServer
@@ -237,8 +238,12 @@ namespace GameServer
 			return Server.Reply(200);
 		}
 
+		/// <summary>The error reports clients sent, oldest first.</summary>
+		public readonly List<JSONNode> ClientLogs = new List<JSONNode>();
+
 		private JSONNode serverLog(Session session, JSONNode body)
 		{
+			ClientLogs.Add(body);
 			Console.Error.WriteLine("client log from " + body["username"].Value + ": " + body["condition"].Value);
 			return Server.Reply(200);
 		}

@@ -56,11 +56,18 @@ public class UIPanel : UIRect
 public class UIInput : MonoBehaviour
 {
     [SerializeField] string mValue = "";
+    public List<EventDelegate> onChange = new List<EventDelegate>();
 
+    /// <summary>A change fires onChange.</summary>
     public string value
     {
         get => mValue;
-        set => mValue = value ?? "";
+        set
+        {
+            if (mValue == (value ?? "")) return;
+            mValue = value ?? "";
+            EventDelegate.Execute(onChange);
+        }
     }
 }
 

@@ -8,9 +8,11 @@ namespace UnityEngine
 {
     public class Object
     {
-        // Plain reference equality; the operators exist because the project's null checks bind to them.
-        public static bool operator ==(Object x, Object y) => ReferenceEquals(x, y);
-        public static bool operator !=(Object x, Object y) => !ReferenceEquals(x, y);
+        /// <summary>As in Unity, a destroyed object compares equal to null.</summary>
+        public static bool operator ==(Object x, Object y) => ReferenceEquals(x, y) || Dead(x) && Dead(y);
+        public static bool operator !=(Object x, Object y) => !(x == y);
+
+        static bool Dead(Object o) => ReferenceEquals(o, null) || o is GameObject go && go.destroyed || o is Component c && c.destroyed;
 
         /// <summary>Removes a component, or disables, destroys and detaches a whole GameObject subtree. Runs at once.</summary>
         public static void Destroy(Object obj)
