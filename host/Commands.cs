@@ -188,6 +188,10 @@ public class Commands
                     case UIButton button when !button.isEnabled:
                         shown.Append(" (disabled)");
                         break;
+                    case MonoBehaviour item when (item.GetType().GetField("Index") ?? (MemberInfo)item.GetType().GetProperty("Index")) != null:
+                        var index = item.GetType().GetField("Index")?.GetValue(item) ?? item.GetType().GetProperty("Index").GetValue(item);
+                        shown.Append(" @" + index);
+                        break;
                 }
             }
             if (shown.Length == 0 && go.transform.childCount == 0 && go.GetComponents<Component>().Length == 1)

@@ -120,6 +120,8 @@ public static class Scene
                 ((Transform)type.GetField("TopLeft").GetValue(corners)).localPosition = new Vector3(-350, 350, 0);
                 ((Transform)type.GetField("BottomRight").GetValue(corners)).localPosition = new Vector3(350, -350, 0);
             }
+            board.BoardContainer.width = (int)GeneralBoard.DEFAULT_XO_BOARD_WIDTH;
+            board.BoardContainer.height = (int)GeneralBoard.DEFAULT_BOARD_HEIGHT;
             var click = board.CaroBoard.ActivePieces.GetComponent<BoardClick>();
             click.Pointer.SetParent(board.CaroBoard.ActivePieces.transform, false);
         }
