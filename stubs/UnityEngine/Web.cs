@@ -17,13 +17,10 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient();
 
-        /// <summary>Maps the url the code names to the one really asked (the host points it at this machine).</summary>
-        public static Func<string, string> RouteUrl { get; set; }
-
         volatile bool done;
         string errorText, body;
 
-        public WWW(string url, WWWForm form) => Send(RouteUrl != null ? RouteUrl(url) : url, form);
+        public WWW(string url, WWWForm form) => Send(url, form);
 
         async void Send(string url, WWWForm form)
         {
