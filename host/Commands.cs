@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// One user's act per line. Objects are named by their name or by the end of their path
-/// ("Dialog1Btn/Title").
+/// ("Dialog1Btn/Title"); NAME#N picks the N-th of several, in the order show prints them.
 ///   press OBJECT METHOD [ARGS]   call a public method of a component on the object (a button)
 ///   click OBJECT [X Y]           tap the object (its OnClick), at screen point X Y if given
 ///   type OBJECT TEXT             type into an input
@@ -126,12 +126,14 @@ public class Commands
     /// </summary>
     public static GameObject Find(string name)
     {
+        int hash = name.LastIndexOf('#'), pick = 0;
+        if (hash > 0 && int.TryParse(name.Substring(hash + 1), out pick)) name = name.Substring(0, hash);
         var all = new List<(string path, GameObject go)>();
         foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
             Walk(root, "", all);
         var found = all.Where(x => x.path == name || x.path.EndsWith("/" + name)).ToList();
         if (found.Count > 1) found = found.Where(x => x.go.activeInHierarchy).ToList();
-        if (found.Count == 1) return found[0].go;
+        if (pick > 0 ? pick <= found.Count : found.Count == 1) return found[Math.Max(pick, 1) - 1].go;
         throw new ArgumentException((found.Count == 0 ? "no object " : "more than one ") + name
             + (found.Count > 1 ? ": " + string.Join(", ", found.Select(x => x.path)) : ""));
     }

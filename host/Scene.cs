@@ -61,6 +61,15 @@ public static class Scene
         { "PanelHelpContact.Helps", 3 },
     };
 
+    // Sprites a designer picked for markers that the code only shows or hides.
+    static readonly Dictionary<string, string> spriteNames = new Dictionary<string, string>
+    {
+        { "ContactItem.NewSprite", "new" },
+        { "ChatItem.NewSprite", "new" },
+        { "PanelChat.NewMessageIndicator", "new" },
+        { "PanelMiniProfile.DailyMissionNotify", "new" },
+    };
+
     static Transform prefabs;
     static Dictionary<Type, Component> panels;
 
@@ -228,6 +237,7 @@ public static class Scene
         else
         {
             c = go.AddComponent(type);
+            if (spriteNames.TryGetValue(key, out var sprite)) ((UISprite)c).spriteName = sprite;
         }
         if (extraComponents.TryGetValue(key, out var extras))
             foreach (var extra in extras) go.AddComponent(extra);

@@ -55,6 +55,9 @@ namespace GameServer
 
 		public int Port { get; private set; }
 
+		/// <summary>Raised once when a session closes, on the thread that closed it.</summary>
+		public event Action<Session> SessionClosed;
+
 		/// <summary>
 		/// Listens on 127.0.0.1 and ::1 (port 0 picks a free port). handle(session, route, body) gives
 		/// the response body of a request (a notify's result is dropped); it runs on the session's thread.
@@ -120,7 +123,12 @@ namespace GameServer
 		{
 			var session = new Session(Interlocked.Increment(ref lastId));
 			session.LastReceived = Environment.TickCount64;
-			session.Closed = s => { lock (sessions) sessions.Remove(s); };
+			session.Closed = s =>
+			{
+				bool removed;
+				lock (sessions) removed = sessions.Remove(s);
+				if (removed) SessionClosed?.Invoke(s);
+			};
 			session.Transporter = new Transporter(socket, p => onPackage(session, p), _ => session.Closed(session));
 			lock (sessions) sessions.Add(session);
 			session.Transporter.Start();

@@ -10,6 +10,12 @@ namespace GameServer
 		public readonly State State;
 		public readonly PomeloServer Pomelo;
 		public readonly Accounts Accounts;
+		public readonly Social Social;
+		public readonly Chat Chat;
+		public readonly Missions Missions;
+		public readonly Tournament Tournament;
+		public readonly Leaderboards Leaderboards;
+		public readonly Purchases Purchases;
 		private readonly HttpList http;
 		private readonly Dictionary<string, Func<Session, JSONNode, JSONNode>> routes = new Dictionary<string, Func<Session, JSONNode, JSONNode>>();
 
@@ -37,7 +43,14 @@ namespace GameServer
 		{
 			State = new State(new Config(maintenanceMs));
 			Accounts = new Accounts(this);
+			Social = new Social(this);
+			Chat = new Chat(this);
+			Missions = new Missions(this);
+			Tournament = new Tournament(this);
+			Leaderboards = new Leaderboards(this);
+			Purchases = new Purchases(this);
 			Pomelo = new PomeloServer(port, heartbeatSec, handle);
+			Pomelo.SessionClosed += s => { lock (State) Chat.Closed(s); };
 			http = new HttpList(httpPort, serverList);
 		}
 
@@ -51,6 +64,26 @@ namespace GameServer
 		{
 			http.Stop();
 			Pomelo.Stop();
+		}
+
+		/// <summary>Counts one player's finished online game: profile counters, leaderboards, tournament, missions. Takes the state's lock.</summary>
+		public void CountGame(GameId game, string username, GameResult result)
+		{
+			lock (State) Leaderboards.CountGame(game, username, result);
+		}
+
+		/// <summary>Pushes onUpdateMoney with the user's current gold to the user.</summary>
+		public void PushMoney(string username)
+		{
+			lock (State)
+			{
+				User user = State.FindUser(username);
+				if (user == null) return;
+				var body = new JSONClass();
+				body.Add("username", user.Username);
+				body.Add("gold", user.Gold);
+				Pomelo.Push(user.Username, "onUpdateMoney", body);
+			}
 		}
 
 		public static JSONClass Reply(int code)

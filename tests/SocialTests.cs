@@ -1,0 +1,139 @@
+using System;
+using System.Linq;
+using SimpleJSON;
+using Xunit;
+
+/// <summary>
+/// Chat, contacts, leaderboard, missions, tournament and shop: the client's panels (or a second
+/// plain client) against the stand-in server.
+/// </summary>
+public class SocialTests
+{
+    static (bool err, int code) Call(World world, Action<Action<bool, int>> call)
+    {
+        (bool, int)? result = null;
+        call((e, c) => result = (e, c));
+        world.Until(() => result != null);
+        return result.Value;
+    }
+
+    [Fact]
+    public void GroupMessageSentFromThePanelReachesAnotherClient()
+    {
+        using (var world = new World())
+        {
+            world.LogIn("alice");
+            var bob = world.Other("bob");
+            JSONNode got = null;
+            bob.SetPushHandler("onGroupMessage", m => got = m);
+            Call(world, cb => bob.JoinChatGroup("lobby_caro", cb));
+
+            world.Game.ShowPanelChat(true, GameId.CARO, "lobby_caro", "", -1, false);
+            world.Game.PanelChat.TfContent.value = "hi bob";
+            world.Game.PanelChat.Send();
+
+            world.Until(() => got != null);
+            Assert.Equal("hi bob", got["message"].Value);
+            Assert.Equal(NetworkService.GetInstance().Username, got["sender"].Value);
+            Assert.Equal("lobby_caro", got["groupName"].Value);
+        }
+    }
+
+    [Fact]
+    public void AddingAContactByNicknameShowsThemInTheContactList()
+    {
+        using (var world = new World())
+        {
+            world.LogIn("alice");
+            world.Other("bob");
+            var add = Commands.Find("PanelAddContact").GetComponent<PanelAddContact>();
+            add.Show();
+
+            add.TfUsernameOrNickname.value = "bob";
+            add.AddContact();
+
+            var list = world.Game.PanelContactsList;
+            world.Until(() => list.GetComponentsInChildren<ContactItem>().Any(c => c.LbNickname.text == "bob"));
+            Assert.True(list.IsFriend("bob"));
+        }
+    }
+
+    [Fact]
+    public void WeeklyChessLeaderboardRanksByScore()
+    {
+        using (var world = new World())
+        {
+            world.LogIn("alice");
+            world.Other("bob");
+            world.Other("carol");
+            string me = NetworkService.GetInstance().Username;
+            world.Server.CountGame(GameId.CHESS, me, GameResult.LOSE);
+            world.Server.CountGame(GameId.CHESS, "bob", GameResult.WIN);
+            world.Server.CountGame(GameId.CHESS, "carol", GameResult.DRAW);
+
+            var board = world.Game.Leaderboard;
+            board.Show();
+            world.Until(() => board.Grid.GetComponentsInChildren<LeaderboardItem>().Length == 3);
+
+            board.GetTopChessWeek();
+
+            string[] values = { "Score: 5", "Score: 2", "Score: 1" };
+            world.Until(() => board.Grid.GetComponentsInChildren<LeaderboardItem>().Select(i => i.LbValue.text).SequenceEqual(values)
+                && board.MyRankLb.text == string.Format(Localization.Get("my_rank_data"), 3));
+            Assert.Equal(new[] { "bob", "carol", "alice" }, board.Grid.GetComponentsInChildren<LeaderboardItem>().Select(i => i.LbNickname.text));
+        }
+    }
+
+    [Fact]
+    public void MissionPaysOnceAndRefusesASecondClaim()
+    {
+        using (var world = new World())
+        {
+            var bob = world.Other("bob");
+            Assert.Equal((false, 200), Call(world, cb => bob.ClaimDailyMission(DailyMission.VisitHomePage, cb)));
+
+            var claim = Call(world, cb => bob.ClaimDailyMission(DailyMission.VisitHomePage, cb));
+            var again = Call(world, cb => bob.ClaimDailyMission(DailyMission.VisitHomePage, cb));
+
+            Assert.False(claim.err);
+            Assert.True(again.err);
+            lock (world.Server.State) Assert.Equal(1000 + world.Server.State.Config.MissionReward[(int)DailyMission.VisitHomePage], world.Server.State.FindUser("bob").Gold);
+        }
+    }
+
+    [Fact]
+    public void TicketWithTooLittleGoldIsRefused()
+    {
+        using (var world = new World())
+        {
+            var bob = world.Other("bob");
+            lock (world.Server.State) world.Server.State.FindUser("bob").Gold = world.Server.State.Config.TournamentTicketPrice - 1;
+
+            var buy = Call(world, cb => bob.BuyTournamentTicket(cb));
+            bool? inTour = null;
+            bob.IsPlayerInTour("bob", t => inTour = t);
+            world.Until(() => inTour != null);
+
+            Assert.True(buy.err);
+            Assert.False(inTour.Value);
+            lock (world.Server.State) Assert.Equal(world.Server.State.Config.TournamentTicketPrice - 1, world.Server.State.FindUser("bob").Gold);
+        }
+    }
+
+    [Fact]
+    public void WatchingAnAdPaysItsRewardAndTheShopShowsTheGain()
+    {
+        using (var world = new World())
+        {
+            world.LogIn("alice");
+            var shop = world.Game.Shop;
+            shop.Show();
+            world.Until(() => shop.Grid.GetComponentsInChildren<ShopItem>().Any(i => i.IsAds));
+
+            shop.Grid.GetComponentsInChildren<ShopItem>().First(i => i.IsAds).OnItemClick();
+
+            world.Until(() => world.Game.MiniProfile.LbGold.text == "1050 Gold");
+            Assert.Equal(string.Format(Localization.Get("gain_new_money_data"), 50, 1000, 1050), DialogManager.Instance.Dialog1Btn.Content.text);
+        }
+    }
+}
