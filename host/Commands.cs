@@ -15,7 +15,7 @@ using UnityEngine.SceneManagement;
 ///   type OBJECT TEXT             type into an input
 ///   pick OBJECT VALUE            choose a popup item by its text, a toggle (true/false) or a slider value
 ///   wait SECONDS                 let the game run
-///   show                         print what the screen shows
+///   show                         print what the screen shows (and the sounds played)
 ///   quit
 /// </summary>
 public class Commands
@@ -148,7 +148,7 @@ public class Commands
 
     /// <summary>
     /// Prints every active object that shows something: label text, input values, popup and toggle
-    /// values, and sprite names.
+    /// values, sprite names, and how often a sound played.
     /// </summary>
     public void Show()
     {
@@ -180,6 +180,9 @@ public class Commands
                         break;
                     case UIButton button when !button.isEnabled:
                         shown.Append(" (disabled)");
+                        break;
+                    case AudioSource audio when audio.PlayCount > 0:
+                        shown.Append(" (played " + audio.PlayCount + ")");
                         break;
                 }
             }
