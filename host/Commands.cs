@@ -15,7 +15,7 @@ using UnityEngine.SceneManagement;
 ///   type OBJECT TEXT             type into an input
 ///   pick OBJECT VALUE            choose a popup item by its text, a toggle (true/false) or a slider value
 ///   wait SECONDS                 let the game run
-///   show                         print what the screen shows
+///   show                         print what the screen shows (and the sounds played)
 ///   quit
 /// </summary>
 public class Commands
@@ -155,7 +155,7 @@ public class Commands
 
     /// <summary>
     /// Prints every active object that shows something: label text, input values, popup and toggle
-    /// values, and sprite names.
+    /// values, sprite names, and how often a sound played.
     /// </summary>
     public void Show()
     {
@@ -191,6 +191,9 @@ public class Commands
                     case MonoBehaviour item when (item.GetType().GetField("Index") ?? (MemberInfo)item.GetType().GetProperty("Index")) != null:
                         var index = item.GetType().GetField("Index")?.GetValue(item) ?? item.GetType().GetProperty("Index").GetValue(item);
                         shown.Append(" @" + index);
+                        break;
+                    case AudioSource audio when audio.PlayCount > 0:
+                        shown.Append(" (played " + audio.PlayCount + ")");
                         break;
                 }
             }

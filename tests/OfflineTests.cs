@@ -12,9 +12,12 @@ public class OfflineTests
 
     static void Tap(World world, ChessBoard board, int from, int to)
     {
-        world.Run(0.3f);
-        board.PieceClicked(from);
-        Assert.Contains(to, board.HelperUI.GetComponentsInChildren<ChessPossibleMove>().Select(m => m.Index));
+        // Taps wait for the board's animations, as a player would.
+        world.Until(() =>
+        {
+            board.PieceClicked(from);
+            return board.HelperUI.GetComponentsInChildren<ChessPossibleMove>().Any(m => m.Index == to);
+        });
         board.PossibleMoveClicked(to);
     }
 
@@ -84,10 +87,13 @@ public class OfflineTests
             var board = offline.CaroBoard;
             for (int i = 0; i < 9; i++)
             {
-                var at = board.GetPositionFromIndex(board.GetIndex(5 + i / 2, i % 2 == 0 ? 9 : 10));
-                world.Run(0.3f);
-                board.ReportBoardClick(at);
-                board.ReportBoardClick(at);
+                int index = board.GetIndex(5 + i / 2, i % 2 == 0 ? 9 : 10);
+                // The second tap on a point plays it.
+                world.Until(() =>
+                {
+                    board.ReportBoardClick(board.GetPositionFromIndex(index));
+                    return board.ActivePieces.GetComponentsInChildren<CaroPiece>().Any(p => p.Index == index);
+                });
             }
             world.Until(() => GameOver.gameObject.activeSelf);
             Assert.StartsWith("Player 1 wins", GameOver.Content.text);
