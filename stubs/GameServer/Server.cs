@@ -5,11 +5,13 @@ using SimpleJSON;
 
 namespace GameServer
 {
-	public class Server : IDisposable
+	public partial class Server : IDisposable
 	{
 		public readonly State State;
 		public readonly PomeloServer Pomelo;
 		public readonly Accounts Accounts;
+		public readonly Rooms Rooms;
+		public readonly Matches Matches;
 		private readonly HttpList http;
 		private readonly Dictionary<string, Func<Session, JSONNode, JSONNode>> routes = new Dictionary<string, Func<Session, JSONNode, JSONNode>>();
 
@@ -37,6 +39,8 @@ namespace GameServer
 		{
 			State = new State(new Config(maintenanceMs));
 			Accounts = new Accounts(this);
+			Rooms = new Rooms(this);
+			Matches = new Matches(this);
 			Pomelo = new PomeloServer(port, heartbeatSec, handle);
 			http = new HttpList(httpPort, serverList);
 		}

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SimpleJSON;
+using Xunit;
+
+/// <summary>
+/// Online matches between the scene's client (alice, who creates the room and moves first) and a
+/// plain client (bob, who joins it), against the stand-in server.
+/// </summary>
+public class MatchTests : IDisposable
+{
+    const string LOBBY = "lobby_chess";
+    const long BET = 100;
+    readonly World world = new World();
+    readonly List<(string route, JSONNode data)> bobGot = new List<(string, JSONNode)>();
+    NetworkService me, bob;
+
+    public void Dispose()
+    {
+        world.Dispose();
+    }
+
+    /// <summary>Alice creates a room of the game, bob joins it and both are ready; returns when the game has started.</summary>
+    GeneralBoard Play(GameId game)
+    {
+        world.LogIn("alice");
+        me = NetworkService.GetInstance();
+        bob = world.Other("bob");
+        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        string roomId = null;
+        me.CreateRoom(LOBBY, game, BET, 60, 900, true, false, false, false, (err, code, id) => roomId = id);
+        world.Until(() => roomId != null);
+        bob.JoinRoom(LOBBY, roomId);
+        world.Until(() => Got("onCreateMatch") == 1);
+        bob.ClientReady();
+        world.Until(() => Got("onMatchStart") == 1);
+        return world.Game.GeneralBoard;
+    }
+
+    int Got(string route)
+    {
+        return bobGot.Count(p => p.route == route);
+    }
+
+    JSONNode Last(string route)
+    {
+        return bobGot.Last(p => p.route == route).data;
+    }
+
+    /// <summary>Taps on alice's board until the server has relayed her move to bob.</summary>
+    void Tap(Action tap)
+    {
+        int moves = Got("onPlayerMove") + 1;
+        world.Until(() =>
+        {
+            tap();
+            return Got("onPlayerMove") == moves;
+        });
+    }
+
+    /// <summary>Bob's move, once the server has taken it.</summary>
+    void BobMoves(string command)
+    {
+        int moves = Got("onPlayerMove") + 1;
+        bob.DoMove(command, (err, code) => Assert.False(err, "move " + command + ": " + code));
+        world.Until(() => Got("onPlayerMove") == moves);
+    }
+
+    void AssertWinner(int result, GameOverReason reason, string winner)
+    {
+        world.Until(() => Got("onGameOver") == 1);
+        Assert.Equal(result, Last("onGameOver")["result"].AsInt);
+        Assert.Equal((int)reason, Last("onGameOver")["reason"].AsInt);
+        var dialog = DialogManager.Instance.GameOver;
+        world.Until(() => dialog.gameObject.activeSelf && dialog.Content.text.StartsWith(winner + " wins"));
+        string loser = winner == "bob" ? me.Username : "bob";
+        winner = winner == "bob" ? "bob" : me.Username;
+        Assert.Equal(1000 + BET, world.Server.State.FindUser(winner).Gold);
+        Assert.Equal(1000 - BET, world.Server.State.FindUser(loser).Gold);
+        Assert.Equal(winner == "bob" ? 1000 + BET : 1000 - BET, long.Parse(Last("onUpdateMoney")["gold"]));
+    }
+
+    [Fact]
+    public void ChessGameEndsByMate()
+    {
+        var board = Play(GameId.CHESS).ChessBoard;
+        Tap(() => { board.PieceClicked(13); board.PossibleMoveClicked(21); });
+        Assert.Equal("f3", Last("onPlayerMove")["command"].Value);
+        (bool, int)? refused = null;
+        bob.DoMove("Ke7", (err, code) => refused = (err, code));
+        world.Until(() => refused != null);
+        Assert.Equal((true, 400), refused);
+        BobMoves("e5");
+        Tap(() => { board.PieceClicked(14); board.PossibleMoveClicked(30); });
+        BobMoves("Qh4");
+        AssertWinner(1, GameOverReason.ByCheckMate, "bob");
+        Assert.Equal(1, world.Server.State.FindUser("bob").Stats["chessWin"]);
+    }
+
+    [Fact]
+    public void ChineseChessGameEndsByMate()
+    {
+        var board = Play(GameId.CHINESE_CHESS).CChessBoard;
+        // Screen index = y * 9 + x, red's home row at y = 0: the cannon goes to (2, 9) and mates.
+        Tap(() => { board.PieceClicked(19); board.PossibleMoveClicked(37); });
+        Assert.Equal("33956", Last("onPlayerMove")["command"].Value);
+        BobMoves("17203");
+        Tap(() => { board.PieceClicked(37); board.PossibleMoveClicked(38); });
+        BobMoves("18232");
+        Tap(() => { board.PieceClicked(38); board.PossibleMoveClicked(83); });
+        AssertWinner(-1, GameOverReason.ByCheckMate, "alice");
+    }
+
+    [Fact]
+    public void CaroGameEndsByFiveInARow()
+    {
+        var board = Play(GameId.CARO).CaroBoard;
+        for (int x = 5; x < 10; x++)
+        {
+            var cell = board.GetPositionFromIndex(board.GetIndex(x, 9));
+            Tap(() => { board.ReportBoardClick(cell); board.ReportBoardClick(cell); });
+            Assert.Equal(x + " 9", Last("onPlayerMove")["command"].Value);
+            if (x < 9) BobMoves(x + " 10");
+        }
+        AssertWinner(-1, GameOverReason.Normal, "alice");
+    }
+}
