@@ -18,11 +18,12 @@ public class MatchTests : IDisposable
 
     public void Dispose()
     {
+        Constants.BOT_MODE = false;
         world.Dispose();
     }
 
     /// <summary>Alice creates a room of the game, bob joins it and both are ready; returns when the game has started.</summary>
-    GeneralBoard Play(GameId game)
+    GeneralBoard Play(GameId game, bool bot = false)
     {
         world.LogIn("alice");
         me = NetworkService.GetInstance();
@@ -33,6 +34,7 @@ public class MatchTests : IDisposable
         world.Until(() => roomId != null);
         bob.JoinRoom(LOBBY, roomId);
         world.Until(() => Got("onCreateMatch") == 1);
+        Constants.BOT_MODE = bot;
         bob.ClientReady();
         world.Until(() => Got("onMatchStart") == 1);
         return world.Game.GeneralBoard;
@@ -124,5 +126,87 @@ public class MatchTests : IDisposable
             if (x < 9) BobMoves(x + " 10");
         }
         AssertWinner(-1, GameOverReason.Normal, "alice");
+    }
+
+    [Fact]
+    public void RefusedClaimThenAcceptedClaimEndsGameAndRematchStartsNext()
+    {
+        var board = Play(GameId.CHESS);
+        var dialogs = DialogManager.Instance;
+        board.ClaimDraw();
+        world.Until(() => Got("onPlayerClaim") == 1 && dialogs.Dialog1Btn.Content.text == "Claim sent");
+        Assert.Equal((int)Claim.CLAIM_DRAW, Last("onPlayerClaim")["claim"].AsInt);
+        bob.RefuseClaim();
+        world.Until(() => dialogs.Dialog1Btn.Content.text == "bob refused.");
+
+        bob.DoClaim(Claim.CLAIM_WIN);
+        world.Until(() => dialogs.Dialog2Btns.gameObject.activeSelf && dialogs.Dialog2Btns.Content.text == "bob claims a win. Accept?");
+        dialogs.Dialog2Btns.OkClick();
+        world.Until(() => dialogs.GameOver.gameObject.activeSelf && dialogs.GameOver.Content.text.StartsWith("bob claimed a win"));
+        Assert.Equal("bob", Last("onGameOverByClaim")["username"].Value);
+        Assert.Equal(1000 + BET, world.Server.State.FindUser("bob").Gold);
+
+        dialogs.GameOver.RematchClick();
+        bob.ReMatch();
+        bob.ClientReady();
+        world.Until(() => Got("onMatchStart") == 2);
+        Assert.Equal("1", Last("onMatchStart")["win2"].Value);
+        Assert.True(Got("onPlayerReMatch") >= 1);
+    }
+
+    [Fact]
+    public void LeavingMidGameLosesByQuit()
+    {
+        var board = Play(GameId.CARO);
+        board.Hide();
+        world.Until(() => Got("onPlayerLeaveMatch") == 1 && !board.gameObject.activeSelf);
+        Assert.Equal(1, Last("onGameOver")["result"].AsInt);
+        Assert.Equal((int)GameOverReason.ByQuitGame, Last("onGameOver")["reason"].AsInt);
+        Assert.Equal(me.Username, Last("onPlayerLeaveMatch")["username"].Value);
+        Assert.Equal(1000 + BET, long.Parse(Last("onUpdateMoney")["gold"]));
+    }
+
+    [Fact]
+    public void LoserWhoCannotPayTerminatesMatch()
+    {
+        Play(GameId.CHESS);
+        world.Server.State.FindUser("bob").Gold = 50;
+        bob.LeaveMatch();
+        var dialog = DialogManager.Instance.Dialog1Btn;
+        world.Until(() => dialog.gameObject.activeSelf && dialog.Content.text == "bob cannot pay (50 gold for a 100 bet); the match ends.");
+        Assert.Equal(1050, world.Server.State.FindUser(me.Username).Gold);
+        Assert.Equal(0, world.Server.State.FindUser("bob").Gold);
+    }
+
+    [Fact]
+    public void FindOpponentPairsTwoSearchesOfTheSameRoom()
+    {
+        bob = world.Other("bob");
+        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        var carol = world.Other("carol");
+        (bool, int)? done = null;
+        bob.FindOpponent(LOBBY, true, (err, code) => done = (err, code));
+        world.Until(() => done != null);
+        done = null;
+        bob.CancelFindOpponent((err, code) => done = (err, code));
+        world.Until(() => done == (false, 200));
+        done = null;
+        carol.FindOpponent(LOBBY, true, (err, code) => done = (err, code));
+        world.Until(() => done == (false, 200));
+        bob.FindOpponent(LOBBY, true);
+        world.Until(() => Got("onCreateMatch") == 1);
+        var rs = new RoomSetting(Last("onCreateMatch")["roomSetting"]);
+        Assert.Equal(("carol", "bob"), (Last("onCreateMatch")["username1"].Value, Last("onCreateMatch")["username2"].Value));
+        Assert.Equal(("carol", true, GameId.CHESS), (rs.Owner, rs.OwnerMoveFirst, rs.GameId));
+        Assert.False(string.IsNullOrEmpty(rs.TournamentId));
+    }
+
+    [Fact]
+    public void BotModePlaysTheBoardsOwnSide()
+    {
+        Play(GameId.CHESS, bot: true);
+        world.Until(() => Got("onPlayerMove") == 1);
+        BobMoves("Nc6");
+        world.Until(() => Got("onPlayerMove") == 3);
     }
 }
