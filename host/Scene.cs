@@ -92,7 +92,9 @@ public static class Scene
             if (extraComponents.TryGetValue("GroupController." + f.Name, out var extras))
                 foreach (var extra in extras) c.gameObject.AddComponent(extra);
             f.SetValue(controller, c);
-            panels.TryAdd(f.FieldType, c);
+            // A widget (the language popup) is no panel: other panels' widgets of its type are their own.
+            if (!f.FieldType.Name.StartsWith("UI"))
+                panels.TryAdd(f.FieldType, c);
             top.Add((c, f));
         }
         foreach (var (type, parent) in extraPanels)

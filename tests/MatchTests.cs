@@ -11,10 +11,10 @@ using Xunit;
 public class MatchTests : IDisposable
 {
     const string LOBBY = "lobby_chess";
-    const long BET = 100;
     readonly World world = new World();
     readonly List<(string route, JSONNode data)> bobGot = new List<(string, JSONNode)>();
     NetworkService me, bob;
+    long bet;
 
     public void Dispose()
     {
@@ -22,17 +22,26 @@ public class MatchTests : IDisposable
         world.Dispose();
     }
 
-    /// <summary>Alice creates a room of the game, bob joins it and both are ready; returns when the game has started.</summary>
+    /// <summary>
+    /// Bob looks at the lobby's rooms, alice creates a room of the game in the lobby with the panel,
+    /// bob joins it from the invitation and both are ready; returns when the game has started.
+    /// </summary>
     GeneralBoard Play(GameId game, bool bot = false)
     {
         world.LogIn("alice");
         me = NetworkService.GetInstance();
         bob = world.Other("bob");
         bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
-        string roomId = null;
-        me.CreateRoom(LOBBY, game, BET, 60, 900, true, false, false, false, (err, code, id) => roomId = id);
-        world.Until(() => roomId != null);
-        bob.JoinRoom(LOBBY, roomId);
+        JSONArray rooms = null;
+        bob.GetCreatedRooms(LOBBY, (err, code, data) => rooms = data);
+        world.Until(() => rooms != null);
+        var create = world.Game.PanelCreatMatch;
+        create.Show(LOBBY, game);
+        world.Until(() => create.BetLb.text != "" && create.TimeLb.text != "");
+        create.CreateMatch();
+        world.Until(() => Got("onInviteMatch") == 1);
+        bet = long.Parse(Last("onInviteMatch")["roomSetting"]["bet"]);
+        bob.JoinRoom(LOBBY, Last("onInviteMatch")["roomId"]);
         world.Until(() => Got("onCreateMatch") == 1);
         Constants.BOT_MODE = bot;
         bob.ClientReady();
@@ -69,18 +78,16 @@ public class MatchTests : IDisposable
         world.Until(() => Got("onPlayerMove") == moves);
     }
 
-    void AssertWinner(int result, GameOverReason reason, string winner)
+    /// <summary>The game-over push, alice's dialog and the bet moved to the winner.</summary>
+    void AssertGameOver(int result, GameOverReason reason, bool bobWins)
     {
         world.Until(() => Got("onGameOver") == 1);
-        Assert.Equal(result, Last("onGameOver")["result"].AsInt);
-        Assert.Equal((int)reason, Last("onGameOver")["reason"].AsInt);
+        Assert.Equal((result, (int)reason), (Last("onGameOver")["result"].AsInt, Last("onGameOver")["reason"].AsInt));
         var dialog = DialogManager.Instance.GameOver;
-        world.Until(() => dialog.gameObject.activeSelf && dialog.Content.text.StartsWith(winner + " wins"));
-        string loser = winner == "bob" ? me.Username : "bob";
-        winner = winner == "bob" ? "bob" : me.Username;
-        Assert.Equal(1000 + BET, world.Server.State.FindUser(winner).Gold);
-        Assert.Equal(1000 - BET, world.Server.State.FindUser(loser).Gold);
-        Assert.Equal(winner == "bob" ? 1000 + BET : 1000 - BET, long.Parse(Last("onUpdateMoney")["gold"]));
+        world.Until(() => dialog.gameObject.activeSelf && dialog.Content.text.StartsWith((bobWins ? "bob" : "alice") + " wins"));
+        long bobGold = bobWins ? 1000 + bet : 1000 - bet;
+        Assert.Equal(bobGold, long.Parse(Last("onUpdateMoney")["gold"]));
+        Assert.Equal(2000 - bobGold, world.Server.State.FindUser(me.Username).Gold);
     }
 
     [Fact]
@@ -96,7 +103,7 @@ public class MatchTests : IDisposable
         BobMoves("e5");
         Tap(() => { board.PieceClicked(14); board.PossibleMoveClicked(30); });
         BobMoves("Qh4");
-        AssertWinner(1, GameOverReason.ByCheckMate, "bob");
+        AssertGameOver(1, GameOverReason.ByCheckMate, true);
         Assert.Equal(1, world.Server.State.FindUser("bob").Stats["chessWin"]);
     }
 
@@ -111,7 +118,7 @@ public class MatchTests : IDisposable
         Tap(() => { board.PieceClicked(37); board.PossibleMoveClicked(38); });
         BobMoves("18232");
         Tap(() => { board.PieceClicked(38); board.PossibleMoveClicked(83); });
-        AssertWinner(-1, GameOverReason.ByCheckMate, "alice");
+        AssertGameOver(-1, GameOverReason.ByCheckMate, false);
     }
 
     [Fact]
@@ -125,7 +132,7 @@ public class MatchTests : IDisposable
             Assert.Equal(x + " 9", Last("onPlayerMove")["command"].Value);
             if (x < 9) BobMoves(x + " 10");
         }
-        AssertWinner(-1, GameOverReason.Normal, "alice");
+        AssertGameOver(-1, GameOverReason.Normal, false);
     }
 
     [Fact]
@@ -144,14 +151,14 @@ public class MatchTests : IDisposable
         dialogs.Dialog2Btns.OkClick();
         world.Until(() => dialogs.GameOver.gameObject.activeSelf && dialogs.GameOver.Content.text.StartsWith("bob claimed a win"));
         Assert.Equal("bob", Last("onGameOverByClaim")["username"].Value);
-        Assert.Equal(1000 + BET, world.Server.State.FindUser("bob").Gold);
+        Assert.Equal(1000 + bet, world.Server.State.FindUser("bob").Gold);
 
         dialogs.GameOver.RematchClick();
         bob.ReMatch();
         bob.ClientReady();
         world.Until(() => Got("onMatchStart") == 2);
         Assert.Equal("1", Last("onMatchStart")["win2"].Value);
-        Assert.True(Got("onPlayerReMatch") >= 1);
+        Assert.Equal(2, Got("onPlayerReMatch"));
     }
 
     [Fact]
@@ -163,7 +170,7 @@ public class MatchTests : IDisposable
         Assert.Equal(1, Last("onGameOver")["result"].AsInt);
         Assert.Equal((int)GameOverReason.ByQuitGame, Last("onGameOver")["reason"].AsInt);
         Assert.Equal(me.Username, Last("onPlayerLeaveMatch")["username"].Value);
-        Assert.Equal(1000 + BET, long.Parse(Last("onUpdateMoney")["gold"]));
+        Assert.Equal(1000 + bet, long.Parse(Last("onUpdateMoney")["gold"]));
     }
 
     [Fact]
@@ -173,7 +180,7 @@ public class MatchTests : IDisposable
         world.Server.State.FindUser("bob").Gold = 50;
         bob.LeaveMatch();
         var dialog = DialogManager.Instance.Dialog1Btn;
-        world.Until(() => dialog.gameObject.activeSelf && dialog.Content.text == "bob cannot pay (50 gold for a 100 bet); the match ends.");
+        world.Until(() => dialog.gameObject.activeSelf && dialog.Content.text == "bob cannot pay (50 gold for a " + bet + " bet); the match ends.");
         Assert.Equal(1050, world.Server.State.FindUser(me.Username).Gold);
         Assert.Equal(0, world.Server.State.FindUser("bob").Gold);
     }
