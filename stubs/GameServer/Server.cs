@@ -5,7 +5,7 @@ using SimpleJSON;
 
 namespace GameServer
 {
-	public class Server : IDisposable
+	public partial class Server : IDisposable
 	{
 		public readonly State State;
 		public readonly PomeloServer Pomelo;
@@ -16,6 +16,8 @@ namespace GameServer
 		public readonly Tournament Tournament;
 		public readonly Leaderboards Leaderboards;
 		public readonly Purchases Purchases;
+		public readonly Rooms Rooms;
+		public readonly Matches Matches;
 		private readonly HttpList http;
 		private readonly Dictionary<string, Func<Session, JSONNode, JSONNode>> routes = new Dictionary<string, Func<Session, JSONNode, JSONNode>>();
 
@@ -49,6 +51,8 @@ namespace GameServer
 			Tournament = new Tournament(this);
 			Leaderboards = new Leaderboards(this);
 			Purchases = new Purchases(this);
+			Rooms = new Rooms(this);
+			Matches = new Matches(this);
 			Pomelo = new PomeloServer(port, heartbeatSec, handle);
 			Pomelo.SessionClosed += s => { lock (State) Chat.Closed(s); };
 			http = new HttpList(httpPort, serverList);

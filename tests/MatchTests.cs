@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SimpleJSON;
+using Xunit;
+
+/// <summary>
+/// Online matches between the scene's client (alice, who creates the room and moves first) and a
+/// plain client (bob, who joins it), against the stand-in server.
+/// </summary>
+public class MatchTests : IDisposable
+{
+    const string LOBBY = "lobby_chess";
+    readonly World world = new World();
+    readonly List<(string route, JSONNode data)> bobGot = new List<(string, JSONNode)>();
+    NetworkService me, bob;
+    long bet;
+
+    public void Dispose()
+    {
+        Constants.BOT_MODE = false;
+        world.Dispose();
+    }
+
+    /// <summary>
+    /// Bob looks at the lobby's rooms, alice creates a room of the game in the lobby with the panel,
+    /// bob joins it from the invitation and both are ready; returns when the game has started.
+    /// </summary>
+    GeneralBoard Play(GameId game, bool bot = false)
+    {
+        world.LogIn("alice");
+        me = NetworkService.GetInstance();
+        bob = world.Other("bob");
+        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        JSONArray rooms = null;
+        bob.GetCreatedRooms(LOBBY, (err, code, data) => rooms = data);
+        world.Until(() => rooms != null);
+        var create = world.Game.PanelCreatMatch;
+        create.Show(LOBBY, game);
+        world.Until(() => create.BetLb.text != "" && create.TimeLb.text != "");
+        create.CreateMatch();
+        world.Until(() => Got("onInviteMatch") == 1);
+        bet = long.Parse(Last("onInviteMatch")["roomSetting"]["bet"]);
+        bob.JoinRoom(LOBBY, Last("onInviteMatch")["roomId"]);
+        world.Until(() => Got("onCreateMatch") == 1);
+        Constants.BOT_MODE = bot;
+        bob.ClientReady();
+        world.Until(() => Got("onMatchStart") == 1);
+        return world.Game.GeneralBoard;
+    }
+
+    int Got(string route)
+    {
+        return bobGot.Count(p => p.route == route);
+    }
+
+    JSONNode Last(string route)
+    {
+        return bobGot.Last(p => p.route == route).data;
+    }
+
+    /// <summary>Taps on alice's board until the server has relayed her move to bob.</summary>
+    void Tap(Action tap)
+    {
+        int moves = Got("onPlayerMove") + 1;
+        world.Until(() =>
+        {
+            tap();
+            return Got("onPlayerMove") == moves;
+        });
+    }
+
+    /// <summary>Bob's move, once the server has taken it.</summary>
+    void BobMoves(string command)
+    {
+        int moves = Got("onPlayerMove") + 1;
+        bob.DoMove(command, (err, code) => Assert.False(err, "move " + command + ": " + code));
+        world.Until(() => Got("onPlayerMove") == moves);
+    }
+
+    /// <summary>The game-over push, alice's dialog and the bet moved to the winner.</summary>
+    void AssertGameOver(int result, GameOverReason reason, bool bobWins)
+    {
+        world.Until(() => Got("onGameOver") == 1);
+        Assert.Equal((result, (int)reason), (Last("onGameOver")["result"].AsInt, Last("onGameOver")["reason"].AsInt));
+        var dialog = DialogManager.Instance.GameOver;
+        world.Until(() => dialog.gameObject.activeSelf && dialog.Content.text.StartsWith((bobWins ? "bob" : "alice") + " wins"));
+        long bobGold = bobWins ? 1000 + bet : 1000 - bet;
+        Assert.Equal(bobGold, long.Parse(Last("onUpdateMoney")["gold"]));
+        Assert.Equal(2000 - bobGold, world.Server.State.FindUser(me.Username).Gold);
+    }
+
+    [Fact]
+    public void ChessGameEndsByMate()
+    {
+        var board = Play(GameId.CHESS).ChessBoard;
+        Tap(() => { board.PieceClicked(13); board.PossibleMoveClicked(21); });
+        Assert.Equal("f3", Last("onPlayerMove")["command"].Value);
+        (bool, int)? refused = null;
+        bob.DoMove("Ke7", (err, code) => refused = (err, code));
+        world.Until(() => refused != null);
+        Assert.Equal((true, 400), refused);
+        BobMoves("e5");
+        Tap(() => { board.PieceClicked(14); board.PossibleMoveClicked(30); });
+        BobMoves("Qh4");
+        AssertGameOver(1, GameOverReason.ByCheckMate, true);
+        Assert.Equal(1, world.Server.State.FindUser("bob").Stats["chessWin"]);
+    }
+
+    [Fact]
+    public void ChineseChessGameEndsByMate()
+    {
+        var board = Play(GameId.CHINESE_CHESS).CChessBoard;
+        // Screen index = y * 9 + x, red's home row at y = 0: the cannon goes to (2, 9) and mates.
+        Tap(() => { board.PieceClicked(19); board.PossibleMoveClicked(37); });
+        Assert.Equal("33956", Last("onPlayerMove")["command"].Value);
+        BobMoves("17203");
+        Tap(() => { board.PieceClicked(37); board.PossibleMoveClicked(38); });
+        BobMoves("18232");
+        Tap(() => { board.PieceClicked(38); board.PossibleMoveClicked(83); });
+        AssertGameOver(-1, GameOverReason.ByCheckMate, false);
+    }
+
+    [Fact]
+    public void CaroGameEndsByFiveInARow()
+    {
+        var board = Play(GameId.CARO).CaroBoard;
+        for (int x = 5; x < 10; x++)
+        {
+            var cell = board.GetPositionFromIndex(board.GetIndex(x, 9));
+            Tap(() => { board.ReportBoardClick(cell); board.ReportBoardClick(cell); });
+            Assert.Equal(x + " 9", Last("onPlayerMove")["command"].Value);
+            if (x < 9) BobMoves(x + " 10");
+        }
+        AssertGameOver(-1, GameOverReason.Normal, false);
+    }
+
+    [Fact]
+    public void RefusedClaimThenAcceptedClaimEndsGameAndRematchStartsNext()
+    {
+        var board = Play(GameId.CHESS);
+        var dialogs = DialogManager.Instance;
+        board.ClaimDraw();
+        world.Until(() => Got("onPlayerClaim") == 1 && dialogs.Dialog1Btn.Content.text == "Claim sent");
+        Assert.Equal((int)Claim.CLAIM_DRAW, Last("onPlayerClaim")["claim"].AsInt);
+        bob.RefuseClaim();
+        world.Until(() => dialogs.Dialog1Btn.Content.text == "bob refused.");
+
+        bob.DoClaim(Claim.CLAIM_WIN);
+        world.Until(() => dialogs.Dialog2Btns.gameObject.activeSelf && dialogs.Dialog2Btns.Content.text == "bob claims a win. Accept?");
+        dialogs.Dialog2Btns.OkClick();
+        world.Until(() => dialogs.GameOver.gameObject.activeSelf && dialogs.GameOver.Content.text.StartsWith("bob claimed a win"));
+        Assert.Equal("bob", Last("onGameOverByClaim")["username"].Value);
+        Assert.Equal(1000 + bet, world.Server.State.FindUser("bob").Gold);
+
+        dialogs.GameOver.RematchClick();
+        bob.ReMatch();
+        bob.ClientReady();
+        world.Until(() => Got("onMatchStart") == 2);
+        Assert.Equal("1", Last("onMatchStart")["win2"].Value);
+        Assert.Equal(2, Got("onPlayerReMatch"));
+    }
+
+    [Fact]
+    public void LeavingMidGameLosesByQuit()
+    {
+        var board = Play(GameId.CARO);
+        board.Hide();
+        world.Until(() => Got("onPlayerLeaveMatch") == 1 && !board.gameObject.activeSelf);
+        Assert.Equal(1, Last("onGameOver")["result"].AsInt);
+        Assert.Equal((int)GameOverReason.ByQuitGame, Last("onGameOver")["reason"].AsInt);
+        Assert.Equal(me.Username, Last("onPlayerLeaveMatch")["username"].Value);
+        Assert.Equal(1000 + bet, long.Parse(Last("onUpdateMoney")["gold"]));
+    }
+
+    [Fact]
+    public void LoserWhoCannotPayTerminatesMatch()
+    {
+        Play(GameId.CHESS);
+        world.Server.State.FindUser("bob").Gold = 50;
+        bob.LeaveMatch();
+        var dialog = DialogManager.Instance.Dialog1Btn;
+        world.Until(() => dialog.gameObject.activeSelf && dialog.Content.text == "bob cannot pay (50 gold for a " + bet + " bet); the match ends.");
+        Assert.Equal(1050, world.Server.State.FindUser(me.Username).Gold);
+        Assert.Equal(0, world.Server.State.FindUser("bob").Gold);
+    }
+
+    [Fact]
+    public void FindOpponentPairsTwoSearchesOfTheSameRoom()
+    {
+        bob = world.Other("bob");
+        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        var carol = world.Other("carol");
+        (bool, int)? done = null;
+        bob.FindOpponent(LOBBY, true, (err, code) => done = (err, code));
+        world.Until(() => done != null);
+        done = null;
+        bob.CancelFindOpponent((err, code) => done = (err, code));
+        world.Until(() => done == (false, 200));
+        done = null;
+        carol.FindOpponent(LOBBY, true, (err, code) => done = (err, code));
+        world.Until(() => done == (false, 200));
+        bob.FindOpponent(LOBBY, true);
+        world.Until(() => Got("onCreateMatch") == 1);
+        var rs = new RoomSetting(Last("onCreateMatch")["roomSetting"]);
+        Assert.Equal(("carol", "bob"), (Last("onCreateMatch")["username1"].Value, Last("onCreateMatch")["username2"].Value));
+        Assert.Equal(("carol", true, GameId.CHESS), (rs.Owner, rs.OwnerMoveFirst, rs.GameId));
+        Assert.False(string.IsNullOrEmpty(rs.TournamentId));
+    }
+
+    [Fact]
+    public void BotModePlaysTheBoardsOwnSide()
+    {
+        Play(GameId.CHESS, bot: true);
+        world.Until(() => Got("onPlayerMove") == 1);
+        BobMoves("Nc6");
+        world.Until(() => Got("onPlayerMove") == 3);
+    }
+}
