@@ -319,6 +319,7 @@ public class PanelProfile : MonoBehaviour
 	{
 		Avatar.spriteName = spriteName;
 		currentAvatarIndex = index;
+		hasChange = true;
 	}
 
 	public void OnChooseFlag(string flagCode, string flagDes)
@@ -326,6 +327,7 @@ public class PanelProfile : MonoBehaviour
 		Flag.spriteName = flagCode;
 		currentNationality = flagCode;
 		LbNationalityDescription.text = flagDes;
+		hasChange = true;
 	}
 
     public void RefreshProfileScrollView()

@@ -97,7 +97,6 @@ public class StartTests
             profile.Show();
             world.Until(() => profile.TfNickname.value == "alice" && !world.Game.Loading.gameObject.activeSelf);
 
-            profile.TfNickname.value = "alice2";
             profile.ShowAvatarPanel();
             world.Until(() => profile.AvatarPanel.Table.transform.childCount == profile.AvatarPanel.NumberOfAvatars);
             profile.AvatarPanel.OnAvatarClick(profile.AvatarPanel.Table.transform.GetChild(7).GetComponent<AvatarItem>());
@@ -111,7 +110,11 @@ public class StartTests
 
             Assert.Equal("Profile updated", Dialog1.Content.text);
             var saved = world.Server.State.Users.Values.Single();
-            Assert.Equal(("alice2", "7", "vn"), (saved.Nickname, saved.AvatarId, saved.Nationality));
+            Assert.Equal(("7", "vn"), (saved.AvatarId, saved.Nationality));
+            Dialog1.OkClick();
+
+            profile.TfNickname.value = "alice2";
+            profile.UpdateProfile();
             world.Until(() => world.Game.MiniProfile.LbNickname.text == "alice2");
         }
     }
