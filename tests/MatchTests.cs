@@ -23,7 +23,7 @@ public class MatchTests : IDisposable
     }
 
     /// <summary>
-    /// Bob looks at the lobby's rooms, alice creates a room of the game in the lobby with the panel,
+    /// Bob joins the lobby's chat, alice creates a room of the game in the lobby with the panel,
     /// bob joins it from the invitation and both are ready; returns when the game has started.
     /// </summary>
     GeneralBoard Play(GameId game, bool bot = false)
@@ -32,9 +32,9 @@ public class MatchTests : IDisposable
         me = NetworkService.GetInstance();
         bob = world.Other("bob");
         bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
-        JSONArray rooms = null;
-        bob.GetCreatedRooms(LOBBY, (err, code, data) => rooms = data);
-        world.Until(() => rooms != null);
+        bool? joined = null;
+        bob.JoinChatGroup(LOBBY, (err, code) => joined = !err);
+        world.Until(() => joined == true);
         var create = world.Game.PanelCreatMatch;
         create.Show(LOBBY, game);
         world.Until(() => create.BetLb.text != "" && create.TimeLb.text != "");
@@ -192,6 +192,15 @@ public class MatchTests : IDisposable
         bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
         var carol = world.Other("carol");
         (bool, int)? done = null;
+        bob.FindOpponent(LOBBY, true, (err, code) => done = (err, code));
+        world.Until(() => done == (true, 402));
+        foreach (var player in new[] { bob, carol })
+        {
+            done = null;
+            player.BuyTournamentTicket((err, code) => done = (err, code));
+            world.Until(() => done == (false, 200));
+        }
+        done = null;
         bob.FindOpponent(LOBBY, true, (err, code) => done = (err, code));
         world.Until(() => done != null);
         done = null;

@@ -114,10 +114,18 @@ namespace GameServer
 			room.History.Add(msg);
 			if (room.History.Count > HISTORY) room.History.RemoveAt(0);
 			room.LastActive[sender] = time;
-			var to = new HashSet<string>(room.Members);
-			if (groupName.Contains(" ")) to.UnionWith(groupName.Split(' '));
-			foreach (string username in to) server.Pomelo.Push(username, route, msg);
+			foreach (string username in Members(groupName)) server.Pomelo.Push(username, route, msg);
 			return msg;
+		}
+
+		/// <summary>Who a message to the room reaches: its members, and both users of a friend room.</summary>
+		public HashSet<string> Members(string groupName)
+		{
+			var to = new HashSet<string>();
+			Room room;
+			if (rooms.TryGetValue(groupName, out room)) to.UnionWith(room.Members);
+			if (groupName.Contains(" ")) to.UnionWith(groupName.Split(' '));
+			return to;
 		}
 
 		private JSONNode joinChatRoom(Session session, JSONNode body)

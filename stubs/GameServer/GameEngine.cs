@@ -23,6 +23,9 @@ namespace GameServer
 
 		/// <summary>The answer to sendCommand, or null for a command the game does not know.</summary>
 		string Command(string command);
+
+		/// <summary>The onEnginePush data of the last move for its mover (true) or for the others; null when it shows them nothing.</summary>
+		string Revealed(bool mover) => null;
 	}
 
 	public class GameEnd
@@ -40,12 +43,13 @@ namespace GameServer
 
 	public static class GameEngines
 	{
-		/// <summary>The games played online, each making a new game at its start from the room setting.</summary>
-		private static readonly Dictionary<GameId, Func<JSONNode, IGameEngine>> games = new Dictionary<GameId, Func<JSONNode, IGameEngine>>
+		/// <summary>The games played online, each making a new game at its start from the room setting (and the random that deals hidden pieces).</summary>
+		private static readonly Dictionary<GameId, Func<JSONNode, Random, IGameEngine>> games = new Dictionary<GameId, Func<JSONNode, Random, IGameEngine>>
 		{
-			{ GameId.CHESS, s => new ChessGame() },
-			{ GameId.CHINESE_CHESS, s => new XiangqiGame() },
-			{ GameId.CARO, s => new CaroGame(s["caroStrict5"].AsInt != 0, s["caroNoBlock"].AsInt != 0) },
+			{ GameId.CHESS, (s, r) => new ChessGame() },
+			{ GameId.CHINESE_CHESS, (s, r) => new XiangqiGame() },
+			{ GameId.MYSTERIOUS_CHESS, (s, r) => new MysteriousChessGame(s["hideCapturedPiece"].AsInt != 0, r) },
+			{ GameId.CARO, (s, r) => new CaroGame(s["caroStrict5"].AsInt != 0, s["caroNoBlock"].AsInt != 0) },
 		};
 
 		public static bool Has(GameId game)
@@ -53,9 +57,9 @@ namespace GameServer
 			return games.ContainsKey(game);
 		}
 
-		public static IGameEngine Create(JSONNode roomSetting)
+		public static IGameEngine Create(JSONNode roomSetting, Random random)
 		{
-			return games[(GameId)roomSetting["gameId"].AsInt](roomSetting);
+			return games[(GameId)roomSetting["gameId"].AsInt](roomSetting, random);
 		}
 	}
 }

@@ -89,8 +89,8 @@ namespace GameServer
 			return period;
 		}
 
-		/// <summary>One finished online game of one player: the profile's counters, the periods' scores, the tournament and the missions.</summary>
-		public void CountGame(GameId game, string username, GameResult result)
+		/// <summary>One finished online game of one player: the profile's counters, the periods' scores, the missions, and the tournament for a tournament room's game.</summary>
+		public void CountGame(GameId game, string username, GameResult result, bool tournament)
 		{
 			User user = server.State.FindUser(username);
 			string prefix = StatPrefix(game);
@@ -102,7 +102,7 @@ namespace GameServer
 				period.Scores[game].TryGetValue(user.Username, out long score);
 				period.Scores[game][user.Username] = score + Points(result);
 			}
-			server.Tournament.Count(game, user.Username, Points(result));
+			if (tournament) server.Tournament.Count(game, user.Username, Points(result));
 			server.Missions.Count(user.Username, DailyMission.PlayChess + (game - GameId.CHESS));
 			if (result == GameResult.WIN) server.Missions.Count(user.Username, DailyMission.WinChess + (game - GameId.CHESS));
 		}

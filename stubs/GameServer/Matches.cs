@@ -13,6 +13,8 @@ namespace GameServer
 		public readonly JSONClass Setting;
 		/// <summary>username1 and username2; a seat that was left is null.</summary>
 		public readonly string[] Seats = new string[2];
+		/// <summary>Who watches the match without a seat; they get its pushes too.</summary>
+		public readonly HashSet<string> Viewers = new HashSet<string>();
 		public readonly int[] Wins = new int[2];
 		/// <summary>The total clocks in ms, per seat.</summary>
 		public readonly int[] TotalLeft = new int[2];
@@ -52,20 +54,49 @@ namespace GameServer
 		{
 			return username == null ? -1 : Array.IndexOf(Seats, username);
 		}
+
+		/// <summary>The seated players and the viewers.</summary>
+		public List<string> Audience()
+		{
+			var all = new List<string>(Viewers);
+			foreach (string username in Seats)
+			{
+				if (username != null) all.Add(username);
+			}
+			return all;
+		}
+
+		/// <summary>
+		/// Empties the seat. The owner stays a seated player, as the client needs to tell who moves
+		/// first: when the owner's seat empties, the other player owns the match, with moveFirst for
+		/// their seat.
+		/// </summary>
+		public void Vacate(int seat)
+		{
+			Seats[seat] = null;
+			Ready[seat] = Rematch[seat] = false;
+			if (Seat(Setting["owner"]) < 0 && Seats[1 - seat] != null)
+			{
+				Setting.Add("owner", Seats[1 - seat]);
+				Setting.Add("moveFirst", 1 - seat == First ? 1 : 0);
+			}
+		}
 	}
 
 	/// <summary>
-	/// The match routes. Pushes go to the match's seated players. Error codes: 401 not logged in,
-	/// 404 not in a match (or, for claims, no game in play), 400 a request the state does not allow or a
-	/// move the engine refuses, 403 not the mover's turn, 405 a move when no game is in play, 402 a
-	/// second claim while one waits (rematch: the opponent has left), 406 a rematch in a terminated
-	/// match, 410/411 a rematch the player / the opponent cannot pay.
+	/// The match routes. Pushes go to the match's seated players and viewers. Error codes: 401 not
+	/// logged in, 404 not in a match (or, for claims, no game in play), 400 a request the state does not
+	/// allow or a move the engine refuses, 403 not the mover's turn, 405 a move when no game is in play
+	/// (or after the mover's time ran out), 402 a second claim while one waits (rematch: the opponent has
+	/// left), 406 a rematch in a terminated match, 410/411 a rematch the player / the opponent cannot pay.
 	/// </summary>
-	public class Matches
+	public partial class Matches
 	{
 		private const string PREFIX = "match.matchHandler.";
 		private readonly Server server;
 		private readonly Dictionary<string, Match> matches = new Dictionary<string, Match>();
+		/// <summary>Deals mysterious chess's face-down pieces; a test may put its own.</summary>
+		public Random Random = new Random();
 
 		public Matches(Server server)
 		{
@@ -81,6 +112,7 @@ namespace GameServer
 			server.Route(PREFIX + "refuseClaim", refuseClaim);
 			server.Route(PREFIX + "reMatch", reMatch);
 			server.Route(PREFIX + "leaveMatch", leaveMatch);
+			routeSeatsAndClocks();
 		}
 
 		/// <summary>The match the user is seated in, or null.</summary>
@@ -93,7 +125,17 @@ namespace GameServer
 			return null;
 		}
 
-		/// <summary>Seats the two players (the owner first) and pushes onCreateMatch to both.</summary>
+		/// <summary>The match the user watches without a seat, or null.</summary>
+		public Match Viewed(string username)
+		{
+			foreach (Match match in matches.Values)
+			{
+				if (match.Viewers.Contains(username)) return match;
+			}
+			return null;
+		}
+
+		/// <summary>Seats the two players (the owner first), joins them to the match's chat group and pushes onCreateMatch to both.</summary>
 		public Match Create(JSONClass setting, string owner, string other)
 		{
 			var match = new Match(setting, owner, other);
@@ -101,29 +143,50 @@ namespace GameServer
 			matches.Add(match.Id, match);
 			server.Rooms.Forget(owner);
 			server.Rooms.Forget(other);
+			server.Chat.Join(setting["chatGroup"], owner);
+			server.Chat.Join(setting["chatGroup"], other);
 			push(match, "onCreateMatch", players(match));
 			return match;
+		}
+
+		/// <summary>
+		/// Frees the user for a new room, search or match: leaves what they watch or sit in, unless they
+		/// are seated in a game in play (false), which only leaveMatch or standUp give up.
+		/// </summary>
+		public bool Free(string username)
+		{
+			Match match = Of(username);
+			if (match != null && match.State == MatchState.PLAYING) return false;
+			Leave(username);
+			return true;
 		}
 
 		/// <summary>Leaves the user's match as leaveMatch does (a game in play is lost by the quit).</summary>
 		public void Leave(string username)
 		{
+			foreach (Match viewed in matches.Values) viewed.Viewers.Remove(username);
 			Match match = Of(username);
 			if (match == null) return;
 			int seat = match.Seat(username);
 			if (match.State == MatchState.PLAYING) gameOver(match, 1 - seat, GameOverReason.ByQuitGame);
 			var body = new JSONClass();
 			body.Add("username", username);
-			match.Seats[seat] = null;
-			match.Ready[seat] = match.Rematch[seat] = false;
+			vacate(match, seat);
 			push(match, "onPlayerLeaveMatch", body);
+		}
+
+		/// <summary>Empties the seat; a match without players ends.</summary>
+		private void vacate(Match match, int seat)
+		{
+			match.Vacate(seat);
 			if (match.Seats[1 - seat] == null) matches.Remove(match.Id);
 		}
 
+		/// <summary>A player leaves the match (onPlayerLeaveMatch to the rest); a viewer just stops watching.</summary>
 		private JSONNode leaveMatch(Session session, JSONNode body)
 		{
 			if (session.Username == null) return Server.Reply(401);
-			if (Of(session.Username) == null) return Server.Reply(404);
+			if (Of(session.Username) == null && Viewed(session.Username) == null) return Server.Reply(404);
 			Leave(session.Username);
 			return Server.Reply(200);
 		}
@@ -171,7 +234,7 @@ namespace GameServer
 
 		private void start(Match match)
 		{
-			match.Game = GameEngines.Create(match.Setting);
+			match.Game = GameEngines.Create(match.Setting, Random);
 			match.State = MatchState.PLAYING;
 			match.Ready[0] = match.Ready[1] = match.Rematch[0] = match.Rematch[1] = false;
 			match.TotalLeft[0] = match.TotalLeft[1] = match.Setting["totalTime"].AsInt;
@@ -183,7 +246,11 @@ namespace GameServer
 			push(match, "onMatchStart", body);
 		}
 
-		/// <summary>Plays the mover's command, charges the time it took to their total clock, pushes onPlayerMove to all, and onGameOver when the engine ends the game.</summary>
+		/// <summary>
+		/// Plays the mover's command, charges the time it took to their total clock, pushes onPlayerMove
+		/// to all, then what the move revealed (onEnginePush), and onGameOver when the engine ends the
+		/// game. A move after the mover's time ran out ends the game by the time-out instead.
+		/// </summary>
 		private JSONNode doMove(Session session, JSONNode body)
 		{
 			Match match = Of(session.Username);
@@ -191,9 +258,14 @@ namespace GameServer
 			if (match.State != MatchState.PLAYING) return Server.Reply(405);
 			int seat = match.Seat(session.Username);
 			if (seat != match.Turn) return Server.Reply(403);
+			long now = State.Now();
+			if (overTime(match, now))
+			{
+				timeOut(match, now);
+				return Server.Reply(405);
+			}
 			string command = body["command"].Value;
 			if (!match.Game.Move(command)) return Server.Reply(400);
-			long now = State.Now();
 			match.TotalLeft[seat] = (int)Math.Max(0, match.TotalLeft[seat] - (now - match.TurnStart));
 			match.Turn = 1 - seat;
 			match.TurnStart = now;
@@ -204,6 +276,7 @@ namespace GameServer
 			move.Add("totalTime1", match.TotalLeft[0]);
 			move.Add("totalTime2", match.TotalLeft[1]);
 			push(match, "onPlayerMove", move);
+			pushRevealed(match, session.Username);
 			GameEnd end = match.Game.End;
 			if (end != null)
 			{
@@ -212,10 +285,10 @@ namespace GameServer
 			return Server.Reply(200);
 		}
 
-		/// <summary>Answers {data: {data: text}} from the game's engine.</summary>
+		/// <summary>Answers a player or viewer {data: {data: text}} from the game's engine.</summary>
 		private JSONNode sendCommand(Session session, JSONNode body)
 		{
-			Match match = Of(session.Username);
+			Match match = Of(session.Username) ?? Viewed(session.Username);
 			if (match == null || match.Game == null) return Server.Reply(404);
 			string answer = match.Game.Command(body["command"].Value);
 			if (answer == null) return Server.Reply(400);
@@ -327,7 +400,7 @@ namespace GameServer
 			for (int seat = 0; seat < 2; seat++)
 			{
 				GameResult result = winner < 0 ? GameResult.DRAW : winner == seat ? GameResult.WIN : GameResult.LOSE;
-				server.CountGame(match.GameId, match.Seats[seat], result);
+				server.CountGame(match.GameId, match.Seats[seat], result, match.Setting.HasKey("tournamentId"));
 			}
 			if (winner >= 0)
 			{
@@ -363,13 +436,10 @@ namespace GameServer
 			return body;
 		}
 
-		/// <summary>To the match's seated players.</summary>
+		/// <summary>To the match's seated players and viewers.</summary>
 		private void push(Match match, string route, JSONNode body)
 		{
-			foreach (string username in match.Seats)
-			{
-				if (username != null) server.Pomelo.Push(username, route, body);
-			}
+			foreach (string username in match.Audience()) server.Pomelo.Push(username, route, body);
 		}
 	}
 }

@@ -8,22 +8,15 @@ namespace GameServer
 {
 	/// <summary>
 	/// The room routes. A user has at most one open room and one search; both end when the user is
-	/// seated in a match. Starting something new first leaves the user's current match. Error codes:
-	/// 401 not logged in, 400 bad request, 404 no such room (or its owner is gone or cannot pay) or no
-	/// search, 405 not enough gold, 301 an open room already (createRoom) or a search already (findOpponent).
+	/// seated in a match. Starting something new first leaves the match the user watches or sits in,
+	/// unless a game is in play there. Invitations go to the chat group's members (Chat.Members).
+	/// Error codes: 401 not logged in, 400 bad request, 404 no such room or match (or the room's owner
+	/// is gone or cannot pay) or no search, 405 not enough gold, 402 a tournament search without a
+	/// ticket, 301 an open room already (createRoom), a search already (findOpponent) or a game in play.
 	/// </summary>
 	public class Rooms
 	{
 		private const string PREFIX = "chat.chatHandler.";
-
-		/// <summary>The system rooms' names and games, for findOpponent (the tournament sends its game's room).</summary>
-		public static readonly Dictionary<string, GameId> Lobbies = new Dictionary<string, GameId>
-		{
-			{ "lobby_chess", GameId.CHESS },
-			{ "lobby_chinese_chess", GameId.CHINESE_CHESS },
-			{ "lobby_mysterious_chess", GameId.MYSTERIOUS_CHESS },
-			{ "lobby_caro", GameId.CARO },
-		};
 
 		/// <summary>Matchmade games: one minute a move, fifteen minutes in all.</summary>
 		public const int FIND_TIME_PER_ROUND = 60000, FIND_TOTAL_TIME = 900000;
@@ -31,12 +24,6 @@ namespace GameServer
 		private readonly Server server;
 		/// <summary>Open rooms by id; each is its roomSetting object.</summary>
 		private readonly Dictionary<string, JSONClass> rooms = new Dictionary<string, JSONClass>();
-		/// <summary>
-		/// Who is in a chat group, for onInviteMatch: a minimal membership kept here until the chat
-		/// side's is wired in. A user counts as a member once they created a room in the group, looked
-		/// at its rooms or searched in it; a two-user room "a b" always has both users.
-		/// </summary>
-		private readonly Dictionary<string, HashSet<string>> members = new Dictionary<string, HashSet<string>>();
 		/// <summary>The searches waiting for an opponent, oldest first.</summary>
 		private readonly List<Search> waiting = new List<Search>();
 		private int lastId = 1000;
@@ -57,6 +44,7 @@ namespace GameServer
 			server.Route(PREFIX + "findOpponent", findOpponent);
 			server.Route(PREFIX + "cancelFindOpponent", cancelFindOpponent);
 			server.Route(PREFIX + "getMatchMakingState", getMatchMakingState);
+			server.Route(PREFIX + "inviteToJoinRoom", inviteToJoinRoom);
 		}
 
 		/// <summary>Closes the user's open room and drops their search.</summary>
@@ -79,21 +67,6 @@ namespace GameServer
 		private bool online(string username)
 		{
 			return server.Pomelo.Sessions.Exists(s => s.Username == username);
-		}
-
-		private void join(string groupName, string username)
-		{
-			HashSet<string> group;
-			if (!members.TryGetValue(groupName, out group)) members[groupName] = group = new HashSet<string>();
-			group.Add(username);
-		}
-
-		private IEnumerable<string> membersOf(string groupName)
-		{
-			var all = new HashSet<string>(groupName.Split(' ').Length == 2 ? groupName.Split(' ') : new string[0]);
-			HashSet<string> group;
-			if (members.TryGetValue(groupName, out group)) all.UnionWith(group);
-			return all;
 		}
 
 		/// <summary>A new room setting with the id, the chat group of the match and the time.</summary>
@@ -130,20 +103,20 @@ namespace GameServer
 				|| !double.TryParse(body["bet"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out bet) || bet < server.State.Config.MinBet)
 				return Server.Reply(400);
 			if (bet > me.Gold) return Server.Reply(405);
-			if (roomOf(me.Username) != null) return Server.Reply(301);
-			server.Matches.Leave(me.Username);
+			if (roomOf(me.Username) != null || !server.Matches.Free(me.Username)) return Server.Reply(301);
 			JSONClass room = setting(game, me.Username, (long)bet, body["timePerRound"].AsInt, body["totalTime"].AsInt, body["moveFirst"].AsInt != 0, groupName);
 			foreach (string flag in new[] { "hideCapturedPiece", "caroStrict5", "caroNoBlock" })
 			{
 				room.Add(flag, body[flag].AsInt != 0 ? 1 : 0);
 			}
 			rooms.Add(room["roomId"], room);
-			join(groupName, me.Username);
 
 			var invite = new JSONClass();
 			invite.Add("roomId", room["roomId"]);
 			invite.Add("roomSetting", room);
-			foreach (string member in membersOf(groupName))
+			HashSet<string> members = server.Chat.Members(groupName);
+			members.Add(me.Username);
+			foreach (string member in members)
 			{
 				server.Pomelo.Push(member, "onInviteMatch", invite);
 			}
@@ -157,7 +130,6 @@ namespace GameServer
 		{
 			if (session.Username == null) return Server.Reply(401);
 			string groupName = body["groupName"].Value;
-			join(groupName, session.Username);
 			var list = new JSONArray();
 			foreach (var room in new List<KeyValuePair<string, JSONClass>>(rooms))
 			{
@@ -201,7 +173,7 @@ namespace GameServer
 				return Server.Reply(404);
 			}
 			if (me.Gold < bet) return Server.Reply(405);
-			server.Matches.Leave(me.Username);
+			if (!server.Matches.Free(me.Username)) return Server.Reply(301);
 			server.Matches.Create(room, owner, me.Username);
 			return Server.Reply(200);
 		}
@@ -209,21 +181,22 @@ namespace GameServer
 		/// <summary>
 		/// {groupName (a system room), joinTournament}: pairs the caller with the oldest search in the
 		/// same room and mode (the one who waited owns the match and moves first), or waits. A
-		/// tournament game has no bet and a tournamentId; any other bets the minimum.
+		/// tournament search needs a ticket; its game is a tournament room (a tournamentId, which the
+		/// tournament counts) with no bet. Any other game bets the minimum.
 		/// </summary>
 		private JSONNode findOpponent(Session session, JSONNode body)
 		{
 			User me = server.Accounts.Me(session);
 			if (me == null) return Server.Reply(401);
 			string groupName = body["groupName"].Value;
-			GameId game;
-			if (!Lobbies.TryGetValue(groupName, out game) || !GameEngines.Has(game)) return Server.Reply(400);
+			int lobby = Array.FindIndex(Chat.SystemRooms, r => r.Name == groupName);
+			if (lobby < 0 || !GameEngines.Has(Chat.SystemRooms[lobby].Game)) return Server.Reply(400);
+			GameId game = Chat.SystemRooms[lobby].Game;
 			bool tournament = body["joinTournament"].AsInt != 0;
+			if (tournament && !server.Tournament.IsIn(me.Username)) return Server.Reply(402);
 			long bet = tournament ? 0 : server.State.Config.MinBet;
 			if (me.Gold < bet) return Server.Reply(405);
-			if (waiting.Exists(s => s.Username == me.Username)) return Server.Reply(301);
-			server.Matches.Leave(me.Username);
-			join(groupName, me.Username);
+			if (waiting.Exists(s => s.Username == me.Username) || !server.Matches.Free(me.Username)) return Server.Reply(301);
 			waiting.RemoveAll(s => !online(s.Username));
 			Search other = waiting.Find(s => s.GroupName == groupName && s.Tournament == tournament);
 			if (other == null)
@@ -235,6 +208,29 @@ namespace GameServer
 			JSONClass match = setting(game, other.Username, bet, FIND_TIME_PER_ROUND, FIND_TOTAL_TIME, true, groupName);
 			if (tournament) match.Add("tournamentId", "tournament_" + groupName);
 			server.Matches.Create(match, other.Username, me.Username);
+			return Server.Reply(200);
+		}
+
+		/// <summary>
+		/// {groupName, roomId (the match id), roomSetting}: pushes onInviteToJoinRoom {username (the
+		/// inviter), groupName, roomId, roomSetting (the match's)} to the group's other members.
+		/// </summary>
+		private JSONNode inviteToJoinRoom(Session session, JSONNode body)
+		{
+			if (session.Username == null) return Server.Reply(401);
+			string groupName = body["groupName"].Value;
+			Match match = server.Matches.Find(body["roomId"]);
+			if (string.IsNullOrEmpty(groupName)) return Server.Reply(400);
+			if (match == null) return Server.Reply(404);
+			var invite = new JSONClass();
+			invite.Add("username", session.Username);
+			invite.Add("groupName", groupName);
+			invite.Add("roomId", match.Id);
+			invite.Add("roomSetting", match.Setting);
+			foreach (string member in server.Chat.Members(groupName))
+			{
+				if (member != session.Username) server.Pomelo.Push(member, "onInviteToJoinRoom", invite);
+			}
 			return Server.Reply(200);
 		}
 

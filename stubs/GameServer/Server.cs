@@ -54,7 +54,14 @@ namespace GameServer
 			Rooms = new Rooms(this);
 			Matches = new Matches(this);
 			Pomelo = new PomeloServer(port, heartbeatSec, handle);
-			Pomelo.SessionClosed += s => { lock (State) Chat.Closed(s); };
+			Pomelo.SessionClosed += s =>
+			{
+				lock (State)
+				{
+					Chat.Closed(s);
+					Matches.Closed(s);
+				}
+			};
 			http = new HttpList(httpPort, serverList);
 		}
 
@@ -67,13 +74,14 @@ namespace GameServer
 		public void Dispose()
 		{
 			http.Stop();
+			Matches.Stop();
 			Pomelo.Stop();
 		}
 
-		/// <summary>Counts one player's finished online game: profile counters, leaderboards, tournament, missions. Takes the state's lock.</summary>
-		public void CountGame(GameId game, string username, GameResult result)
+		/// <summary>Counts one player's finished online game: profile counters, leaderboards, missions, and the tournament for a tournament room's game. Takes the state's lock.</summary>
+		public void CountGame(GameId game, string username, GameResult result, bool tournament = false)
 		{
-			lock (State) Leaderboards.CountGame(game, username, result);
+			lock (State) Leaderboards.CountGame(game, username, result, tournament);
 		}
 
 		/// <summary>Pushes onUpdateMoney with the user's current gold to the user.</summary>

@@ -7,8 +7,8 @@ namespace GameServer
 {
 	/// <summary>
 	/// One tournament a week (as the WEEK leaderboard), for one game. A ticket costs the config's
-	/// price and adds it to the jackpot. A ticket holder's games of that game score as on the
-	/// leaderboards. Each new tournament is announced in the game's system room. Error codes:
+	/// price and adds it to the jackpot; findOpponent's tournament search needs one. A ticket holder's
+	/// games in tournament rooms (those findOpponent pairs) score as on the leaderboards. Each new tournament is announced in the game's system room. Error codes:
 	/// 401 not logged in, 405 not enough gold, 409 already has a ticket.
 	/// </summary>
 	public class Tournament
