@@ -26,7 +26,7 @@ public class MatchTests : IDisposable
     /// Bob joins the lobby's chat, alice creates a room of the game in the lobby with the panel,
     /// bob joins it from the invitation and both are ready; returns when the game has started.
     /// </summary>
-    GeneralBoard Play(GameId game, bool bot = false)
+    GeneralBoard Play(GameId game, bool bot = false, bool hideCaptured = false)
     {
         world.LogIn("alice");
         me = NetworkService.GetInstance();
@@ -38,6 +38,7 @@ public class MatchTests : IDisposable
         var create = world.Game.PanelCreatMatch;
         create.Show(LOBBY, game);
         world.Until(() => create.BetLb.text != "" && create.TimeLb.text != "");
+        create.HidePieceCb.value = hideCaptured;
         create.CreateMatch();
         world.Until(() => Got("onInviteMatch") == 1);
         bet = long.Parse(Last("onInviteMatch")["roomSetting"]["bet"]);
@@ -70,11 +71,11 @@ public class MatchTests : IDisposable
         });
     }
 
-    /// <summary>Bob's move, once the server has taken it.</summary>
-    void BobMoves(string command)
+    /// <summary>Bob's move (or another plain client's), once the server has relayed it to bob.</summary>
+    void BobMoves(string command, NetworkService player = null)
     {
         int moves = Got("onPlayerMove") + 1;
-        bob.DoMove(command, (err, code) => Assert.False(err, "move " + command + ": " + code));
+        (player ?? bob).DoMove(command, (err, code) => Assert.False(err, "move " + command + ": " + code));
         world.Until(() => Got("onPlayerMove") == moves);
     }
 
@@ -224,5 +225,185 @@ public class MatchTests : IDisposable
         world.Until(() => Got("onPlayerMove") == 1);
         BobMoves("Nc6");
         world.Until(() => Got("onPlayerMove") == 3);
+    }
+
+    /// <summary>Deals mysterious chess's face-down pieces unshuffled: each is the xiangqi piece of its square.</summary>
+    class NoShuffle : Random
+    {
+        public override int Next(int maxValue) => maxValue - 1;
+    }
+
+    /// <summary>A point of the mysterious chess board: y * 9 + x, red's home row at y = 0.</summary>
+    static int Sq(int x, int y) => y * 9 + x;
+
+    static string SpriteAt(MChessBoard board, int index)
+    {
+        return string.Join(" ", board.ActivePieces.GetComponentsInChildren<MChessPiece>().Where(p => p.Index == index).Select(p => p.Sprite.spriteName));
+    }
+
+    /// <summary>The captured trays, red then black.</summary>
+    static string Trays(MChessBoard board)
+    {
+        var trays = board.CapturedRedGrid.GetComponentsInChildren<MChessPiece>().Concat(board.CapturedBlackGrid.GetComponentsInChildren<MChessPiece>());
+        return string.Join(" ", trays.Select(p => p.Sprite.spriteName));
+    }
+
+    /// <summary>Every piece on its point, the trays and the last move's marker.</summary>
+    static string Shown(MChessBoard board)
+    {
+        var pieces = board.ActivePieces.GetComponentsInChildren<MChessPiece>().OrderBy(p => p.Index).Select(p => p.Index + p.Sprite.spriteName);
+        return string.Join(" ", pieces) + " | " + Trays(board) + " | " + board.CurrentMove.transform.localPosition;
+    }
+
+    [Fact]
+    public void MysteriousChessRevealsReachBothPlayersAndTheGameEndsByMate()
+    {
+        world.Server.Matches.Random = new NoShuffle();
+        var board = Play(GameId.MYSTERIOUS_CHESS).MChessBoard;
+        Tap(() => { board.PieceClicked(Sq(7, 2)); board.PossibleMoveClicked(Sq(7, 6)); });
+        BobMoves("move 06 05");
+        Tap(() => { board.PieceClicked(Sq(7, 6)); board.PossibleMoveClicked(Sq(4, 6)); });
+        BobMoves("move 05 04");
+        Tap(() => { board.PieceClicked(Sq(1, 2)); board.PossibleMoveClicked(Sq(1, 5)); });
+        BobMoves("move 04 03");
+        world.Until(() => SpriteAt(board, Sq(0, 3)) == "BlackPawn" && Trays(board) == "RedPawn BlackPawn");
+        Assert.Equal(("RedCannon", "RedCannon", "EmptyRed"), (SpriteAt(board, Sq(4, 6)), SpriteAt(board, Sq(1, 5)), SpriteAt(board, Sq(1, 0))));
+        Tap(() => { board.PieceClicked(Sq(1, 5)); board.PossibleMoveClicked(Sq(4, 5)); });
+        // Bob hears alice's reveals under her name and his own without one: the pieces that moved, then what they took.
+        var pushes = bobGot.Where(p => p.route == "onEnginePush").Select(p => (p.data.HasKey("username") ? p.data["username"].Value : "") + " " + p.data["data"].Value);
+        Assert.Equal(new[] { me.Username + " C76", " p05", me.Username + " p-46", me.Username + " C15", " P-03" }, pushes);
+        AssertGameOver(-1, GameOverReason.ByCheckMate, false);
+    }
+
+    [Fact]
+    public void HiddenCaptureShowsOnlyToTheCapturer()
+    {
+        world.Server.Matches.Random = new NoShuffle();
+        var board = Play(GameId.MYSTERIOUS_CHESS, hideCaptured: true).MChessBoard;
+        Tap(() => { board.PieceClicked(Sq(7, 2)); board.PossibleMoveClicked(Sq(7, 6)); });
+        BobMoves("move 06 05");
+        Tap(() => { board.PieceClicked(Sq(7, 6)); board.PossibleMoveClicked(Sq(4, 6)); });
+        world.Until(() => Trays(board) == "BlackPawn");
+        Assert.Equal(new[] { "C76", "p05" }, bobGot.Where(p => p.route == "onEnginePush").Select(p => p.data["data"].Value));
+        string eaten = null;
+        bob.SendCommand("eaten 1", (err, code, data) => eaten = data["data"]);
+        world.Until(() => eaten != null);
+        Assert.Equal("m", eaten);
+    }
+
+    [Fact]
+    public void ViewerSeesTheMovesAndTheResult()
+    {
+        world.LogIn("alice");
+        bob = world.Other("bob");
+        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        var carol = world.Other("carol");
+        string roomId = null;
+        bob.CreateRoom(LOBBY, GameId.CHESS, 10, 60, 600, true, false, false, false, (err, code, id) => roomId = id);
+        world.Until(() => roomId != null);
+        carol.JoinRoom(LOBBY, roomId);
+        world.Until(() => Got("onCreateMatch") == 1);
+        bob.ClientReady();
+        carol.ClientReady();
+        world.Until(() => Got("onMatchStart") == 1);
+        BobMoves("f3");
+
+        world.Game.ShowPanelChat(true, GameId.CHESS, LOBBY, "0", -1, false);
+        world.Game.PanelChat.LoadListOfMatches();
+        ChatItem card = null;
+        world.Until(() => (card = world.Game.PanelChat.GetComponentsInChildren<ChatItem>().FirstOrDefault(c => c.PlayingMatch.activeSelf)) != null);
+        card.BtnViewClick();
+        var board = world.Game.GeneralBoard;
+        Func<int, bool> taken = square => board.ChessBoard.ActivePieces.GetComponentsInChildren<ChessPiece>().Any(p => p.Index == square);
+        world.Until(() => board.IsViewer && taken(21) && !taken(13));
+        BobMoves("e5", carol);
+        world.Until(() => taken(36) && !taken(52));
+        BobMoves("g4");
+        BobMoves("Qh4", carol);
+        var dialog = DialogManager.Instance.Dialog1Btn;
+        world.Until(() => dialog.gameObject.activeSelf && dialog.Content.text.StartsWith("carol wins (checkmate)"));
+    }
+
+    [Fact]
+    public void RestartMidGameComesBackToTheSamePosition()
+    {
+        world.Server.Matches.Random = new NoShuffle();
+        var board = Play(GameId.MYSTERIOUS_CHESS).MChessBoard;
+        Tap(() => { board.PieceClicked(Sq(7, 2)); board.PossibleMoveClicked(Sq(7, 6)); });
+        BobMoves("move 06 05");
+        Tap(() => { board.PieceClicked(Sq(7, 6)); board.PossibleMoveClicked(Sq(4, 6)); });
+        BobMoves("move 05 04");
+        world.Until(() => Trays(board) == "BlackPawn" && board.CurrentMove.transform.localPosition.Equals(board.GetPositionFromIndex(Sq(0, 4))));
+        string before = Shown(board);
+
+        world.Restart();
+        world.Until(() => Got("onPlayerDisconnectFromMatch") == 1);
+        Assert.Equal(me.Username, Last("onPlayerDisconnectFromMatch")["username"].Value);
+        board = world.Game.GeneralBoard.MChessBoard;
+        world.Until(() => board.gameObject.activeInHierarchy && Shown(board) == before);
+        Tap(() => { board.PieceClicked(Sq(1, 2)); board.PossibleMoveClicked(Sq(1, 5)); });
+        Assert.Equal("C15", Last("onEnginePush")["data"].Value);
+    }
+
+    [Fact]
+    public void RunningOutOfTimeLosesTheGame()
+    {
+        world.LogIn("alice");
+        me = NetworkService.GetInstance();
+        bob = world.Other("bob");
+        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        string roomId = null;
+        bob.CreateRoom(LOBBY, GameId.CARO, 10, 1, 2, true, false, false, false, (err, code, id) => roomId = id);
+        world.Until(() => roomId != null);
+        me.JoinRoom(LOBBY, roomId);
+        world.Until(() => Got("onCreateMatch") == 1);
+        bob.ClientReady();
+        world.Until(() => Got("onMatchTimeOut") == 1);
+        Assert.Equal("bob", Last("onMatchTimeOut")["username"].Value);
+        var dialog = DialogManager.Instance.GameOver;
+        world.Until(() => dialog.gameObject.activeSelf && dialog.Content.text == "bob ran out of time");
+        Assert.Equal(990, long.Parse(Last("onUpdateMoney")["gold"]));
+        Assert.Equal(1010, world.Server.State.FindUser(me.Username).Gold);
+    }
+
+    [Fact]
+    public void StandingUpWatchesAndSittingDownPlaysAgain()
+    {
+        var board = Play(GameId.CHESS);
+        board.Player1.StandUp();
+        world.Until(() => Got("onPlayerStandUp") == 1 && board.IsViewer && !board.Player1.HasPlayer);
+        Assert.Equal((int)GameOverReason.ByQuitGame, Last("onGameOver")["reason"].AsInt);
+        board.Player1.SitDown();
+        world.Until(() => Got("onPlayerSitDown") == 1);
+        bob.ClientReady();
+        world.Until(() => Got("onMatchStart") == 2 && !board.IsViewer && board.Player1.Username == me.Username);
+        Assert.Equal((me.Username, "bob"), (Last("onMatchStart")["username1"].Value, Last("onMatchStart")["username2"].Value));
+    }
+
+    [Fact]
+    public void InvitationToAFreeSeatSeatsTheInvitee()
+    {
+        world.LogIn("alice");
+        me = NetworkService.GetInstance();
+        bob = world.Other("bob");
+        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        var carol = world.Other("carol");
+        string roomId = null;
+        bob.CreateRoom(LOBBY, GameId.CHESS, 10, 60, 600, true, false, false, false, (err, code, id) => roomId = id);
+        world.Until(() => roomId != null);
+        carol.JoinRoom(LOBBY, roomId);
+        world.Until(() => Got("onCreateMatch") == 1);
+        carol.LeaveMatch();
+        world.Until(() => Got("onPlayerLeaveMatch") == 1);
+        // The client shows one invitation in 10 s.
+        world.Until(() => UnityEngine.Time.realtimeSinceStartup > 11, 20);
+        bob.InviteToJoinRoom(GameServer.Chat.FriendRoom(me.Username, "bob"), roomId, new RoomSetting(Last("onCreateMatch")["roomSetting"]));
+        var dialog = DialogManager.Instance.Dialog2Btns;
+        world.Until(() => dialog.gameObject.activeSelf && dialog.Content.text.StartsWith("bob invites you"));
+        dialog.OkClick();
+        world.Until(() => Got("onPlayerSitDown") == 1);
+        bob.ClientReady();
+        world.Until(() => Got("onMatchStart") == 1 && !world.Game.GeneralBoard.IsViewer);
+        Assert.Equal(("bob", me.Username), (Last("onMatchStart")["username1"].Value, Last("onMatchStart")["username2"].Value));
     }
 }

@@ -64,6 +64,18 @@ public class World : IDisposable
         return this;
     }
 
+    /// <summary>
+    /// The client quits and starts again on the same device: its connection drops, the scene loads
+    /// anew and logs in by itself (the saved login type).
+    /// </summary>
+    public void Restart()
+    {
+        NetworkService.GetInstance().Disconnect();
+        EngineLoop.Reset();
+        ClearStatics();
+        Start();
+    }
+
     public void Frame()
     {
         Thread.Sleep(5);
