@@ -69,6 +69,7 @@ public static class Scene
         { "ChatItem.NewSprite", "new" },
         { "PanelChat.NewMessageIndicator", "new" },
         { "PanelMiniProfile.DailyMissionNotify", "new" },
+        { "PlayerStatus.Disconnected", "disconnected" },
     };
 
     static Transform prefabs;
