@@ -255,14 +255,24 @@ public class MatchTests : IDisposable
         return string.Join(" ", pieces) + " | " + Trays(board) + " | " + board.CurrentMove.transform.localPosition;
     }
 
-    [Fact]
-    public void MysteriousChessRevealsReachBothPlayersAndTheGameEndsByMate()
+    /// <summary>
+    /// Mysterious chess with no shuffle: alice's face-down cannon advances, bob's pawn steps, and
+    /// the cannon jumps to take a face-down pawn.
+    /// </summary>
+    MChessBoard CannonTakesAPawn(bool hideCaptured = false)
     {
         world.Server.Matches.Random = new NoShuffle();
-        var board = Play(GameId.MYSTERIOUS_CHESS).MChessBoard;
+        var board = Play(GameId.MYSTERIOUS_CHESS, hideCaptured: hideCaptured).MChessBoard;
         Tap(() => { board.PieceClicked(Sq(7, 2)); board.PossibleMoveClicked(Sq(7, 6)); });
         BobMoves("move 06 05");
         Tap(() => { board.PieceClicked(Sq(7, 6)); board.PossibleMoveClicked(Sq(4, 6)); });
+        return board;
+    }
+
+    [Fact]
+    public void MysteriousChessRevealsReachBothPlayersAndTheGameEndsByMate()
+    {
+        var board = CannonTakesAPawn();
         BobMoves("move 05 04");
         Tap(() => { board.PieceClicked(Sq(1, 2)); board.PossibleMoveClicked(Sq(1, 5)); });
         BobMoves("move 04 03");
@@ -278,11 +288,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void HiddenCaptureShowsOnlyToTheCapturer()
     {
-        world.Server.Matches.Random = new NoShuffle();
-        var board = Play(GameId.MYSTERIOUS_CHESS, hideCaptured: true).MChessBoard;
-        Tap(() => { board.PieceClicked(Sq(7, 2)); board.PossibleMoveClicked(Sq(7, 6)); });
-        BobMoves("move 06 05");
-        Tap(() => { board.PieceClicked(Sq(7, 6)); board.PossibleMoveClicked(Sq(4, 6)); });
+        var board = CannonTakesAPawn(hideCaptured: true);
         world.Until(() => Trays(board) == "BlackPawn");
         Assert.Equal(new[] { "C76", "p05" }, bobGot.Where(p => p.route == "onEnginePush").Select(p => p.data["data"].Value));
         string eaten = null;
@@ -327,11 +333,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void RestartMidGameComesBackToTheSamePosition()
     {
-        world.Server.Matches.Random = new NoShuffle();
-        var board = Play(GameId.MYSTERIOUS_CHESS).MChessBoard;
-        Tap(() => { board.PieceClicked(Sq(7, 2)); board.PossibleMoveClicked(Sq(7, 6)); });
-        BobMoves("move 06 05");
-        Tap(() => { board.PieceClicked(Sq(7, 6)); board.PossibleMoveClicked(Sq(4, 6)); });
+        var board = CannonTakesAPawn();
         BobMoves("move 05 04");
         world.Until(() => Trays(board) == "BlackPawn" && board.CurrentMove.transform.localPosition.Equals(board.GetPositionFromIndex(Sq(0, 4))));
         string before = Shown(board);
