@@ -12,11 +12,13 @@ using UnityEngine.SceneManagement;
 /// ("Dialog1Btn/Title"), and NAME#N picks the Nth of several.
 ///   press OBJECT METHOD [ARGS]   call a public method of a component on the object (a button)
 ///   click OBJECT [X Y]           tap the object (its OnClick), at screen point X Y if given
-///   type OBJECT TEXT             type into an input
+///   type OBJECT [TEXT]           type into an input (no text empties it)
 ///   pick OBJECT VALUE            choose a popup item by its text, a toggle (true/false) or a slider value
+///   key KEY                      press a key (Escape: the back key)
+///   pause true|false             the app goes to the background or comes back
 ///   wait SECONDS                 let the game run
-///   show                         print what the screen shows (and the sounds played)
-///   quit
+///   show                         print what the screen shows (colours the code set, and the sounds played)
+///   quit                         close the app as Unity does (PlayerPrefs are saved)
 /// </summary>
 public class Commands
 {
@@ -63,7 +65,14 @@ public class Commands
                 case "show":
                     Show();
                     break;
+                case "key":
+                    EngineLoop.PressKey(Enum.Parse<KeyCode>(words[1]));
+                    break;
+                case "pause":
+                    EngineLoop.ApplicationPause(bool.Parse(words[1]));
+                    break;
                 case "quit":
+                    Application.Quit();
                     return false;
                 default:
                     output.WriteLine("? " + words[0]);
@@ -81,7 +90,7 @@ public class Commands
     {
         var rest = line.Trim();
         for (int i = 0; i < skip; i++)
-            rest = rest.Substring(rest.IndexOf(' ') + 1).TrimStart();
+            rest = rest.IndexOf(' ') < 0 ? "" : rest.Substring(rest.IndexOf(' ') + 1).TrimStart();
         return rest;
     }
 
@@ -139,7 +148,8 @@ public class Commands
             Walk(root, "", all);
         var found = all.Where(x => x.path == name || x.path.EndsWith("/" + name)).ToList();
         if (found.Count > 1) found = found.Where(x => x.go.activeInHierarchy).ToList();
-        if (n >= 0 && n < found.Count) return found[n].go;
+        if (n >= found.Count) throw new ArgumentException("no " + name + "#" + n + ": there are " + found.Count);
+        if (n >= 0) return found[n].go;
         if (found.Count == 1) return found[0].go;
         throw new ArgumentException((found.Count == 0 ? "no object " : "more than one ") + name
             + (found.Count > 1 ? ": " + string.Join(", ", found.Select(x => x.path)) : ""));
@@ -153,9 +163,13 @@ public class Commands
             Walk(go.transform.GetChild(i).gameObject, path + "/", all);
     }
 
+    static string ColorName(Color c) =>
+        new[] { ("black", Color.black), ("red", Color.red), ("blue", Color.blue), ("yellow", Color.yellow) }
+            .FirstOrDefault(x => (x.Item2.r, x.Item2.g, x.Item2.b) == (c.r, c.g, c.b)).Item1 ?? $"{c.r:0.##},{c.g:0.##},{c.b:0.##}";
+
     /// <summary>
     /// Prints every active object that shows something: label text, input values, popup and toggle
-    /// values, sprite names, and how often a sound played.
+    /// values, sprite names, colours other than white, and how often a sound played.
     /// </summary>
     public void Show()
     {
@@ -196,6 +210,8 @@ public class Commands
                         shown.Append(" (played " + audio.PlayCount + ")");
                         break;
                 }
+                if (c is UIWidget widget && !(c is UILabel empty && empty.text == "") && (widget.color.r, widget.color.g, widget.color.b) != (1f, 1f, 1f))
+                    shown.Append(" {" + ColorName(widget.color) + "}");
             }
             if (shown.Length == 0 && go.transform.childCount == 0 && go.GetComponents<Component>().Length == 1)
                 shown.Append(" *");

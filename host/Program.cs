@@ -25,14 +25,18 @@ public static class Program
         }) { IsBackground = true }.Start();
 
         var commands = new Commands(Console.Out);
+        // Commands are taken once the scene has run its first frame, and not while the loading
+        // overlay covers the screen.
+        Frame();
         while (!Application.QuitRequested)
         {
             var started = DateTime.UtcNow;
-            if (lines.TryTake(out var line))
+            bool loading = PanelLoading.GetInstance() != null && PanelLoading.GetInstance().gameObject.activeInHierarchy;
+            if (!loading && lines.TryTake(out var line))
             {
                 if (!commands.Run(line, Frame)) break;
             }
-            else if (lines.IsCompleted)
+            else if (!loading && lines.IsCompleted)
             {
                 break;
             }

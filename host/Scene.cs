@@ -33,6 +33,7 @@ public static class Scene
         { "PanelContactsList", "MainContentGroup" },
         { "SimpleLoginGroup/NicknameTf", "SimpleLoginGroup/NicknameGroup" },
         { "SimpleLoginGroup/RefererTf", "SimpleLoginGroup/NicknameGroup" },
+        { "PanelDebug/LbContent", "PanelDebug/ScrollView" },
     };
 
     // Components a designer put beside the widget a field names.
@@ -62,7 +63,7 @@ public static class Scene
         { "PanelHelpContact.Helps", 3 },
     };
 
-    // Sprites a designer picked for markers that the code only shows or hides.
+    // Sprites a designer picked for markers that the code only shows or hides; they start hidden.
     static readonly Dictionary<string, string> spriteNames = new Dictionary<string, string>
     {
         { "ContactItem.NewSprite", "new" },
@@ -163,6 +164,7 @@ public static class Scene
         Hook(controller.LanguageLoginSelector, controller.OnLanguageChange);
         var offline = controller.GetComponentInChildren<PanelCreateMatchOffline>();
         Hook(offline.GamesList, offline.OnGameChange);
+        offline.SinglePlayGames = new[] { offline.ModeList.gameObject };
         Hook(controller.Setting.SoundToggle, controller.Setting.OnSoundSettingChange);
         var profile = controller.MainProfile;
         foreach (var field in new Component[] { profile.TfNickname, profile.TfEmail, profile.TfStatus, profile.PlNationality, profile.PlLanguage, profile.PlGender, profile.MaleToggle, profile.FemaleToggle, profile.BlockChat })
@@ -247,7 +249,11 @@ public static class Scene
         else
         {
             c = go.AddComponent(type);
-            if (spriteNames.TryGetValue(key, out var sprite)) ((UISprite)c).spriteName = sprite;
+            if (spriteNames.TryGetValue(key, out var sprite))
+            {
+                ((UISprite)c).spriteName = sprite;
+                go.SetActive(false);
+            }
         }
         if (extraComponents.TryGetValue(key, out var extras))
             foreach (var extra in extras) go.AddComponent(extra);

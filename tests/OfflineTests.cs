@@ -107,7 +107,12 @@ public class OfflineTests
         {
             world.Start();
             var sudoku = world.Game.SudokuBoard;
-            sudoku.Show(OfflineDifficult.Hard);
+            var offline = Commands.Find("PanelCreateMatchOffline").GetComponent<PanelCreateMatchOffline>();
+            offline.Show();
+            world.Command("pick DifficultList Hard");
+            world.Command("pick PanelCreateMatchOffline/GamesList Sudoku");
+            Assert.False(offline.ModeList.gameObject.activeSelf);
+            offline.CreateMatch();
             world.Until(() => sudoku.Items.Count(i => i.Number != 0) > 0 && !world.Game.Loading.gameObject.activeSelf);
             var grid = sudoku.Items.Select(i => i.Number).ToArray();
             Assert.InRange(grid.Count(n => n != 0), 25, 29);

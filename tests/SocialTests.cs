@@ -55,6 +55,11 @@ public class SocialTests
             var list = world.Game.PanelContactsList;
             world.Until(() => list.GetComponentsInChildren<ContactItem>().Any(c => c.LbNickname.text == "bob"));
             Assert.True(list.IsFriend("bob"));
+
+            int sounds = Sounds.Instance.NewMessage.PlayCount;
+            world.Other("carol").Follow(NetworkService.GetInstance().Username, (e, c) => { });
+            world.Until(() => list.GetComponentsInChildren<ContactItem>().Any(c => c.LbNickname.text == "carol"));
+            Assert.Equal(sounds + 1, Sounds.Instance.NewMessage.PlayCount);
         }
     }
 
@@ -81,6 +86,8 @@ public class SocialTests
             world.Until(() => board.Grid.GetComponentsInChildren<LeaderboardItem>().Select(i => i.LbValue.text).SequenceEqual(values)
                 && board.MyRankLb.text == string.Format(Localization.Get("my_rank_data"), 3));
             Assert.Equal(new[] { "bob", "carol", "alice" }, board.Grid.GetComponentsInChildren<LeaderboardItem>().Select(i => i.LbNickname.text));
+            world.Command("key Escape");
+            Assert.False(board.gameObject.activeSelf);
         }
     }
 

@@ -29,12 +29,11 @@ public class StartTests
         {
             var bob = world.Other("bob");
             bob.UpdateProfile("Bobby", "", "0", "us", Gender.Male, Language.English, "", null);
-            world.Start();
+            Assert.DoesNotContain("! ", world.Host("press SimpleLoginGroup StartGameClick"));
             var login = world.Game.SimpleLoginGroup;
-            login.StartGameClick();
             world.Until(() => login.NicknameGroup.activeInHierarchy);
 
-            login.NicknameTf.value = "abc";
+            world.Command("type NicknameTf");
             login.OkNicknameClick();
             world.Until(() => Dialog1.gameObject.activeSelf);
             Assert.Equal("Nickname needs at least 4 characters", Dialog1.Content.text);
@@ -129,6 +128,8 @@ public class StartTests
             world.Game.LanguageLoginSelector.value = "Vietnamese";
             world.Game.SimpleLoginGroup.HelpClick();
             Assert.Equal("Hướng dẫn", Dialog1.Title.text);
+            world.Command("quit");
+            PlayerPrefs.Forget();
             Assert.Equal((int)Language.Vietnamese, PlayerPrefs.GetInt("PreferLang", 0));
             Localization.language = "English";
         }
@@ -184,6 +185,8 @@ public class StartTests
             Logger.Error("something broke");
             world.Until(() => world.Server.Accounts.ClientLogs.Any(l => l["condition"].Value == "something broke"));
             Assert.Contains("something broke", world.Game.PanelDebug.LbContent.text);
+            world.Command("press PanelDebug ToggleDebug");
+            Assert.False(world.Game.PanelDebug.LbContent.gameObject.activeInHierarchy);
             Logger.DEBUG = false;
         }
     }
@@ -208,6 +211,9 @@ public class StartTests
         using (var world = new World())
         {
             world.LogIn("alice");
+            world.Command("pause true");
+            world.Command("pause false");
+            Assert.True(world.Game.Loading.gameObject.activeSelf);
             world.Server.Dispose();
             world.Until(() => DialogManager.Instance.Dialog2Btns.gameObject.activeSelf, 20);
             Assert.Equal("Disconnected", DialogManager.Instance.Dialog2Btns.Title.text);

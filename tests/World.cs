@@ -19,13 +19,16 @@ public class World : IDisposable
     public GroupController Game { get; private set; }
     private readonly System.Collections.Generic.List<NetworkService> others = new System.Collections.Generic.List<NetworkService>();
 
+    private readonly string[] settings;
+
     public World(int maintenanceMs = 0)
     {
         Server = GameServer.Server.Start(0, 0, maintenanceMs);
         EngineLoop.Reset();
         NetworkService.GetInstance().Disconnect();
         ClearStatics();
-        Settings.Apply(new[] { "--port", "" + Server.Port, "--list-url", "http://127.0.0.1:" + Server.HttpPort + "/list-ip" });
+        settings = new[] { "--port", "" + Server.Port, "--list-url", "http://127.0.0.1:" + Server.HttpPort + "/list-ip" };
+        Settings.Apply(settings);
         PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".json");
         SystemInfo.deviceUniqueIdentifier = Guid.NewGuid().ToString("N");
     }
@@ -48,6 +51,33 @@ public class World : IDisposable
         Game = GroupController.GetInstance();
         Until(() => NetworkService.GetInstance().IsConnected() && !Game.Loading.gameObject.activeSelf);
         return this;
+    }
+
+    /// <summary>
+    /// Starts as the host does, with the lines as its standard input, until they run out; returns
+    /// what it printed.
+    /// </summary>
+    public string Host(params string[] lines)
+    {
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
+        Console.SetOut(output);
+        try { Program.Main(settings); }
+        finally { Console.SetOut(console); }
+        Game = GroupController.GetInstance();
+        return output.ToString();
+    }
+
+    /// <summary>
+    /// One host command, then the frame the host runs after it; returns what it printed.
+    /// </summary>
+    public string Command(string line)
+    {
+        var output = new StringWriter();
+        new Commands(output).Run(line, Frame);
+        Frame();
+        return output.ToString();
     }
 
     /// <summary>
