@@ -1176,6 +1176,8 @@ public class GeneralBoard : MonoBehaviour
 		/// </summary>
 		public void OnMatchStart (SimpleJSON.JSONNode data)
 		{
+				claimCount = 0;
+				gotClaimCount = 0;
 				DialogManager.Instance.RematchBtn.SetActive (false);
 				RoomSetting = new RoomSetting ((SimpleJSON.JSONNode)data ["roomSetting"].AsObject);
 				setupBoard (data);
@@ -1544,13 +1546,13 @@ public class GeneralBoard : MonoBehaviour
 						}
 						message = String.Format (Localization.Get ("game_over_message"),
 								winner, Constants.GetGameOverReasonText (reason), offlinePlayer1Score, offlinePlayer2Score);
-						var go = DialogManager.Instance.GameOver;
-						go.OfflineMode = offlineMode;
-						go.Show ();
-						go.SetData ("game_over", message);
 						if (Constants.SOUND) {
 								Sounds.Instance.Win.Play ();
 						}
 				}
+				var go = DialogManager.Instance.GameOver;
+				go.OfflineMode = offlineMode;
+				go.Show ();
+				go.SetData ("game_over", message);
 		}
 }

@@ -60,10 +60,10 @@ public class GroupController : MonoBehaviour
     /// </summary>
     private int retryCount = 0;
     /// <summary>
-    /// Holds the realtimeSinceStartup of the last accepted invite. -1 lets early invites through
-    /// the cooldown checks.
+    /// Holds the realtimeSinceStartup of the last accepted invite. -30 lets the first invite
+    /// through the 30 s cooldown.
     /// </summary>
-    private float timeToInvite = -1;
+    private float timeToInvite = -30;
 
     private void Awake()
     {

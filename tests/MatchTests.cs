@@ -134,6 +134,7 @@ public class MatchTests : IDisposable
             if (x < 9) BobMoves(x + " 10");
         }
         AssertGameOver(-1, GameOverReason.Normal, false);
+        Assert.Contains("alice wins (game over)", DialogManager.Instance.GameOver.Content.text);
     }
 
     [Fact]
@@ -160,6 +161,28 @@ public class MatchTests : IDisposable
         world.Until(() => Got("onMatchStart") == 2);
         Assert.Equal("1", Last("onMatchStart")["win2"].Value);
         Assert.Equal(2, Got("onPlayerReMatch"));
+        // A new game allows a new claim, once alice's board has it.
+        world.Until(() =>
+        {
+            board.ClaimDraw();
+            return Got("onPlayerClaim") == 2;
+        });
+    }
+
+    [Fact]
+    public void InvitationFromTheLobbyJoinsTheRoom()
+    {
+        world.LogIn("alice");
+        bob = world.Other("bob");
+        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        world.Game.ShowPanelChat(true, GameId.CHESS, LOBBY, "0", -1, false);
+        world.Until(() => !world.Game.Loading.gameObject.activeSelf);
+        world.Game.PanelChat.Hide();
+        bob.CreateRoom(LOBBY, GameId.CHESS, 10, 60, 600, true, false, false, false, (err, code, id) => { });
+        var dialog = DialogManager.Instance.Dialog2Btns;
+        world.Until(() => dialog.gameObject.activeSelf);
+        dialog.OkClick();
+        world.Until(() => Got("onCreateMatch") == 1 && world.Game.GeneralBoard.gameObject.activeSelf);
     }
 
     [Fact]

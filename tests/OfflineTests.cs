@@ -40,6 +40,23 @@ public class OfflineTests
     }
 
     [Fact]
+    public void StalemateShowsTheDrawDialog()
+    {
+        using (var world = new World())
+        {
+            world.Start();
+            var offline = world.Game.OfflineBoard;
+            offline.PlayOffline(GameId.CHESS, OfflineGameMode.P2P);
+            // The shortest stalemate: e3 a5 Qh5 Ra6 Qxa5 h5 h4 Rah6 Qxc7 f6 Qxd7+ Kf7 Qxb7 Qd3 Qxb8 Qh7 Qxc8 Kg6 Qe6.
+            int[] moves = { 12, 20, 48, 32, 3, 39, 56, 40, 39, 32, 55, 39, 15, 31, 40, 47, 32, 50, 53, 45, 50, 51, 60, 53, 51, 49, 59, 19, 49, 57, 19, 55, 57, 58, 53, 46, 58, 44 };
+            for (int i = 0; i < moves.Length; i += 2)
+                Tap(world, offline.ChessBoard, moves[i], moves[i + 1]);
+            world.Until(() => GameOver.gameObject.activeSelf);
+            Assert.Equal("Draw (stalemate). Score 0 - 0", GameOver.Content.text);
+        }
+    }
+
+    [Fact]
     public void PromotionThroughTheDialogThatMatesEndsTheGame()
     {
         using (var world = new World())

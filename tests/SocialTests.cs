@@ -60,6 +60,12 @@ public class SocialTests
             world.Other("carol").Follow(NetworkService.GetInstance().Username, (e, c) => { });
             world.Until(() => list.GetComponentsInChildren<ContactItem>().Any(c => c.LbNickname.text == "carol"));
             Assert.Equal(sounds + 1, Sounds.Instance.NewMessage.PlayCount);
+
+            // A lobby nobody has written in, opened before a restart, leaves the list whole.
+            world.Game.ShowPanelChat(true, GameId.CARO, "lobby_caro", "", -1, false);
+            world.Until(() => !world.Game.Loading.gameObject.activeSelf);
+            world.Restart();
+            world.Until(() => world.Game.PanelContactsList.GetComponentsInChildren<ContactItem>().Select(c => c.LbNickname.text).Intersect(new[] { "Caro", "carol" }).Count() == 2);
         }
     }
 

@@ -362,8 +362,8 @@ namespace MCommon
         /// <summary>
         /// Updates the run of consecutive checks for the side to move and returns true when this
         /// move would be check number MAX_CHECK + 1. Example: with MAX_CHECK = 5, the sixth check
-        /// in a row returns true. It must be called once per move attempt, because every call
-        /// changes the counters.
+        /// in a row returns true. It must be called once per move attempt, because a call that
+        /// allows the move changes the counters; one that refuses it leaves them unchanged.
         /// </summary>
         public bool CheckOpBoss(Piece piece)
         {

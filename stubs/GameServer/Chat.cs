@@ -248,10 +248,11 @@ namespace GameServer
 				long lastActive;
 				bool active = room.LastActive.TryGetValue(me.Username, out lastActive);
 				bool shown = room.History.Count > 0 && (Array.Exists(SystemRooms, r => r.Name == pair.Key) || pair.Key.Contains(" ") && mayUse(pair.Key, me.Username));
-				if (!active && !shown) continue;
+				// The client reads every entry's lastMessage, so a room nobody has written in is left out.
+				if (room.History.Count == 0 || !active && !shown) continue;
 				var entry = new JSONClass();
 				entry.Add("lastActiveTime", lastActive);
-				if (room.History.Count > 0) entry.Add("lastMessage", room.History[room.History.Count - 1]);
+				entry.Add("lastMessage", room.History[room.History.Count - 1]);
 				chatRoomsTime.Add(pair.Key, entry);
 			}
 			var data = new JSONClass();
