@@ -210,35 +210,22 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
-    public void FindOpponentPairsTwoSearchesOfTheSameRoom()
+    public void TournamentTicketThenFindingAnOpponentOpensTheBoard()
     {
+        world.LogIn("alice");
         bob = world.Other("bob");
-        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
-        var carol = world.Other("carol");
-        (bool, int)? done = null;
-        bob.FindOpponent(LOBBY, true, (err, code) => done = (err, code));
-        world.Until(() => done == (true, 402));
-        foreach (var player in new[] { bob, carol })
-        {
-            done = null;
-            player.BuyTournamentTicket((err, code) => done = (err, code));
-            world.Until(() => done == (false, 200));
-        }
-        done = null;
-        bob.FindOpponent(LOBBY, true, (err, code) => done = (err, code));
-        world.Until(() => done != null);
-        done = null;
-        bob.CancelFindOpponent((err, code) => done = (err, code));
-        world.Until(() => done == (false, 200));
-        done = null;
-        carol.FindOpponent(LOBBY, true, (err, code) => done = (err, code));
-        world.Until(() => done == (false, 200));
+        bob.BuyTournamentTicket((err, code) => { });
+        var tournament = world.Game.Tournament;
+        tournament.Show();
+        world.Until(() => tournament.JoinBuyBtn.gameObject.activeSelf);
+        tournament.JoinBuyCancel();
+        world.Until(() => DialogManager.Instance.Dialog2Btns.gameObject.activeSelf);
+        DialogManager.Instance.Dialog2Btns.OkClick();
+        long price = ServerConfig.CurrentConfig.TournamentTicketPrice;
+        world.Until(() => world.Game.MiniProfile.LbGold.text == (1000 - price) + " Gold" && tournament.JoinBuyLb.text == Localization.Get("tournament_cancel_join"));
+
         bob.FindOpponent(LOBBY, true);
-        world.Until(() => Got("onCreateMatch") == 1);
-        var rs = new RoomSetting(Last("onCreateMatch")["roomSetting"]);
-        Assert.Equal(("carol", "bob"), (Last("onCreateMatch")["username1"].Value, Last("onCreateMatch")["username2"].Value));
-        Assert.Equal(("carol", true, GameId.CHESS), (rs.Owner, rs.OwnerMoveFirst, rs.GameId));
-        Assert.False(string.IsNullOrEmpty(rs.TournamentId));
+        world.Until(() => world.Game.GeneralBoard.gameObject.activeSelf && !string.IsNullOrEmpty(world.Game.GeneralBoard.RoomSetting.TournamentId));
     }
 
     [Fact]

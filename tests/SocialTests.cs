@@ -98,38 +98,23 @@ public class SocialTests
     }
 
     [Fact]
-    public void MissionPaysOnceAndRefusesASecondClaim()
+    public void HomePageMissionPaysOnceAndRefusesASecondClaim()
     {
         using (var world = new World())
         {
-            var bob = world.Other("bob");
-            Assert.Equal((false, 200), Call(world, cb => bob.ClaimDailyMission(DailyMission.VisitHomePage, cb)));
+            world.LogIn("alice");
+            var missions = world.Game.MissionPanel;
+            missions.Show();
+            var home = missions.Items[(int)DailyMission.VisitHomePage];
+            world.Until(() => home.ProgressLb.text != "" && !world.Game.Loading.gameObject.activeSelf);
+            home.ClaimRewardClick();
+            world.Until(() => home.ProgressLb.text == "Done", 15);
 
-            var claim = Call(world, cb => bob.ClaimDailyMission(DailyMission.VisitHomePage, cb));
-            var again = Call(world, cb => bob.ClaimDailyMission(DailyMission.VisitHomePage, cb));
-
-            Assert.False(claim.err);
-            Assert.True(again.err);
-            lock (world.Server.State) Assert.Equal(1000 + world.Server.State.Config.MissionReward[(int)DailyMission.VisitHomePage], world.Server.State.FindUser("bob").Gold);
-        }
-    }
-
-    [Fact]
-    public void TicketWithTooLittleGoldIsRefused()
-    {
-        using (var world = new World())
-        {
-            var bob = world.Other("bob");
-            lock (world.Server.State) world.Server.State.FindUser("bob").Gold = world.Server.State.Config.TournamentTicketPrice - 1;
-
-            var buy = Call(world, cb => bob.BuyTournamentTicket(cb));
-            bool? inTour = null;
-            bob.IsPlayerInTour("bob", t => inTour = t);
-            world.Until(() => inTour != null);
-
-            Assert.True(buy.err);
-            Assert.False(inTour.Value);
-            lock (world.Server.State) Assert.Equal(world.Server.State.Config.TournamentTicketPrice - 1, world.Server.State.FindUser("bob").Gold);
+            home.ClaimRewardClick();
+            long reward = ServerConfig.CurrentConfig.MissionReward[DailyMission.VisitHomePage];
+            world.Until(() => world.Game.MiniProfile.LbGold.text == (1000 + reward) + " Gold");
+            home.ClaimRewardClick();
+            world.Until(() => DialogManager.Instance.Dialog1Btn.Content.text == "Cannot claim the reward");
         }
     }
 

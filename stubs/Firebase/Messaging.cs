@@ -1,4 +1,4 @@
-// Stand-in for Firebase Messaging: hands every TokenReceived subscriber a token on the next frame and records topics.
+// Stand-in for Firebase Messaging: hands every TokenReceived subscriber a token on the next frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -7,8 +7,6 @@ namespace Firebase.Messaging
 {
     public class FirebaseNotification
     {
-        public string Title { get; set; }
-        public string Body { get; set; }
     }
 
     public class FirebaseMessage
@@ -40,20 +38,16 @@ namespace Firebase.Messaging
 
     public static class FirebaseMessaging
     {
-        static readonly List<string> topics = new List<string>();
         static EventHandler<TokenReceivedEventArgs> tokenReceived;
 
         static FirebaseMessaging() => EngineLoop.Resetting += () =>
         {
             tokenReceived = null;
             MessageReceived = null;
-            topics.Clear();
         };
 
         /// <summary>This device's push token, made once per run.</summary>
         public static string Token { get; } = "push-" + Guid.NewGuid().ToString("N");
-
-        public static IReadOnlyList<string> SubscribedTopics => topics;
 
         /// <summary>A new handler gets the token on the next frame (if still subscribed then).</summary>
         public static event EventHandler<TokenReceivedEventArgs> TokenReceived
@@ -74,7 +68,6 @@ namespace Firebase.Messaging
 
         public static void Subscribe(string topic)
         {
-            if (!topics.Contains(topic)) topics.Add(topic);
         }
     }
 }

@@ -15,7 +15,6 @@ public class InvBaseItem
     }
 
     public int id;
-    public string name;
     public Slot slot;
     public int minItemLevel = 1;
     public int maxItemLevel = 50;
@@ -39,14 +38,12 @@ public class InvGameItem
         Legendary,
     }
 
-    public readonly int baseItemID;
     public readonly InvBaseItem baseItem;
     public Quality quality = Quality.Sturdy;
     public int itemLevel = 1;
 
     public InvGameItem(int id, InvBaseItem bi)
     {
-        baseItemID = id;
         baseItem = bi;
     }
 }

@@ -36,11 +36,6 @@ namespace SimpleJSON
 			return items.Remove(aKey, out node) ? node : null;
 		}
 
-		public override bool HasKey(string aKey)
-		{
-			return this[aKey] != null;
-		}
-
 		public override JSONClass AsObject
 		{
 			get { return this; }

@@ -36,11 +36,6 @@ namespace SimpleJSON
 			return null;
 		}
 
-		public virtual bool HasKey(string aKey)
-		{
-			return false;
-		}
-
 		/// <summary>Integer text reads as its value, anything else as 0.</summary>
 		public int AsInt
 		{

@@ -1,4 +1,4 @@
-// Stand-in for Unity Ads and Unity Analytics: ads report shown, analytics records the calls.
+// Stand-in for Unity Ads and Unity Analytics: an ad reports it was watched to the end; analytics calls do nothing.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -26,29 +26,21 @@ namespace UnityEngine.Advertisements
             Debug,
         }
 
-        static Advertisement() => EngineLoop.Resetting += () =>
-        {
-            isInitialized = false;
-            ShowCount = 0;
-        };
+        static Advertisement() => EngineLoop.Resetting += () => isInitialized = false;
 
         public static DebugLevel debugLevel { get; set; }
         public static bool isSupported => true;
         public static bool isInitialized { get; private set; }
 
-        /// <summary>How many ads were shown.</summary>
-        public static int ShowCount { get; private set; }
-
         public static void Initialize(string gameId, bool testMode) => isInitialized = true;
 
         public static bool IsReady(string placementId) => isInitialized;
 
-        public static void Show(string placementId) => ShowCount++;
+        public static void Show(string placementId) { }
 
         /// <summary>The ad counts as watched to the end: Finished is reported on the next frame.</summary>
         public static void Show(string placementId, ShowOptions showOptions)
         {
-            ShowCount++;
             if (showOptions?.resultCallback != null) EngineLoop.RunNextFrame(() => showOptions.resultCallback(ShowResult.Finished));
         }
     }
@@ -71,13 +63,6 @@ namespace UnityEngine.Analytics
 
     public static class Analytics
     {
-        /// <summary>The last gender passed to SetUserGender, if any.</summary>
-        public static Gender? UserGender { get; private set; }
-
-        public static AnalyticsResult SetUserGender(Gender gender)
-        {
-            UserGender = gender;
-            return AnalyticsResult.Ok;
-        }
+        public static AnalyticsResult SetUserGender(Gender gender) => AnalyticsResult.Ok;
     }
 }

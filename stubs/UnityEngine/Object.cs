@@ -21,8 +21,6 @@ namespace UnityEngine
             else if (obj is Component c && !(c is Transform) && c.gameObject != null) c.gameObject.RemoveComponent(c);
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
-
         /// <summary>
         /// Clones the GameObject (or the object of a component) with its subtree and components. Public and
         /// [SerializeField] fields are copied; references into the original subtree point at the clone's
@@ -193,12 +191,6 @@ namespace UnityEngine
         {
             foreach (var c in components) if (c is T t) return t;
             return default;
-        }
-
-        public Component GetComponent(Type type)
-        {
-            foreach (var c in components) if (type.IsInstanceOfType(c)) return c;
-            return null;
         }
 
         public T[] GetComponents<T>()

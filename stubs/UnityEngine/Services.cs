@@ -42,14 +42,8 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceivedThreaded;
 
-        /// <summary>Raised by Quit, for the host.</summary>
-        public static event Action quitting;
-
         /// <summary>Set by Quit, for the host.</summary>
         public static bool QuitRequested { get; private set; }
-
-        /// <summary>The last url passed to OpenURL.</summary>
-        public static string LastOpenedUrl { get; private set; }
 
         public static int targetFrameRate { get; set; } = -1;
         public static string version { get; set; } = "1.0.0";
@@ -67,7 +61,6 @@ namespace UnityEngine
 
         public static void OpenURL(string url)
         {
-            LastOpenedUrl = url;
             Console.WriteLine("OpenURL: " + url);
         }
 
@@ -75,7 +68,6 @@ namespace UnityEngine
         {
             QuitRequested = true;
             PlayerPrefs.Save();
-            quitting?.Invoke();
         }
 
         internal static void Emit(string condition, string stackTrace, LogType type)
@@ -89,7 +81,6 @@ namespace UnityEngine
         internal static void ResetState()
         {
             QuitRequested = false;
-            LastOpenedUrl = null;
         }
     }
 
