@@ -50,6 +50,22 @@ public class MatchTests : IDisposable
         return world.Game.GeneralBoard;
     }
 
+    /// <summary>Alice logs in; bob creates a chess room in the lobby and carol joins it.</summary>
+    (NetworkService carol, string roomId) BobsRoomWithCarol()
+    {
+        world.LogIn("alice");
+        me = NetworkService.GetInstance();
+        bob = world.Other("bob");
+        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        var carol = world.Other("carol");
+        string roomId = null;
+        bob.CreateRoom(LOBBY, GameId.CHESS, 10, 60, 600, true, false, false, false, (err, code, id) => roomId = id);
+        world.Until(() => roomId != null);
+        carol.JoinRoom(LOBBY, roomId);
+        world.Until(() => Got("onCreateMatch") == 1);
+        return (carol, roomId);
+    }
+
     int Got(string route)
     {
         return bobGot.Count(p => p.route == route);
@@ -310,15 +326,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void ViewerSeesTheMovesAndTheResult()
     {
-        world.LogIn("alice");
-        bob = world.Other("bob");
-        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
-        var carol = world.Other("carol");
-        string roomId = null;
-        bob.CreateRoom(LOBBY, GameId.CHESS, 10, 60, 600, true, false, false, false, (err, code, id) => roomId = id);
-        world.Until(() => roomId != null);
-        carol.JoinRoom(LOBBY, roomId);
-        world.Until(() => Got("onCreateMatch") == 1);
+        var carol = BobsRoomWithCarol().carol;
         bob.ClientReady();
         carol.ClientReady();
         world.Until(() => Got("onMatchStart") == 1);
@@ -395,16 +403,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void InvitationToAFreeSeatSeatsTheInvitee()
     {
-        world.LogIn("alice");
-        me = NetworkService.GetInstance();
-        bob = world.Other("bob");
-        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
-        var carol = world.Other("carol");
-        string roomId = null;
-        bob.CreateRoom(LOBBY, GameId.CHESS, 10, 60, 600, true, false, false, false, (err, code, id) => roomId = id);
-        world.Until(() => roomId != null);
-        carol.JoinRoom(LOBBY, roomId);
-        world.Until(() => Got("onCreateMatch") == 1);
+        var (carol, roomId) = BobsRoomWithCarol();
         carol.LeaveMatch();
         world.Until(() => Got("onPlayerLeaveMatch") == 1);
         // The client shows one invitation in 10 s.

@@ -21,39 +21,34 @@ public class OfflineTests
         board.PossibleMoveClicked(to);
     }
 
-    [Fact]
-    public void FoolsMateEndsTheGameWithItsReason()
+    /// <summary>Two players on the offline chess board tap the moves (from, to, ...); returns the game-over text.</summary>
+    static string TwoPlayerChess(params int[] moves)
     {
         using (var world = new World())
         {
             world.Start();
             var offline = world.Game.OfflineBoard;
             offline.PlayOffline(GameId.CHESS, OfflineGameMode.P2P);
-            var board = offline.ChessBoard;
-            Tap(world, board, 13, 21); // f3
-            Tap(world, board, 52, 36); // e5
-            Tap(world, board, 14, 30); // g4
-            Tap(world, board, 59, 31); // Qh4 mate
+            for (int i = 0; i < moves.Length; i += 2)
+                Tap(world, offline.ChessBoard, moves[i], moves[i + 1]);
             world.Until(() => GameOver.gameObject.activeSelf);
-            Assert.Equal("Player 2 wins (game over). Score 0 - 1", GameOver.Content.text);
+            return GameOver.Content.text;
         }
+    }
+
+    [Fact]
+    public void FoolsMateEndsTheGameWithItsReason()
+    {
+        // f3 e5 g4 Qh4 mate.
+        Assert.Equal("Player 2 wins (game over). Score 0 - 1", TwoPlayerChess(13, 21, 52, 36, 14, 30, 59, 31));
     }
 
     [Fact]
     public void StalemateShowsTheDrawDialog()
     {
-        using (var world = new World())
-        {
-            world.Start();
-            var offline = world.Game.OfflineBoard;
-            offline.PlayOffline(GameId.CHESS, OfflineGameMode.P2P);
-            // The shortest stalemate: e3 a5 Qh5 Ra6 Qxa5 h5 h4 Rah6 Qxc7 f6 Qxd7+ Kf7 Qxb7 Qd3 Qxb8 Qh7 Qxc8 Kg6 Qe6.
-            int[] moves = { 12, 20, 48, 32, 3, 39, 56, 40, 39, 32, 55, 39, 15, 31, 40, 47, 32, 50, 53, 45, 50, 51, 60, 53, 51, 49, 59, 19, 49, 57, 19, 55, 57, 58, 53, 46, 58, 44 };
-            for (int i = 0; i < moves.Length; i += 2)
-                Tap(world, offline.ChessBoard, moves[i], moves[i + 1]);
-            world.Until(() => GameOver.gameObject.activeSelf);
-            Assert.Equal("Draw (stalemate). Score 0 - 0", GameOver.Content.text);
-        }
+        // The shortest stalemate: e3 a5 Qh5 Ra6 Qxa5 h5 h4 Rah6 Qxc7 f6 Qxd7+ Kf7 Qxb7 Qd3 Qxb8 Qh7 Qxc8 Kg6 Qe6.
+        Assert.Equal("Draw (stalemate). Score 0 - 0", TwoPlayerChess(12, 20, 48, 32, 3, 39, 56, 40, 39, 32, 55, 39, 15, 31, 40, 47,
+            32, 50, 53, 45, 50, 51, 60, 53, 51, 49, 59, 19, 49, 57, 19, 55, 57, 58, 53, 46, 58, 44));
     }
 
     [Fact]
