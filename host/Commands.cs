@@ -90,7 +90,10 @@ public class Commands
     {
         var rest = line.Trim();
         for (int i = 0; i < skip; i++)
-            rest = rest.IndexOf(' ') < 0 ? "" : rest.Substring(rest.IndexOf(' ') + 1).TrimStart();
+        {
+            int space = rest.IndexOf(' ');
+            rest = space < 0 ? "" : rest.Substring(space + 1).TrimStart();
+        }
         return rest;
     }
 

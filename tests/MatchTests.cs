@@ -22,16 +22,22 @@ public class MatchTests : IDisposable
         world.Dispose();
     }
 
+    /// <summary>Alice logs in on the scene; bob, a plain client, logs in and records his pushes.</summary>
+    void AliceAndBob()
+    {
+        world.LogIn("alice");
+        me = NetworkService.GetInstance();
+        bob = world.Other("bob");
+        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+    }
+
     /// <summary>
     /// Bob joins the lobby's chat, alice creates a room of the game in the lobby with the panel,
     /// bob joins it from the invitation and both are ready; returns when the game has started.
     /// </summary>
     GeneralBoard Play(GameId game, bool bot = false, bool hideCaptured = false)
     {
-        world.LogIn("alice");
-        me = NetworkService.GetInstance();
-        bob = world.Other("bob");
-        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        AliceAndBob();
         bool? joined = null;
         bob.JoinChatGroup(LOBBY, (err, code) => joined = !err);
         world.Until(() => joined == true);
@@ -53,10 +59,7 @@ public class MatchTests : IDisposable
     /// <summary>Alice logs in; bob creates a chess room in the lobby and carol joins it.</summary>
     (NetworkService carol, string roomId) BobsRoomWithCarol()
     {
-        world.LogIn("alice");
-        me = NetworkService.GetInstance();
-        bob = world.Other("bob");
-        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        AliceAndBob();
         var carol = world.Other("carol");
         string roomId = null;
         bob.CreateRoom(LOBBY, GameId.CHESS, 10, 60, 600, true, false, false, false, (err, code, id) => roomId = id);
@@ -188,9 +191,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void InvitationFromTheLobbyJoinsTheRoom()
     {
-        world.LogIn("alice");
-        bob = world.Other("bob");
-        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        AliceAndBob();
         world.Game.ShowPanelChat(true, GameId.CHESS, LOBBY, "0", -1, false);
         world.Until(() => !world.Game.Loading.gameObject.activeSelf);
         world.Game.PanelChat.Hide();
@@ -228,8 +229,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void TournamentTicketThenFindingAnOpponentOpensTheBoard()
     {
-        world.LogIn("alice");
-        bob = world.Other("bob");
+        AliceAndBob();
         bob.BuyTournamentTicket((err, code) => { });
         var tournament = world.Game.Tournament;
         tournament.Show();
@@ -368,10 +368,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void RunningOutOfTimeLosesTheGame()
     {
-        world.LogIn("alice");
-        me = NetworkService.GetInstance();
-        bob = world.Other("bob");
-        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        AliceAndBob();
         string roomId = null;
         bob.CreateRoom(LOBBY, GameId.CARO, 10, 1, 2, true, false, false, false, (err, code, id) => roomId = id);
         world.Until(() => roomId != null);

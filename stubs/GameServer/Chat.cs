@@ -247,7 +247,7 @@ namespace GameServer
 				Room room = pair.Value;
 				long lastActive;
 				bool active = room.LastActive.TryGetValue(me.Username, out lastActive);
-				bool shown = room.History.Count > 0 && (Array.Exists(SystemRooms, r => r.Name == pair.Key) || pair.Key.Contains(" ") && mayUse(pair.Key, me.Username));
+				bool shown = Array.Exists(SystemRooms, r => r.Name == pair.Key) || pair.Key.Contains(" ") && mayUse(pair.Key, me.Username);
 				// The client reads every entry's lastMessage, so a room nobody has written in is left out.
 				if (room.History.Count == 0 || !active && !shown) continue;
 				var entry = new JSONClass();
