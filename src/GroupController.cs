@@ -249,6 +249,7 @@ public class GroupController : MonoBehaviour
         } else
         {
             PanelContactsList.ResetAnim();
+            MiniProfile.StartLoadCCU();
         }
 
         Loading.Hide();

@@ -66,15 +66,15 @@ public class SimpleLoginGroup : MonoBehaviour {
     }
 
     /// <summary>
-    /// Quits if Escape is pressed again within 2 seconds. The first check runs in the same frame as
-    /// the press that started it, but Unity starts a coroutine synchronously, so the wait is needed
-    /// before the next press counts.
+    /// Quits if Escape is pressed again within 2 seconds. Unity runs a coroutine synchronously up to
+    /// its first yield, so it waits a frame first: the press that started it is not the second.
     /// </summary>
     IEnumerator backAgainToQuit()
     {
         float totalTime = 2.0f;
         float count = 0;
 
+        yield return 0;
         while (true)
         {
             if (Input.GetKeyDown(KeyCode.Escape))

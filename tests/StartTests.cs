@@ -45,6 +45,10 @@ public class StartTests
             world.Until(() => world.Game.MiniProfile.LbNickname.text == "alice");
             Assert.Equal("1000 Gold", world.Game.MiniProfile.LbGold.text);
             world.Until(() => world.Game.MiniProfile.LbCCU.text.StartsWith("Online: 2"));
+            world.Command("pause true");
+            world.Other("carol");
+            world.Command("pause false");
+            world.Until(() => world.Game.MiniProfile.LbCCU.text.StartsWith("Online: 3"), 3);
             Assert.Equal("bob", world.Server.State.Users.Values.Single(u => u.Nickname == "alice").Referer);
         }
     }
@@ -202,6 +206,12 @@ public class StartTests
             Assert.Equal(0, PlayerPrefs.GetInt("@lo_ty", 1));
             world.Until(() => NetworkService.GetInstance().IsConnected());
             Assert.False(NetworkService.GetInstance().IsLogin);
+            world.Command("key Escape");
+            world.Run(2.5f);
+            Assert.False(Application.QuitRequested);
+            world.Command("key Escape");
+            world.Command("key Escape");
+            Assert.True(Application.QuitRequested);
         }
     }
 
@@ -211,10 +221,16 @@ public class StartTests
         using (var world = new World())
         {
             world.LogIn("alice");
+            var log = new System.Collections.Generic.List<string>();
+            Application.LogCallback record = (condition, stack, type) => log.Add(condition);
+            Application.logMessageReceivedThreaded += record;
             world.Command("pause true");
-            world.Command("pause false");
-            Assert.True(world.Game.Loading.gameObject.activeSelf);
             world.Server.Dispose();
+            world.Run(1);
+            Assert.True(world.Game.MainContentGroup.gameObject.activeSelf);
+            world.Command("pause false");
+            Assert.Contains("Disconnected: NetworkService !IsConnected after resume", log);
+            Application.logMessageReceivedThreaded -= record;
             world.Until(() => DialogManager.Instance.Dialog2Btns.gameObject.activeSelf, 20);
             Assert.Equal("Disconnected", DialogManager.Instance.Dialog2Btns.Title.text);
             Assert.True(world.Game.SimpleLoginGroup.gameObject.activeSelf);

@@ -17,7 +17,7 @@ namespace UnityEngine
         static readonly List<Action> nextFrame = new List<Action>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static int suspended;
-        static bool inStep;
+        static bool inStep, paused;
         static string pendingScene;
 
         /// <summary>Raised by Reset so the other stand-ins can clear their own static state.</summary>
@@ -26,10 +26,16 @@ namespace UnityEngine
         /// <summary>
         /// One frame: advance Time, run queued actions, Start pending behaviours, Update the active and enabled
         /// ones (objects created during the frame start next frame), resume due coroutines, then forget the
-        /// key presses. A LoadScene asked for during the frame happens after it.
+        /// key presses. A LoadScene asked for during the frame happens after it. While the app is paused no
+        /// frame runs: only the real-time clock moves on.
         /// </summary>
         public static void Step(float deltaSeconds)
         {
+            if (paused)
+            {
+                Time.PassRealTime(deltaSeconds);
+                return;
+            }
             inStep = true;
             try
             {
@@ -71,9 +77,10 @@ namespace UnityEngine
         /// <summary>The key reads as down (Input.GetKeyDown) for the whole next frame.</summary>
         public static void PressKey(KeyCode key) => Input.Press(key);
 
-        /// <summary>Sends OnApplicationPause(paused) to every active and enabled behaviour.</summary>
+        /// <summary>Sends OnApplicationPause(paused) to every active and enabled behaviour; no frame runs until it is false again.</summary>
         public static void ApplicationPause(bool paused)
         {
+            EngineLoop.paused = paused;
             foreach (var mb in behaviours.ToArray())
                 if (!mb.destroyed && mb.enableSent) SendMessage(mb, "OnApplicationPause", paused);
         }
@@ -81,7 +88,7 @@ namespace UnityEngine
         /// <summary>Destroys every object (OnDisable/OnDestroy) and clears engine state: time, coroutines, input, flags.</summary>
         public static void Reset()
         {
-            inStep = false;
+            inStep = paused = false;
             suspended = 0;
             pendingScene = null;
             DestroyRoots();
@@ -216,12 +223,12 @@ namespace UnityEngine
 
     public static class Time
     {
-        static double now;
+        static double now, real;
 
         public static float deltaTime { get; private set; }
         public static float time => (float)now;
-        /// <summary>The stepped clock: the host steps frames in real time.</summary>
-        public static float realtimeSinceStartup => (float)now;
+        /// <summary>The host steps frames in real time; unlike time, it goes on while the app is paused.</summary>
+        public static float realtimeSinceStartup => (float)real;
         public static int frameCount { get; private set; }
 
         internal static double Now => now;
@@ -230,12 +237,15 @@ namespace UnityEngine
         {
             deltaTime = delta;
             now += delta;
+            real += delta;
             frameCount++;
         }
 
+        internal static void PassRealTime(float delta) => real += delta;
+
         internal static void Reset()
         {
-            now = 0;
+            now = real = 0;
             deltaTime = 0;
             frameCount = 0;
         }
