@@ -56,6 +56,7 @@ public class LoginRegisterGroup : MonoBehaviour
 					}
 					else
 					{
+						PanelLoading.GetInstance().Hide();
 						refererUsername = username;
 						doRegister();
 					}
@@ -70,15 +71,18 @@ public class LoginRegisterGroup : MonoBehaviour
 		if (loginType == LoginType.Normal)
 		{
 			TfUsername.value = PlayerPrefs.GetString("@lo_id");
-			TfPassword.value = PlayerPrefs.GetString("@lo_pw");
-			doLogin();
+			doLogin(PlayerPrefs.GetString("@lo_pw"));
 		}
 	}
 
-	private void doLogin()
+	/// <summary>
+	/// Logs in with the typed password, or with the session key a login saved: the password itself
+	/// is never stored.
+	/// </summary>
+	private void doLogin(string sessionKey = null)
 	{
 		var username = TfUsername.value.Trim();
-		var password = TfPassword.value.Trim();
+		var password = sessionKey ?? TfPassword.value.Trim();
 		if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password))
 		{
 			Status.text = Localization.Get("empty_username_password");
@@ -86,7 +90,9 @@ public class LoginRegisterGroup : MonoBehaviour
 		}
 
 		PanelLoading.GetInstance().Show();
-		NetworkService.GetInstance().LogIn(username, password, (err, code, data) =>
+		System.Action<string, string, System.Action<bool, int, JSONNode>> logIn = NetworkService.GetInstance().LogIn;
+		if (sessionKey != null) logIn = NetworkService.GetInstance().LogInBySessionId;
+		logIn(username, password, (err, code, data) =>
 		{
 			PanelLoading.GetInstance().Hide();
 			if (err)
@@ -105,7 +111,7 @@ public class LoginRegisterGroup : MonoBehaviour
 			{
 				PlayerPrefs.SetInt("@lo_ty", (int) LoginType.Normal);
 				PlayerPrefs.SetString("@lo_id", username);
-				PlayerPrefs.SetString("@lo_pw", password);
+				PlayerPrefs.SetString("@lo_pw", data["loginId"]);
 				PlayerPrefs.Save();
 
 				initLoggedInData(data);
@@ -173,7 +179,7 @@ public class LoginRegisterGroup : MonoBehaviour
 				
 				PlayerPrefs.SetInt("@lo_ty", (int) LoginType.Normal);
 				PlayerPrefs.SetString("@lo_id", username);
-				PlayerPrefs.SetString("@lo_pw", password);
+				PlayerPrefs.SetString("@lo_pw", data["loginId"]);
 				PlayerPrefs.Save();
 
 				initLoggedInData(data);

@@ -101,6 +101,8 @@ public class NetworkService
 	{
 		if (currentIpIndex >= ipes.Count)
 		{
+			object cb = getCallBack(rid);
+			if (cb != null) ((System.Action<bool, int>)cb)(true, 0);
 			Disconnect();
 			return;
 		}
@@ -120,6 +122,8 @@ public class NetworkService
 				if (currentIpIndex >= ipes.Count)
 				{
 					Logger.Log("Disconnected: No ip work");
+					object cb = getCallBack(rid);
+					if (cb != null) ((System.Action<bool, int>)cb)(true, 0);
 					Disconnect();
 				}
 				else
@@ -860,7 +864,11 @@ public class NetworkService
 	public void RPC(string path, JSONNode args, System.Action<JSONNode> callback = null)
 	{
 		int rid = obtainRequestId(callback);
-		Pomelo.request(path, args, callback);
+		Pomelo.request(path, args, (data) =>
+		{
+			System.Action<JSONNode> cb = (System.Action<JSONNode>)getCallBack(rid);
+			if (cb != null) cb(data);
+		});
 	}
 
 	public void GetCCU(System.Action<int> callback)
@@ -921,7 +929,7 @@ public class NetworkService
 		JSONNode msg = new JSONClass();
 		msg.Add("groupName", groupName);
 		msg.Add("gameId", (int)gameId);
-		msg.Add("bet", (float)bet);
+		msg.Add("bet", bet);
 		msg.Add("timePerRound", timePerRound * 1000);
 		msg.Add("totalTime", totalTime * 1000);
 		msg.Add("moveFirst", moveFirst ? 1 : 0);
@@ -993,7 +1001,7 @@ public class NetworkService
 		});
 	}
 
-	public void GetMatchMakingState(System.Action<bool, string, JSONNode> callback)
+	public void GetMatchMakingState(System.Action<bool, int, JSONNode> callback)
 	{
 		int rid = obtainRequestId(callback);
 		JSONNode msg = empty;

@@ -291,6 +291,7 @@ public class SimpleLoginGroup : MonoBehaviour {
                     {
                         RefererTf.enabled = false;
                         RefererTf.value = string.Empty;
+                        PanelLoading.GetInstance().Hide();
                         Toast.Instance.Show(Localization.Get("set_referer_success"), 2f);
                         UpdateNickname();
                     }

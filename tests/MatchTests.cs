@@ -239,6 +239,10 @@ public class MatchTests : IDisposable
         DialogManager.Instance.Dialog2Btns.OkClick();
         long price = ServerConfig.CurrentConfig.TournamentTicketPrice;
         world.Until(() => world.Game.MiniProfile.LbGold.text == (1000 - price) + " Gold" && tournament.JoinBuyLb.text == Localization.Get("tournament_cancel_join"));
+        JSONNode state = null;
+        me.GetMatchMakingState((err, code, data) => state = data);
+        world.Until(() => state != null);
+        Assert.Equal((1, LOBBY), (state["finding"].AsInt, state["groupName"].Value));
 
         bob.FindOpponent(LOBBY, true);
         world.Until(() => world.Game.GeneralBoard.gameObject.activeSelf && !string.IsNullOrEmpty(world.Game.GeneralBoard.RoomSetting.TournamentId));

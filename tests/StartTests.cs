@@ -37,6 +37,11 @@ public class StartTests
             login.OkNicknameClick();
             world.Until(() => Dialog1.gameObject.activeSelf);
             Assert.Equal("Nickname needs at least 4 characters", Dialog1.Content.text);
+            login.NicknameTf.value = "al";
+            login.RefererTf.value = "Bobby";
+            login.OkNicknameClick();
+            world.Until(() => !world.Game.Loading.gameObject.activeSelf);
+            Assert.Equal("Nickname needs at least 4 characters", Dialog1.Content.text);
 
             login.NicknameTf.value = "alice";
             login.RefererTf.value = "Bobby";
@@ -58,6 +63,7 @@ public class StartTests
     {
         using (var world = new World())
         {
+            world.Other("bob").UpdateProfile("Bobby", "", "0", "us", Gender.Male, Language.English, "", null);
             world.Start();
             world.Game.SimpleLoginGroup.ToLoginAdvance();
             var loginPanel = world.Game.LoginGroup;
@@ -74,11 +80,17 @@ public class StartTests
             register.TfQuestionAnswer.value = "100000";
             register.OnRegisterClick();
             Assert.Equal("Wrong answer", register.Status.text);
+            register.TfReferer.value = "Bobby";
+            register.OnRegisterClick();
+            world.Until(() => !world.Game.Loading.gameObject.activeSelf);
 
             var q = register.QuestionLb.text.Split(' ');
             int answer = int.Parse(q[0]) + (q[1] == "+" ? 1 : -1) * int.Parse(q[2]) + (q[3] == "+" ? 1 : -1) * int.Parse(q[4]);
             register.TfQuestionAnswer.value = answer.ToString();
             register.OnRegisterClick();
+            world.Until(() => world.Game.MainContentGroup.gameObject.activeSelf);
+            Assert.DoesNotContain("secret", System.IO.File.ReadAllText(PlayerPrefs.FilePath));
+            world.Restart();
             world.Until(() => world.Game.MainContentGroup.gameObject.activeSelf);
 
             world.Game.Logout();
@@ -230,10 +242,14 @@ public class StartTests
             Assert.True(world.Game.MainContentGroup.gameObject.activeSelf);
             world.Command("pause false");
             Assert.Contains("Disconnected: NetworkService !IsConnected after resume", log);
-            Application.logMessageReceivedThreaded -= record;
             world.Until(() => DialogManager.Instance.Dialog2Btns.gameObject.activeSelf, 20);
+            Application.logMessageReceivedThreaded -= record;
+            Assert.Contains("connect error: 0", log);
             Assert.Equal("Disconnected", DialogManager.Instance.Dialog2Btns.Title.text);
             Assert.True(world.Game.SimpleLoginGroup.gameObject.activeSelf);
+            HostInfo.HOST = HostInfo.HOST_V6 = "";
+            DialogManager.Instance.Dialog2Btns.OkClick();
+            world.Until(() => !world.Game.Loading.gameObject.activeSelf);
         }
     }
 }
