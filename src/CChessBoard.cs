@@ -620,9 +620,9 @@ public class CChessBoard : MonoBehaviour, IEngineCallBack, IBoard
     public bool IsOutSideBoard(CChessPiece p)
     {
         Vector3 pos = p.gameObject.transform.localPosition;
-        int indexX = (int)((pos.x - x + (cellWidth / 2.0f)) / cellWidth);
+        int indexX = Mathf.FloorToInt((pos.x - x + (cellWidth / 2.0f)) / cellWidth);
         if (indexX < 0 || indexX >= NUMBER_OF_COLUMN) return true;
-        int indexY = (int)((y + height + (cellHeight / 2.0f) - pos.y) / cellHeight);
+        int indexY = Mathf.FloorToInt((y + height + (cellHeight / 2.0f) - pos.y) / cellHeight);
         return indexY < 0 || indexY >= NUMBER_OF_ROW;
     }
 
@@ -638,6 +638,7 @@ public class CChessBoard : MonoBehaviour, IEngineCallBack, IBoard
             selectedIndex = index;
             List<int> possiblemove = engine.getPosibleMoves(index);
             ClearAllPossibleMove();
+            Selected.gameObject.SetActive(false);
             if (possiblemove != null && possiblemove.Count > 0)
             {
                 Selected.gameObject.SetActive(true);

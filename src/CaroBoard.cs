@@ -307,12 +307,13 @@ public class CaroBoard : MonoBehaviour, IBoard {
 
   public void Show() {
     // Any running or queued bot coroutine is dropped, so an old move cannot be played onto the new
-    // board.
+    // board; the flag goes with it, so the next opponent move queues a bot reply again.
     if (currentAnim != null)
       Root.RootStopCoroutine(currentAnim);
 
     currentAnim = null;
     animQueue.Clear();
+    botMoving = false;
 
     gameObject.SetActive(true);
     // The pool and grid size are only set up on the first Show. TopLeft and BottomRight are hidden
@@ -403,10 +404,13 @@ public class CaroBoard : MonoBehaviour, IBoard {
   /// </summary>
   private volatile int[] aiMove;
   private volatile bool thinking;
+  /// <summary>Counts bot moves, so a search that a new board outlived does not answer the next one.</summary>
+  private int botRun;
 
   IEnumerator botMove() {
     aiMove = null;
     thinking = true;
+    int run = ++botRun;
 
     int depth = 5;
     int timeLimit = 30;
@@ -430,7 +434,9 @@ public class CaroBoard : MonoBehaviour, IBoard {
     }
     yield return new WaitForSeconds(0.1f);
     ThreadPool.QueueUserWorkItem(delegate (object o) {
-      aiMove = engine.getBrainMove(depth, timeLimit);
+      var found = engine.getBrainMove(depth, timeLimit);
+      if (run != botRun) return;
+      aiMove = found;
       thinking = false;
     });
 
@@ -547,7 +553,7 @@ public class CaroBoard : MonoBehaviour, IBoard {
 
     var lx = position.x - x + cellWidth / 2;
 
-    int indexX = (int)(lx / cellWidth);
+    int indexX = Mathf.FloorToInt(lx / cellWidth);
 
     // Checks each axis separately, because a column out of range would otherwise wrap into a
     // neighbouring row index.
@@ -555,7 +561,7 @@ public class CaroBoard : MonoBehaviour, IBoard {
 
     var ly = y + height + cellHeight / 2 - position.y;
 
-    int indexY = (int)(ly / cellHeight);
+    int indexY = Mathf.FloorToInt(ly / cellHeight);
 
     if (indexY < 0 || indexY >= NUMBER_OF_COLUMN) return true;
 

@@ -659,10 +659,11 @@ public class ChessBoard : MonoBehaviour , GUIInterface,IBoard
     public int GetIndexFromPosition(ChessPiece p)
     {
         Vector3 pos = p.gameObject.transform.localPosition;
-        int xx = (int)((pos.x - x) / cellWidth);
-        // Truncation toward zero maps positions slightly outside the left or top edge to 0, not
-        // -1.
-        int yy = (int)((y + height - pos.y) / cellHeight);
+        int xx = Mathf.FloorToInt((pos.x - x) / cellWidth);
+        // A column off the board has no index, rather than one in the row beside it.
+        if (xx < 0 || xx >= NUMBER_OF_COLUMN)
+            return -1;
+        int yy = Mathf.FloorToInt((y + height - pos.y) / cellHeight);
         int index = yy * NUMBER_OF_ROW + xx;
         return index;
     }
@@ -713,6 +714,7 @@ public class ChessBoard : MonoBehaviour , GUIInterface,IBoard
             MoveList moves = engine.getPosibleMoves(index);
 
             ClearAllPossibleMove();
+            Selected.gameObject.SetActive(false);
             if (moves != null && moves.size > 0)
             {
                 Selected.gameObject.SetActive(true);

@@ -420,10 +420,10 @@ public class GeneralBoard : MonoBehaviour
 
 				ns.SetPushHandler ("onPlayerStandUp", delegate(SimpleJSON.JSONNode data) {
 						var username = (string)data ["username"];
-						if (Player1.Username.Equals (username)) {
+						if (username.Equals (Player1.Username)) {
 								Player1.OnPlayerStandUp ();
 								IsViewer = true;
-						} else if (Player2.Username.Equals (username)) {
+						} else if (username.Equals (Player2.Username)) {
 								Player2.OnPlayerStandUp ();
 						} else {
 								Logger.Warn ("Unknown player quit: " + username);

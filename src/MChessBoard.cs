@@ -583,11 +583,11 @@ public class MChessBoard : MonoBehaviour, IBoard {
 
 	public bool IsOutSideBoard(MChessPiece p) {
 		Vector3 pos = p.gameObject.transform.localPosition;
-		int posX = (int)((pos.x - x + cellWidth / 2) / cellWidth);
+		int posX = Mathf.FloorToInt((pos.x - x + cellWidth / 2) / cellWidth);
 		if (posX < 0 || posX >= NUMBER_OF_COLUMN) {
 			return true;
 		}
-		int posY = (int)((y + height + cellHeight / 2 - pos.y) / cellHeight);
+		int posY = Mathf.FloorToInt((y + height + cellHeight / 2 - pos.y) / cellHeight);
 		if (posY < 0 || posY >= NUMBER_OF_ROW) {
 			return true;
 		}
@@ -606,6 +606,7 @@ public class MChessBoard : MonoBehaviour, IBoard {
 			selectedIndex = index;
 			List<int[]> points = engine.GetPossibleMoves(GetIndexX(index), GetIndexY(index));
 			ClearAllPossibleMove();
+			Selected.gameObject.SetActive(false);
 			if (points != null && points.Count > 0) {
 				Selected.gameObject.SetActive(true);
 				Selected.transform.localPosition = GetPositionFromIndex(index);

@@ -144,8 +144,8 @@ public class SukoduBoard : MonoBehaviour
                     success = true;
                     data = d;
                 }
-                done = true;
             }
+            done = true;
         });
 
         // Polls once per frame. Whenever the worker has not set done within 15 seconds of frame

@@ -89,6 +89,30 @@ public class CChessEngineTests : IEngineCallBack
     }
 
     [Fact]
+    public void LoadingWhileTheComputerThinksStartsAFreshSearch()
+    {
+        var api = (EngineApi)engine;
+        api.setLv(9);
+        api.newGame();
+        // The computer plays red and starts thinking at once, and again after each load.
+        api.setGameMode(EngineConstant.GAME_MODE_BLACK);
+        string fen = Position.STARTUP_FEN[0];
+        foreach (System.Action load in new System.Action[] { () => api.loadPgnGame("[Fen \"" + fen + "\"]\n"), () => api.loadGame(fen) })
+        {
+            Thread.Sleep(100);
+            load();
+            for (int i = 0; i < 30; i++)
+            {
+                Thread.Sleep(10);
+                api.update();
+            }
+            Assert.True(api.isThinking());
+            Assert.Equal(0, api.getMoveNumber());
+        }
+        api.stopMove();
+    }
+
+    [Fact]
     public void HintArrivesThroughUpdateWithinItsTime()
     {
         engine.newGame();

@@ -32,6 +32,9 @@ public class CaroEngineTests
 		Assert.True(Play(w, "5,5 5,6 6,6 6,7 7,7 7,8 8,8 8,9 9,9"));
 		Assert.Equal(OXPiece.X_Player, w.GetGame().winner());
 		Assert.False(w.IsValidMove(10, 10));
+		w.GetGame().undo();
+		Assert.Equal(OXPiece.EMPTY, w.GetGame().winner());
+		Assert.False(Play(w, "10,10"));
 	}
 
 	[Theory]

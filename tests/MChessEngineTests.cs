@@ -63,6 +63,16 @@ public class MChessEngineTests
     }
 
     [Fact]
+    public void FaceDownPieceUncoveringTheRookGivesCheck()
+    {
+        var engine = NewEngine();
+        engine.LoadState("3K5/4R4/9/9/4D4/9/9/9/9/4k4/ 0");
+        Assert.False(engine.GetController().InCheck());
+        Assert.Equal("ok", engine.DoCommand("move 44 34"));
+        Assert.True(engine.GetController().InCheck());
+    }
+
+    [Fact]
     public void SixthCheckInARowIsRefusedAndNotOffered()
     {
         var engine = NewEngine();

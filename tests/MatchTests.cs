@@ -399,6 +399,10 @@ public class MatchTests : IDisposable
         bob.ClientReady();
         world.Until(() => Got("onMatchStart") == 2 && !board.IsViewer && board.Player1.Username == me.Username);
         Assert.Equal((me.Username, "bob"), (Last("onMatchStart")["username1"].Value, Last("onMatchStart")["username2"].Value));
+        board.Player1.StandUp();
+        world.Until(() => Got("onPlayerStandUp") == 2 && !board.Player1.HasPlayer);
+        bob.StandUp();
+        world.Until(() => !board.Player2.HasPlayer);
     }
 
     [Fact]

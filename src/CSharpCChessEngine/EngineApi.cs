@@ -390,12 +390,17 @@ namespace CSharpCChessEngine
 			{
 			}
 
-			// thinkingBool is cleared before hasHintResult is set, so update() sees both only when
-			// the worker is done.
-			this.thinkingBool = false;
+			// A load or new game since this hint was asked has its own search: leave it the state.
+			if ((int)threadContext != matchId)
+			{
+				return;
+			}
+			// thinkingBool is cleared after hasHintResult is set, so no other search can start
+			// before the result is stored, and update() sees both only when the worker is done.
 			this.result = move;
 			this.resultInMatchId = (int)threadContext;
 			this.hasHintResult = true;
+			this.thinkingBool = false;
 		}
 
 		private void hintThinkingRes(int move)
@@ -424,6 +429,11 @@ namespace CSharpCChessEngine
 				{
 				}
 			}
+			// A load or new game since this search was queued has started its own.
+			if ((int)threadContext != matchId)
+			{
+				return;
+			}
 			long THINK_TIME_MIN = 1 * 1000; // 1 sec
 			// Time budget grows with the level: level 0 thinks 1 second, level 9 thinks 10
 			// seconds.
@@ -444,16 +454,20 @@ namespace CSharpCChessEngine
 			catch (Exception)
 			{
 			}
+			if ((int)threadContext != matchId)
+			{
+				return;
+			}
 			if (this.remainTime > 0)
 			{
 				// Elapsed milliseconds, from ticks of 100 ns divided by 10000, are taken off the
 				// match clock.
 				this.remainTime -= (System.DateTime.Now.Ticks / 10000 - timeBegin);
 			}
-			this.thinkingBool = false;
 			this.resultInMatchId = (int)threadContext;
 			this.result = move;
 			hasResult = true;
+			this.thinkingBool = false;
 		}
 
 		/**
@@ -594,13 +608,15 @@ namespace CSharpCChessEngine
 		{
 			try
 			{
+				// Stops a search still running, so it does not go on over the new position.
+				stopMove();
 				pos.fromFen(fen);
 				mvLast = 0;
 				this.move100Count = 0;
 				search.refresh();
 				updateBoard();
 				remainTime = matchTime;
-				// Invalidates any search still running, and clears thinkingBool so a new search
+				// Invalidates the stopped search's result, and clears thinkingBool so a new search
 				// can start at once.
 				matchId++;
 				thinkingBool = false;
@@ -623,11 +639,15 @@ namespace CSharpCChessEngine
 
 		public void loadPgnGame(string pgn)
 		{
+			stopMove();
 			pos.fromPgn(pgn);
 			mvLast = 0;
+			this.move100Count = 0;
 			search.refresh();
 			updateBoard();
 			remainTime = matchTime;
+			matchId++;
+			thinkingBool = false;
 			if (callBack != null)
 			{
 				callBack.updateBoard(pos.moveNum, pos.isRedTurn(), board, null, null, null);

@@ -89,6 +89,8 @@ namespace EldaFen
 			int x = _move[_moveCount].x;
 			int y = _move[_moveCount].y;
 			_cell[x, y] = OXPiece.EMPTY;
+			_winner = OXPiece.EMPTY;
+			_finished = false;
 		}
 
 		// Marks if the last move put a piece and finished the game.

@@ -18,14 +18,14 @@ namespace EldaFen {
 		/// <summary>
 		/// Start or resumes time measurement.
 		/// </summary>
-		private void start() {
+		public void start() {
 			start_time = getTime();
 		}
 
 		/// <summary>
 		/// Pause or stops time measurement.
 		/// </summary>
-		private void stop() {
+		public void stop() {
 			// Adds the milliseconds since the last start, divided by 1000.0 to get seconds, so
 			// 1500 ms adds 1.5; repeated start/stop pairs keep summing.
 			_time += (getTime() - start_time) / 1000.0;
@@ -34,7 +34,7 @@ namespace EldaFen {
 		/// <summary>
 		/// Resets the current time to 0 (pause).
 		/// </summary>
-		private void reset() {
+		public void reset() {
 			// Only clears the total; start_time is kept.
 			_time = 0.0;
 		}
@@ -43,7 +43,7 @@ namespace EldaFen {
 		/// Getter of the current time.
 		/// </summary>
 		/// <returns>The current time in seconds.</returns>
-		private double time() {
+		public double time() {
 			return _time;
 		}
 

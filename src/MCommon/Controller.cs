@@ -341,7 +341,8 @@ namespace MCommon
                     if (piece == null || piece.GetPieceColor() == turn) {
                         continue;
                     }
-                    if (currentPiece != null && board.isInvisivePiece(currentPiece.GetPosX(), currentPiece.GetPosY())) {
+                    // The piece that just moved face down has no known moves until it is revealed.
+                    if (piece == currentPiece && board.isInvisivePiece(currentPiece.GetPosX(), currentPiece.GetPosY())) {
                         continue;
                     }
                     var moves = GetMovesOfPiece(board, piece);

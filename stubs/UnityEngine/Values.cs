@@ -73,6 +73,7 @@ namespace UnityEngine
     {
         /// <summary>Halves round to even, e.g. 12.5 gives 12.</summary>
         public static int RoundToInt(float f) => (int)Math.Round(f);
+        public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static float Min(float a, float b) => a < b ? a : b;
         public static float Abs(float f) => Math.Abs(f);
         public static int Abs(int value) => Math.Abs(value);
