@@ -85,9 +85,9 @@ public static class ChatHistoryManager {
                 // time order; if none is older, it is appended.
                 for (int i = arr.Count - 1; i >= 0; i--)
                 {
-                    // At the null placeholder, AsObject gives an object without "time", which
-                    // reads as MinValue and stops the scan.
-                    var currentJson = arr[i].AsObject;
+                    // The null placeholder is read as an object without "time", which reads as
+                    // MinValue and stops the scan.
+                    var currentJson = arr[i] == null ? new JSONClass() : arr[i].AsObject;
                     long curTime = currentJson.HasKey("time") ? long.Parse(currentJson["time"]) : long.MinValue;
                     if (curTime < time)
                     {

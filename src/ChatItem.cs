@@ -112,6 +112,8 @@ public class ChatItem : MonoBehaviour
     /// lastUserActiveInThisRoom of -1 also hides the new marker.
     /// </summary>
     public void SetData(string sender, string message, long timeStamp, long lastUserActiveInThisRoom, string url=null) {
+        // A builder still running for the previous message would write over this one.
+        OnDisable();
         MessageClick.Url = url;
         // The item is reused, so state from a previous match layout is cleared before the text is
         // filled.
@@ -309,6 +311,9 @@ public class ChatItem : MonoBehaviour
     /// </summary>
     private void getUserCb(BaasUserData u)
     {
+        // A late answer for the sender this item showed before is dropped.
+        if (u != null && !u.Username.Equals(sender))
+            return;
         int avaId = 0;
         var clk = Avatar.GetComponent<ChatItemAvatarClick>();
 

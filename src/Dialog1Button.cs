@@ -38,13 +38,13 @@ public class Dialog1Button : MonoBehaviour
     }
 
     /// <summary>
-    /// The callback runs before Hide clears it, so a callback that opens this dialog again loses
-    /// its new callback.
+    /// The dialog is hidden before the callback runs, so a callback may open this dialog again.
     /// </summary>
     public void OkClick() {
-        if (OnOkClick != null) {
-            OnOkClick();
-        }
+        Action okClick = OnOkClick;
         Hide();
+        if (okClick != null) {
+            okClick();
+        }
     }
 }

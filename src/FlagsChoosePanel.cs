@@ -15,6 +15,7 @@ public class FlagsChoosePanel : MonoBehaviour {
     private FlagItem currentItem;
     private FlagItem[] Items;
     private int selectedIndex = -1;
+    private string selectedCode;
     private Dictionary<string, int> codeToIndexMap = new Dictionary<string, int>();
 
     
@@ -58,7 +59,9 @@ public class FlagsChoosePanel : MonoBehaviour {
                 }
 			}
             // A selection requested before items existed is applied now.
-            if(selectedIndex != -1)
+            if(selectedCode != null)
+            this.SetSelected(selectedCode);
+            else if(selectedIndex != -1)
         	this.SetSelected(selectedIndex);
         }
 		
@@ -83,9 +86,9 @@ public class FlagsChoosePanel : MonoBehaviour {
 
     public void SetSelected(int index) {
         if(this.currentItem != null) this.currentItem.SetSelect(false);
-        // Before the items exist, the index is only stored for init to apply; the index is not
-        // range-checked later.
-        if(this.Items == null || this.Items.Length == 0 ) {
+        // Before init has built every item, the index is only stored for init to apply; the index
+        // is not range-checked later.
+        if(this.Items == null || this.Items.Length == 0 || this.Items[this.Items.Length - 1] == null) {
             this.selectedIndex = index;
             return;
         }
@@ -103,6 +106,11 @@ public class FlagsChoosePanel : MonoBehaviour {
     }
 
     public void SetSelected(string code) {
+        // Before init has mapped every code, the code is stored for init to apply.
+        if(this.Items == null || this.Items[this.Items.Length - 1] == null) {
+            this.selectedCode = code;
+            return;
+        }
         // An unknown code selects index 0, the "no info" entry.
         int selectedIndex = 0;
         if(this.codeToIndexMap.ContainsKey(code)) {

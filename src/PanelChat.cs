@@ -323,7 +323,7 @@ public class PanelChat : MonoBehaviour
 
 				// The item was removed first, so the last active slot is itemCount - 1.
 				CreatedItems.Insert(itemCount - 1, child);
-				child.transform.SetSiblingIndex(itemCount);
+				child.transform.SetSiblingIndex(itemCount - 1);
 			}
 		}
 	}
@@ -538,6 +538,7 @@ public class PanelChat : MonoBehaviour
 
 		if (string.IsNullOrEmpty(groupName))
 		{
+			PanelLoading.GetInstance().Hide();
 			Hide();
 			return;
 		}

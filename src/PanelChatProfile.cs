@@ -89,5 +89,6 @@ public class PanelChatProfile : MonoBehaviour {
 		LbRoomName.text = gameDisplayName;
 		
 		IsSystemRoom = true;
+		currentUsername = String.Empty;
 	}
 }

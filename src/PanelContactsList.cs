@@ -23,6 +23,8 @@ public class PanelContactsList : MonoBehaviour
 	private JSONArray usernamesInContact = new JSONArray();
 
 	private int currentIndex;
+	/// <summary>Counts the clears of the list, so a profile answer for an older list is dropped.</summary>
+	private int listVersion;
 	private bool contactsLoaded;
 	private Coroutine currentAnim;
 	private bool needReload;
@@ -346,13 +348,16 @@ public class PanelContactsList : MonoBehaviour
 		// Friends are read from data inside the friends object, and chatRoomsTime maps room names
 		// to their lastActiveTime and lastMessage.
 		var friends = data["friends"].AsObject["data"].AsArray;
-		var chatRoomsTime = data["chatRoomsTime"].AsObject;
+		// createList takes the rooms it shows out of chatRoomsTime, so it gets a copy and the
+		// cache keeps them for SortContactList.
+		var chatRoomsTime = JSON.Parse(data["chatRoomsTime"].AsObject.ToString()).AsObject;
 		contactsLoaded = true;
 		animQueue.Add(createList(systemGroups, friends, chatRoomsTime));
 	}
 
 	public void ClearContactsList()
 	{
+		listVersion++;
 		currentIndex = 0;
 		for(int i = 0, imax = CreatedItems.Count; i < imax; i++)
 		{
@@ -559,12 +564,13 @@ public class PanelContactsList : MonoBehaviour
 
 	void getUserProfileCb(string sender, string targetUsername, JSONNode lastMessage, JSONNode chatHistoryData)
 	{
+		int version = listVersion;
 		ProfileCaches.GetUserProfile(targetUsername, user =>
 		{
-			if(user != null)
+			// An answer from before the list was cleared again has no row in the new list.
+			if(user != null && version == listVersion)
 			{
-				// Runs in a callback, possibly after a newer rebuild has reset currentIndex. The
-				// row it takes is whatever index is current at that moment.
+				// Runs in a callback, after the rows of this rebuild, so it takes the next index.
 				var ci = obtainItem(currentIndex++);
 				ci.SetData(false, user.AvatarId, targetUsername, user.Nickname, 
 					sender, lastMessage["message"], long.Parse(lastMessage["time"]), null,
@@ -578,7 +584,7 @@ public class PanelContactsList : MonoBehaviour
 
 	public int GetNumberOfContacts()
 	{
-		return CreatedItems.Count;
+		return currentIndex;
 	}
 
 	public bool IsFriend(string usernameOrNickname)

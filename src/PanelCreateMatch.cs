@@ -243,7 +243,7 @@ public class PanelCreateMatch : MonoBehaviour
 					var caroStrict5 = this._caroStrict5;
 					var caroNoBlock = this._caroNoBlock;
 					var hidePiece = _hidePiece;
-					NetworkService.GetInstance().CreateRoom(groupName, gameId, bet, timePerRound, totalTime,
+					NetworkService.GetInstance().CreateRoom(_groupName, gameId, bet, timePerRound, totalTime,
 						moveFirst, caroStrict5, caroNoBlock, hidePiece, (err, code, roomId) =>
 					{
 						PanelLoading.GetInstance().Hide();

@@ -26,6 +26,8 @@ public class PanelDebug : MonoBehaviour
 	[HideInInspector] public volatile bool LogToFile = true;
 	private StringBuilder stringBuilder;
 	public string FilePath;
+	/// <summary>One pool thread at a time appends to the file; two at once fail to open it.</summary>
+	private static readonly object fileLock = new object();
 
 
 	public static PanelDebug Instance{ get; private set;}
@@ -157,7 +159,7 @@ public class PanelDebug : MonoBehaviour
 					{
 						try 
 						{
-							File.AppendAllText (FilePath, msg);
+							lock (fileLock) File.AppendAllText (FilePath, msg);
 						} catch {
 							LogToFile = false;
 						}

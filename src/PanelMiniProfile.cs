@@ -53,6 +53,7 @@ public class PanelMiniProfile : MonoBehaviour
 	void OnDestroy()
 	{
 		ProfileCaches.OnProfileChange -= onProfileChange;
+		StopLoadCCU();
 	}
 
     public void StartLoadCCU()

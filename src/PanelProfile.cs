@@ -279,8 +279,7 @@ public class PanelProfile : MonoBehaviour
 			DialogManager.Instance.Dialog1Btn.Show ("error", Localization.Get ("nickname_short_error"), "Ok", null);
 			return;
 		}
-		// Cleared before the request, so a failed update needs another edit before it is sent
-		// again.
+		// Cleared before the request and set again if it fails, so Update sends it again.
 		hasChange = false;
 		var value = PlLanguage.data;
 		PanelLoading.GetInstance ().Show ();
@@ -295,6 +294,7 @@ public class PanelProfile : MonoBehaviour
 				PanelLoading.GetInstance ().Hide ();
 				if (err) 
 				{
+					hasChange = true;
 					if (code == 402) 
 					{
 						DialogManager.Instance.Dialog1Btn.Show ("error", Localization.Get ("update_profile_error_402"), "Ok", null);

@@ -68,9 +68,8 @@ public class ShopItem : MonoBehaviour
     private IEnumerator adsCountDown()
     {
         remainTime = ADS_VIEW_GAP;
-        // With >= the loop ends one tick after zero, so the title shows -00:01 briefly, depending
-        // on the formatter.
-        while (remainTime >= 0)
+        // One tick a second until zero, so the title counts down to 00:00.
+        while (remainTime > 0)
         {
             yield return new WaitForSeconds(1);
             remainTime -= 1000;

@@ -28,14 +28,32 @@ public class SocialTests
             bob.SetPushHandler("onGroupMessage", m => got = m);
             Call(world, cb => bob.JoinChatGroup("lobby_caro", cb));
 
+            var chat = world.Game.PanelChat;
+            world.Game.ShowPanelChat(false, GameId.NONE, "bob", "0", -1, false);
+            world.Until(() => chat.ChatProfile.LbNickname.text == "bob" && !world.Game.Loading.gameObject.activeSelf);
             world.Game.ShowPanelChat(true, GameId.CARO, "lobby_caro", "", -1, false);
-            world.Game.PanelChat.TfContent.value = "hi bob";
-            world.Game.PanelChat.Send();
+            chat.TfContent.value = "hi bob";
+            chat.Send();
 
             world.Until(() => got != null);
             Assert.Equal("hi bob", got["message"].Value);
             Assert.Equal(NetworkService.GetInstance().Username, got["sender"].Value);
             Assert.Equal("lobby_caro", got["groupName"].Value);
+
+            // A profile update for bob, whose chat was open before, leaves the lobby's header.
+            world.Game.Leaderboard.Show();
+            world.Until(() => world.Game.Leaderboard.Grid.GetComponentsInChildren<LeaderboardItem>().Length == 2);
+            Assert.Equal("Caro", chat.ChatProfile.LbRoomName.text);
+            Assert.True(chat.ChatProfile.SystemProfileGroup.activeSelf);
+
+            // A reused item shows its new text, not what an earlier message's builder finished later.
+            world.Until(() => chat.GetComponentsInChildren<ChatItem>().Any(i => i.LbContent.text == "hi bob"));
+            var item = chat.GetComponentsInChildren<ChatItem>().First(i => i.LbContent.text == "hi bob");
+            world.Other("carol");
+            item.SetData("bob", "{JSON}{\"type\":\"leaderboard\",\"gameId\":1,\"leaderboardMode\":0,\"data\":[{\"username\":\"carol\",\"score\":\"5\"}]}", -1, -1);
+            item.SetData("bob", "hello", -1, -1);
+            world.Run(0.5f);
+            Assert.Equal("hello", item.LbContent.text);
         }
     }
 

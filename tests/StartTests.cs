@@ -107,6 +107,15 @@ public class StartTests
     {
         using (var world = new World())
         {
+            // A flag chosen while the list is still being built is selected once it is built.
+            Scene.Load();
+            var flags = GroupController.GetInstance().MainProfile.FlagPanel;
+            flags.SetSelected("vn");
+            world.Until(() => flags.GetItem("vn") != null && flags.GetItem("vn").IsSelected);
+            NetworkService.GetInstance().Disconnect();
+            EngineLoop.Reset();
+
+            world.Other("bob").UpdateProfile("Bobby", "", "0", "us", Gender.Male, Language.English, "", null);
             world.LogIn("alice");
             var profile = world.Game.MainProfile;
             profile.Show();
@@ -124,8 +133,19 @@ public class StartTests
             world.Until(() => Dialog1.gameObject.activeSelf);
 
             Assert.Equal("Profile updated", Dialog1.Content.text);
-            var saved = world.Server.State.Users.Values.Single();
+            var saved = world.Server.State.FindUser(NetworkService.GetInstance().Username);
             Assert.Equal(("7", "vn"), (saved.AvatarId, saved.Nationality));
+            Dialog1.OkClick();
+
+            // A refused update is sent again by the next press.
+            world.Until(() => !world.Game.Loading.gameObject.activeSelf);
+            profile.TfNickname.value = "Bobby";
+            profile.UpdateProfile();
+            world.Until(() => Dialog1.gameObject.activeSelf);
+            Dialog1.OkClick();
+            profile.UpdateProfile();
+            world.Until(() => Dialog1.gameObject.activeSelf && !world.Game.Loading.gameObject.activeSelf);
+            Assert.Equal("Nickname already taken", Dialog1.Content.text);
             Dialog1.OkClick();
 
             profile.TfNickname.value = "alice2";
