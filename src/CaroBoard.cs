@@ -405,7 +405,7 @@ public class CaroBoard : MonoBehaviour, IBoard {
   private volatile int[] aiMove;
   private volatile bool thinking;
   /// <summary>Counts bot moves, so a search that a new board outlived does not answer the next one.</summary>
-  private int botRun;
+  private volatile int botRun;
 
   IEnumerator botMove() {
     aiMove = null;
