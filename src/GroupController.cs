@@ -625,7 +625,7 @@ public class GroupController : MonoBehaviour
                 }
             });
 
-            ns.PublicPushHander = (path, data) =>
+            ns.PublicPushHandler = (path, data) =>
             {
                 if (data != null)
                 {

@@ -14,7 +14,7 @@ public class NetworkService
 	private int currentIpIndex = 0;
 
 	//Public push
-	public System.Action<string, JSONNode> PublicPushHander;
+	public System.Action<string, JSONNode> PublicPushHandler;
 	private JSONNode empty = new JSONClass();
 
 	public NetworkService()
@@ -248,7 +248,7 @@ public class NetworkService
 		lock (_lock)
 		{
 			pushHandlers.Clear();
-			PublicPushHander = null;
+			PublicPushHandler = null;
 		}
 	}
 
@@ -266,7 +266,7 @@ public class NetworkService
 					lock (_lock)
 					{
 						if (pushHandlers.ContainsKey(path)) pushHandlers[path](data);
-						else if (PublicPushHander != null) PublicPushHander(path, data);
+						else if (PublicPushHandler != null) PublicPushHandler(path, data);
 					}
 				}
 			});

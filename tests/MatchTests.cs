@@ -28,7 +28,7 @@ public class MatchTests : IDisposable
         world.LogIn("alice");
         me = NetworkService.GetInstance();
         bob = world.Other("bob");
-        bob.PublicPushHander = (route, data) => bobGot.Add((route, data));
+        bob.PublicPushHandler = (route, data) => bobGot.Add((route, data));
     }
 
     /// <summary>
