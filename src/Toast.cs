@@ -19,13 +19,10 @@ public class Toast : MonoBehaviour {
     private Coroutine runningCoroutine;
     private List<ToastItem> pendingToast = new List<ToastItem>();
 
-    /// <summary>
-    /// The timeS value goes into TimeMs but is used as seconds by WaitForSeconds.
-    /// </summary>
     public void Show(string message, float timeS)
     {
         gameObject.SetActive(true);
-        pendingToast.Add(new ToastItem() { Message = message, TimeMs = timeS });
+        pendingToast.Add(new ToastItem() { Message = message, Seconds = timeS });
         if (runningCoroutine == null)
             runningCoroutine = Root.RootStartCoroutine(handleToast());
     }
@@ -46,7 +43,7 @@ public class Toast : MonoBehaviour {
                 yield return 0;
             }
             LbContent.alpha = 1f;
-            yield return new WaitForSeconds(item.TimeMs);
+            yield return new WaitForSeconds(item.Seconds);
             while (LbContent.alpha > 0.01f) {
                 LbContent.alpha -= Time.deltaTime;
                 yield return 0;
