@@ -430,7 +430,7 @@ public class GroupController : MonoBehaviour
             }
         };
 
-        bool force = false;
+        bool preferV6 = false;
         ns.ConnectToConnector((err, code) =>
         {
             Loading.Hide();
@@ -641,7 +641,7 @@ public class GroupController : MonoBehaviour
             retryCount = 0;
             SimpleLoginGroup.OnConnected();
             LoginGroup.OnConnected();
-        }, force);
+        }, preferV6);
     }
 
     // Update is called once per frame
