@@ -140,7 +140,7 @@ public class NetworkService
 		{
 			JSONNode handShakeData = new JSONClass();
 			handShakeData.Add("version", "0.0.1");
-			handShakeData.Add("versionCode", 1);
+			handShakeData.Add("versionCode", ClientConfig.VERSION_CODE);
 			handShakeData.Add("secret", "YOUR_HANDSHAKE_SECRET");
 			handShakeData.Add("time", (float)ClientConfig.GetTimeStamp());
 			handShakeData.Add("platform", "android");

@@ -137,7 +137,7 @@ public class SimpleLoginGroup : MonoBehaviour {
             Constants.IsFirstLogin = firstLogin;
             // Remembers Simple login (1) so the next connection logs in automatically through
             // OnConnected.
-            PlayerPrefs.SetInt("@lo_ty", 1);
+            PlayerPrefs.SetInt("@lo_ty", (int)LoginType.Simple);
             PlayerPrefs.Save();
             // Profile and config must be cached before the UI switches, because the nickname step
             // reads the cached profile.

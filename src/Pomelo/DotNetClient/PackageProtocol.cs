@@ -51,7 +51,7 @@ namespace Pomelo.DotNetClient
 			if (body != null)
 			{
 				// index is 4 here, so copying starts at offset 0 of the body.
-				Array.Copy(body, index - 4, buf, index, length - index);
+				Array.Copy(body, index - HEADER_LENGTH, buf, index, length - index);
 			}
 
 			return buf;
@@ -62,8 +62,8 @@ namespace Pomelo.DotNetClient
 			PackageType t = (PackageType)buf [0];
 			// This needs at least 4 bytes. The length bytes are ignored, and the body is
 			// everything after the header.
-			byte[] b = new byte[buf.Length - 4];
-			Array.Copy (buf, 4, b, 0, b.Length);
+			byte[] b = new byte[buf.Length - HEADER_LENGTH];
+			Array.Copy (buf, HEADER_LENGTH, b, 0, b.Length);
 
 			return new Package (t, b);
 		}
