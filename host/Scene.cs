@@ -272,7 +272,7 @@ public static class Scene
         string prefix = owner.Name.Replace("Board", "");
         var type = new[] { name, name + "Item", prefix + name }.Select(n => game.GetType(n))
             .First(t => t != null && typeof(MonoBehaviour).IsAssignableFrom(t));
-        return ((Component)Make(type, field, prefabs, new List<Component>())).gameObject;
+        return Make(type, field, prefabs, new List<Component>()).gameObject;
     }
 
     /// <summary>

@@ -223,7 +223,7 @@ public class SimpleLoginGroup : MonoBehaviour {
             else
             {
                 // A null language selection falls back to language 0.
-                myProfile.Language = (Language)((Language?)GroupController.GetInstance().LanguageLoginSelector.data ?? 0);
+                myProfile.Language = (Language?)GroupController.GetInstance().LanguageLoginSelector.data ?? 0;
                 // Only the nickname and language change; every other profile field is sent back as
                 // cached.
                 NetworkService.GetInstance().UpdateProfile(newNickname, myProfile.Email, myProfile.AvatarId, myProfile.Nationality, myProfile.Gender, myProfile.Language, myProfile.Status, myProfile.BlockChat,
