@@ -203,7 +203,7 @@ public class CChessBoard : MonoBehaviour, IEngineCallBack, IBoard
     {
         // The bot moves for a non-controllable side in offline games against the computer, or for
         // the player's own side in bot mode on the first turn of a new game.
-        if ((!player.Controllable && GeneralBoard.offlineMode && GeneralBoard.offlineGameMode != OfflineGameMode.PvP)
+        if ((!player.Controllable && GeneralBoard.offlineMode && GeneralBoard.offlineGameMode != OfflineGameMode.P2P)
             || (player.Controllable && Constants.BOT_MODE && !GeneralBoard.IsViewer && justNewGame))
         {
             botMoving = false;
@@ -527,7 +527,7 @@ public class CChessBoard : MonoBehaviour, IEngineCallBack, IBoard
     {
         yield return new WaitForSeconds(UnityEngine.Random.Range(1f, 3f));
         int time = 1000;
-        if (GeneralBoard.offlineMode && GeneralBoard.offlineGameMode != OfflineGameMode.PvP)
+        if (GeneralBoard.offlineMode && GeneralBoard.offlineGameMode != OfflineGameMode.P2P)
         {
             switch (GeneralBoard.offlineDifficult)
             {

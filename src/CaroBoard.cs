@@ -141,7 +141,7 @@ public class CaroBoard : MonoBehaviour, IBoard {
   void IBoard.OnPlayerTurn(InGameUserMiniProfile player) {
     // The AI moves for the non-controllable side in offline games against the computer. In bot
     // mode it also moves for our own side, but only on the first turn after a new or loaded game.
-    if (!player.Controllable && GeneralBoard.offlineMode && GeneralBoard.offlineGameMode != OfflineGameMode.PvP ||
+    if (!player.Controllable && GeneralBoard.offlineMode && GeneralBoard.offlineGameMode != OfflineGameMode.P2P ||
         player.Controllable && Constants.BOT_MODE && !GeneralBoard.IsViewer && justNewGame) {
       // The flag is cleared first, so this turn always queues a bot move even if the flag was left
       // set.
@@ -416,7 +416,7 @@ public class CaroBoard : MonoBehaviour, IBoard {
     int timeLimit = 30;
     // Depth and time limit come from the offline difficulty. Every other case uses the Hard values
     // (5, 30).
-    if (GeneralBoard.offlineMode && GeneralBoard.offlineGameMode != OfflineGameMode.PvP) {
+    if (GeneralBoard.offlineMode && GeneralBoard.offlineGameMode != OfflineGameMode.P2P) {
       switch (GeneralBoard.offlineDifficult) {
         case OfflineDifficult.Easy:
           depth = 1;

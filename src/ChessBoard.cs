@@ -247,7 +247,7 @@ public class ChessBoard : MonoBehaviour , GUIInterface,IBoard
     void IBoard.OnPlayerTurn(InGameUserMiniProfile player) {
         // Offline, a side the player does not control is moved by the engine unless both sides are
         // human. In bot mode the controllable side plays itself only right after a new game.
-        if (!player.Controllable && GeneralBoard.offlineMode && GeneralBoard.offlineGameMode != OfflineGameMode.AgainstPlayer ||
+        if (!player.Controllable && GeneralBoard.offlineMode && GeneralBoard.offlineGameMode != OfflineGameMode.P2P ||
             player.Controllable && Constants.BOT_MODE && !GeneralBoard.IsViewer && justNewGame) {
             botMoving = false;
             if (!botMoving) {

@@ -52,7 +52,6 @@ public enum MatchState
 public enum Claim
 {
     CLAIM_NONE = 0,
-    NONE = CLAIM_NONE,
     CLAIM_WIN = 1,
     CLAIM_DRAW = 2,
     CLAIM_LOSE = 3
@@ -108,23 +107,20 @@ public enum DailyMission
 }
 
 /// <summary>
-/// P2P is two players on one device; PvP and AgainstPlayer name the same mode.
+/// P2P is two players on one device.
 /// </summary>
 public enum OfflineGameMode
 {
     PlayerFirst,
     PlayerSecond,
-    P2P,
-    PvP = P2P,
-    AgainstPlayer = P2P
+    P2P
 }
 
 public enum OfflineDifficult
 {
     Easy,
     Medium,
-    Hard,
-    EASY = Easy
+    Hard
 }
 
 namespace Cup.Fenraro.Message.Protocol.Game

@@ -77,7 +77,7 @@ public class GeneralBoard : MonoBehaviour
 		/// Works only in offline mode; in other modes the call is ignored. Mysterious chess has no
 		/// offline board and closes the screen.
 		/// </summary>
-		public void PlayOffline (GameId gameId, OfflineGameMode gameMode, OfflineDifficult difficult = OfflineDifficult.EASY)
+		public void PlayOffline (GameId gameId, OfflineGameMode gameMode, OfflineDifficult difficult = OfflineDifficult.Easy)
 		{
 				if (offlineMode) {
 						Constants.BOT_MODE = false;
@@ -441,7 +441,7 @@ public class GeneralBoard : MonoBehaviour
 						if (!string.IsNullOrEmpty (username)) {
 								var claim = (Claim)data ["claim"].AsInt;
 								// Echoes of our own claim and empty claims are ignored.
-								if (NetworkService.GetInstance ().Username.Equals (username) || claim == Claim.NONE) {
+								if (NetworkService.GetInstance ().Username.Equals (username) || claim == Claim.CLAIM_NONE) {
 										return;
 								}
 								// At most three incoming claims are shown per turn; any more are

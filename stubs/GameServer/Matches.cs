@@ -240,7 +240,7 @@ namespace GameServer
 			match.TotalLeft[0] = match.TotalLeft[1] = match.Setting["totalTime"].AsInt;
 			match.Turn = match.First;
 			match.TurnStart = State.Now();
-			match.Claim = Claim.NONE;
+			match.Claim = Claim.CLAIM_NONE;
 			JSONClass body = players(match);
 			body.Add("startState", match.Game.State);
 			push(match, "onMatchStart", body);
@@ -269,7 +269,7 @@ namespace GameServer
 			match.TotalLeft[seat] = (int)Math.Max(0, match.TotalLeft[seat] - (now - match.TurnStart));
 			match.Turn = 1 - seat;
 			match.TurnStart = now;
-			match.Claim = Claim.NONE;
+			match.Claim = Claim.CLAIM_NONE;
 			var move = new JSONClass();
 			move.Add("username", session.Username);
 			move.Add("command", command);
@@ -307,7 +307,7 @@ namespace GameServer
 			Match match = Of(session.Username);
 			if (match == null || match.State != MatchState.PLAYING) return Server.Reply(404);
 			int seat = match.Seat(session.Username);
-			if (match.Claim != Claim.NONE)
+			if (match.Claim != Claim.CLAIM_NONE)
 			{
 				if (match.Claimant == seat || claim != mirror(match.Claim)) return Server.Reply(402);
 				Claim accepted = match.Claim;
@@ -341,8 +341,8 @@ namespace GameServer
 		private JSONNode refuseClaim(Session session, JSONNode body)
 		{
 			Match match = Of(session.Username);
-			if (match == null || match.Claim == Claim.NONE || match.Claimant == match.Seat(session.Username)) return Server.Reply(404);
-			match.Claim = Claim.NONE;
+			if (match == null || match.Claim == Claim.CLAIM_NONE || match.Claimant == match.Seat(session.Username)) return Server.Reply(404);
+			match.Claim = Claim.CLAIM_NONE;
 			var refused = new JSONClass();
 			refused.Add("username", session.Username);
 			server.Pomelo.Push(match.Seats[match.Claimant], "onRefuseClaim", refused);
@@ -386,7 +386,7 @@ namespace GameServer
 		private static void end(Match match, int winner)
 		{
 			match.State = MatchState.GAME_OVER;
-			match.Claim = Claim.NONE;
+			match.Claim = Claim.CLAIM_NONE;
 			if (winner >= 0) match.Wins[winner]++;
 		}
 
