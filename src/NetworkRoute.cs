@@ -7,73 +7,73 @@ public class NetworkRoute
     /// <summary>
     /// Connector routes covering account, session and profile calls.
     /// </summary>
-    public const string CONNECTOR__ENTRY_HANDLER__SIGNUP = "connector.connectorHandler.signup";
-    public const string CONNECTOR__ENTRY_HANDLER__LOGIN = "connector.connectorHandler.login";
-    public const string CONNECTOR__ENTRY_HANDLER__LOGIN_BY_SESSION_ID = "connector.connectorHandler.loginBySession";
-    public const string CONNECTOR__ENTRY_HANDLER__LOGOUT = "connector.connectorHandler.logout";
-    public const string CONNECTOR__ENTRY_HANDLER__CHANGE_PASSWORD = "connector.connectorHandler.changePassword";
-    public const string CONNECTOR__ENTRY_HANDLER__GET_PROFILE = "connector.connectorHandler.getProfile";
-    public const string CONNECTOR__ENTRY_HANDLER__UPDATE_PROFILE = "connector.connectorHandler.updateProfile";
+    public const string CONNECTOR__CONNECTOR_HANDLER__SIGNUP = "connector.connectorHandler.signup";
+    public const string CONNECTOR__CONNECTOR_HANDLER__LOGIN = "connector.connectorHandler.login";
+    public const string CONNECTOR__CONNECTOR_HANDLER__LOGIN_BY_SESSION_ID = "connector.connectorHandler.loginBySession";
+    public const string CONNECTOR__CONNECTOR_HANDLER__LOGOUT = "connector.connectorHandler.logout";
+    public const string CONNECTOR__CONNECTOR_HANDLER__CHANGE_PASSWORD = "connector.connectorHandler.changePassword";
+    public const string CONNECTOR__CONNECTOR_HANDLER__GET_PROFILE = "connector.connectorHandler.getProfile";
+    public const string CONNECTOR__CONNECTOR_HANDLER__UPDATE_PROFILE = "connector.connectorHandler.updateProfile";
 
     /// <summary>
     /// Follow graph: reading and changing who a player follows.
     /// </summary>
-    public const string CONNECTOR__ENTRY_HANDLER__GET_FOLLOWING = "connector.connectorHandler.getFollowing";
-    public const string CONNECTOR__ENTRY_HANDLER__GET_FOLLOWERS = "connector.connectorHandler.getFollowers";
-    public const string CONNECTOR__ENTRY_HANDLER__FOLLOW = "connector.connectorHandler.follow";
-    public const string CONNECTOR__ENTRY_HANDLER__UNFOLLOW = "connector.connectorHandler.unfollow";
+    public const string CONNECTOR__CONNECTOR_HANDLER__GET_FOLLOWING = "connector.connectorHandler.getFollowing";
+    public const string CONNECTOR__CONNECTOR_HANDLER__GET_FOLLOWERS = "connector.connectorHandler.getFollowers";
+    public const string CONNECTOR__CONNECTOR_HANDLER__FOLLOW = "connector.connectorHandler.follow";
+    public const string CONNECTOR__CONNECTOR_HANDLER__UNFOLLOW = "connector.connectorHandler.unfollow";
 
     /// <summary>
     /// Lookups that map between usernames, nicknames and profiles, plus the concurrent user count.
     /// </summary>
-    public const string CONNECTOR__ENTRY_HANDLER__GET_CCU = "connector.connectorHandler.getCCU";
-    public const string CONNECTOR__ENTRY_HANDLER__USERNAMES_TO_NICKNAMES = "connector.connectorHandler.usernamesToNicknames";
-    public const string CONNECTOR__ENTRY_HANDLER__NICKNAMES_TO_USERNAMES = "connector.connectorHandler.nicknamesToUsernames";
-    public const string CONNECTOR__ENTRY_HANDLER__USERNAMES_TO_PROFILES = "connector.connectorHandler.usernamesToProfiles";
+    public const string CONNECTOR__CONNECTOR_HANDLER__GET_CCU = "connector.connectorHandler.getCCU";
+    public const string CONNECTOR__CONNECTOR_HANDLER__USERNAMES_TO_NICKNAMES = "connector.connectorHandler.usernamesToNicknames";
+    public const string CONNECTOR__CONNECTOR_HANDLER__NICKNAMES_TO_USERNAMES = "connector.connectorHandler.nicknamesToUsernames";
+    public const string CONNECTOR__CONNECTOR_HANDLER__USERNAMES_TO_PROFILES = "connector.connectorHandler.usernamesToProfiles";
 
     /// <summary>
     /// Score, rank and leaderboard queries.
     /// </summary>
-    public const string CONNECTOR__ENTRY_HANDLER__GET_SCORE = "connector.connectorHandler.getScore";
-    public const string CONNECTOR__ENTRY_HANDLER__GET_RANK = "connector.connectorHandler.getRank";
-    public const string CONNECTOR__ENTRY_HANDLER__GET_LEADERBOARD = "connector.connectorHandler.getLeaderboard";
+    public const string CONNECTOR__CONNECTOR_HANDLER__GET_SCORE = "connector.connectorHandler.getScore";
+    public const string CONNECTOR__CONNECTOR_HANDLER__GET_RANK = "connector.connectorHandler.getRank";
+    public const string CONNECTOR__CONNECTOR_HANDLER__GET_LEADERBOARD = "connector.connectorHandler.getLeaderboard";
 
     /// <summary>
     /// Config and profile reloads, referer update and log upload.
     /// </summary>
-    public const string CONNECTOR__ENTRY_HANDLER__GET_CONFIG = "connector.connectorHandler.getConfig";
-    public const string CONNECTOR__ENTRY_HANDLER__RELOAD_CONFIG = "connector.connectorHandler.reloadConfig";
-    public const string CONNECTOR__ENTRY_HANDLER__RELOAD_PROFILE = "connector.connectorHandler.reloadProfile";
-    public const string CONNECTOR__ENTRY_HANDLER__UPDATE_REFERER = "connector.connectorHandler.updateReferer";
-    public const string CONNECTOR__ENTRY_HANDLER__SERVER_LOG = "connector.connectorHandler.serverLog";
+    public const string CONNECTOR__CONNECTOR_HANDLER__GET_CONFIG = "connector.connectorHandler.getConfig";
+    public const string CONNECTOR__CONNECTOR_HANDLER__RELOAD_CONFIG = "connector.connectorHandler.reloadConfig";
+    public const string CONNECTOR__CONNECTOR_HANDLER__RELOAD_PROFILE = "connector.connectorHandler.reloadProfile";
+    public const string CONNECTOR__CONNECTOR_HANDLER__UPDATE_REFERER = "connector.connectorHandler.updateReferer";
+    public const string CONNECTOR__CONNECTOR_HANDLER__SERVER_LOG = "connector.connectorHandler.serverLog";
 
     /// <summary>
     /// Firebase push token registration and push sending.
     /// </summary>
-    public const string CONNECTOR__ENTRY_HANDLER__REGISTER_FIREBASE_PUSH_TOKEN = "connector.connectorHandler.registerFireBasePushToken";
-    public const string CONNECTOR__ENTRY_HANDLER__PUSH_NOTIFICATION = "connector.connectorHandler.pushNotification";
+    public const string CONNECTOR__CONNECTOR_HANDLER__REGISTER_FIREBASE_PUSH_TOKEN = "connector.connectorHandler.registerFireBasePushToken";
+    public const string CONNECTOR__CONNECTOR_HANDLER__PUSH_NOTIFICATION = "connector.connectorHandler.pushNotification";
 
     /// <summary>
     /// Purchase flow. A transaction is started, then verified per store, with separate Google and
     /// Apple routes; ads completion is reported here too.
     /// </summary>
-    public const string CONNECTOR__ENTRY_HANDLER__TRANSACTION_START = "connector.connectorHandler.transactionStart";
-    public const string CONNECTOR__ENTRY_HANDLER__ADS_END = "connector.connectorHandler.adsEnd";
-    public const string CONNECTOR__ENTRY_HANDLER__VERIFY_GOOGLE_BILLING = "connector.connectorHandler.verifyGoogleBilling";
-    public const string CONNECTOR__ENTRY_HANDLER__VERIFY_APPLE_BILLING = "connector.connectorHandler.verifyAppleBilling";
+    public const string CONNECTOR__CONNECTOR_HANDLER__TRANSACTION_START = "connector.connectorHandler.transactionStart";
+    public const string CONNECTOR__CONNECTOR_HANDLER__ADS_END = "connector.connectorHandler.adsEnd";
+    public const string CONNECTOR__CONNECTOR_HANDLER__VERIFY_GOOGLE_BILLING = "connector.connectorHandler.verifyGoogleBilling";
+    public const string CONNECTOR__CONNECTOR_HANDLER__VERIFY_APPLE_BILLING = "connector.connectorHandler.verifyAppleBilling";
 
     /// <summary>
     /// Daily missions: fetching and claiming.
     /// </summary>
-    public const string CONNECTOR__ENTRY_HANDLER__CLAIM_DAILY_MISSION = "connector.connectorHandler.claimDailyMission";
-    public const string CONNECTOR__ENTRY_HANDLER__GET_DAILY_MISSION = "connector.connectorHandler.getDailyMission";
+    public const string CONNECTOR__CONNECTOR_HANDLER__CLAIM_DAILY_MISSION = "connector.connectorHandler.claimDailyMission";
+    public const string CONNECTOR__CONNECTOR_HANDLER__GET_DAILY_MISSION = "connector.connectorHandler.getDailyMission";
 
     /// <summary>
     /// Tournament info, membership check and ticket purchase.
     /// </summary>
-    public const string CONNECTOR__ENTRY_HANDLER__GET_TOURNAMENT_INFO = "connector.connectorHandler.getTournamentInfo";
-    public const string CONNECTOR__ENTRY_HANDLER__IS_PLAYER_IN_TOUR = "connector.connectorHandler.isPlayerInTour";
-    public const string CONNECTOR__ENTRY_HANDLER__BUY_TOURNAMENT_TICKET = "connector.connectorHandler.buyTournamentTicket";
+    public const string CONNECTOR__CONNECTOR_HANDLER__GET_TOURNAMENT_INFO = "connector.connectorHandler.getTournamentInfo";
+    public const string CONNECTOR__CONNECTOR_HANDLER__IS_PLAYER_IN_TOUR = "connector.connectorHandler.isPlayerInTour";
+    public const string CONNECTOR__CONNECTOR_HANDLER__BUY_TOURNAMENT_TICKET = "connector.connectorHandler.buyTournamentTicket";
 
     /// <summary>
     /// Chat server routes: direct and group messages, history, contacts and room membership.
