@@ -411,7 +411,7 @@ public class GeneralBoard : MonoBehaviour
 				});
 				ns.SetPushHandler ("onPlayerSitDown", delegate(SimpleJSON.JSONNode data) {
 						var username = (string)data ["username"];
-						RoomSetting = new RoomSetting((SimpleJSON.JSONNode)data ["roomSetting"].AsObject);
+						RoomSetting = new RoomSetting(data ["roomSetting"].AsObject);
 						refreshMatchState ();
 						if (Constants.SOUND) {
 								Sounds.Instance.Captured.Play ();
@@ -865,7 +865,7 @@ public class GeneralBoard : MonoBehaviour
 		{
 				// The state string must match a MatchState name; Enum.Parse throws otherwise.
 				var state = (MatchState)Enum.Parse (typeof(MatchState), (string)data ["state"]);
-				RoomSetting = new RoomSetting ((SimpleJSON.JSONNode)data ["roomSetting"].AsObject);
+				RoomSetting = new RoomSetting (data ["roomSetting"].AsObject);
 				gameObject.SetActive (true);
 				GroupController.GetInstance ().Tournament.Hide ();
 				GroupController.GetInstance ().PanelChat.Hide ();
@@ -996,7 +996,7 @@ public class GeneralBoard : MonoBehaviour
 				SideMenu.Hide ();
 				// Disabled while this method swaps RoomSetting and the active board.
 				readyToHandlePushEvent = false;
-				RoomSetting = new RoomSetting ((SimpleJSON.JSONNode)data ["roomSetting"].AsObject);
+				RoomSetting = new RoomSetting (data ["roomSetting"].AsObject);
 				gameObject.SetActive (true);
 				GroupController.GetInstance ().Tournament.Hide ();
 				GroupController.GetInstance ().PanelChat.Hide ();
@@ -1179,7 +1179,7 @@ public class GeneralBoard : MonoBehaviour
 				claimCount = 0;
 				gotClaimCount = 0;
 				DialogManager.Instance.RematchBtn.SetActive (false);
-				RoomSetting = new RoomSetting ((SimpleJSON.JSONNode)data ["roomSetting"].AsObject);
+				RoomSetting = new RoomSetting (data ["roomSetting"].AsObject);
 				setupBoard (data);
 				if (RoomSetting == null) {
 						return;
@@ -1366,14 +1366,14 @@ public class GeneralBoard : MonoBehaviour
 
 		public void reportPlayerInCheck (bool firstPlayer)
 		{
-				Root.RootStartCoroutine (postIncheck (firstPlayer));
+				Root.RootStartCoroutine (postInCheck (firstPlayer));
 		}
 
 		/// <summary>
 		/// Delayed by one frame so the check marker survives the clearing of InCheck in FlipClock
 		/// for the same move.
 		/// </summary>
-		private IEnumerator postIncheck (bool firstPlayer)
+		private IEnumerator postInCheck (bool firstPlayer)
 		{
 				yield return 0;
 				if (Player1.IsFirstPlayer == firstPlayer) {
