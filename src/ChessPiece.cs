@@ -96,10 +96,8 @@ public class ChessPiece : MonoBehaviour {
     /// </summary>
     public static List<int> GetFullBoardPiece() {
         FullBoardPieces.Clear();
-        // These two entries take the depth constant PIECE_TOP (10), so changing that depth also
-        // changes the codes here.
-        FullBoardPieces.Add(ChessPiece.PIECE_TOP);
-        FullBoardPieces.Add(ChessPiece.PIECE_TOP);
+        FullBoardPieces.Add(10);
+        FullBoardPieces.Add(10);
 
         FullBoardPieces.Add(11);
         FullBoardPieces.Add(11);
