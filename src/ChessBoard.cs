@@ -189,7 +189,7 @@ public class ChessBoard : MonoBehaviour , GUIInterface,IBoard
     }
 
     void IBoard.OnMatchStart(string state) {
-        engine.newGame (2, NUMBER_OF_ROW, false);
+        engine.newGame (GameMode.P2P, 8, false);
         if (string.IsNullOrEmpty (state))
             engine.startGame (null);
         else {
@@ -548,7 +548,7 @@ public class ChessBoard : MonoBehaviour , GUIInterface,IBoard
         if (engine == null) {
             engine = new ChessController (this);
             engine.reportGameStatus = false;
-            engine.newGame (GameMode.P2P, NUMBER_OF_ROW, false);
+            engine.newGame (GameMode.P2P, 8, false);
             engine.Difficulty = 2;
         }
 
