@@ -111,7 +111,7 @@ public class CChessBoard : MonoBehaviour, IEngineCallBack, IBoard
     {
         // Game mode 2 is set again for each match, so a loaded state cannot keep a mode left by an
         // earlier game.
-        engine.setGameMode(2);
+        engine.setGameMode(EngineConstant.GAME_MODE_2P);
         // new match
         if (string.IsNullOrEmpty(state))
         {
@@ -288,7 +288,7 @@ public class CChessBoard : MonoBehaviour, IEngineCallBack, IBoard
                 // is never registered.
                 return;
             }
-            engine.setGameMode(2);
+            engine.setGameMode(EngineConstant.GAME_MODE_2P);
             engine.setCallBack(this);
         }
         ClearLastMoveUI();
