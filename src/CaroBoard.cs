@@ -535,13 +535,11 @@ public class CaroBoard : MonoBehaviour, IBoard {
   }
 
   public int GetIndexX(int index) {
-    var subX = index % NUMBER_OF_ROW;
-    return subX;
+    return index % NUMBER_OF_ROW;
   }
 
   public int GetIndexY(int index) {
-    var subY = index / NUMBER_OF_ROW;
-    return subY;
+    return index / NUMBER_OF_ROW;
   }
 
   public int GetIndex(int indexX, int indexY) {

@@ -664,26 +664,22 @@ public class ChessBoard : MonoBehaviour , GUIInterface,IBoard
         if (xx < 0 || xx >= NUMBER_OF_COLUMN)
             return -1;
         int yy = Mathf.FloorToInt((y + height - pos.y) / cellHeight);
-        int index = yy * NUMBER_OF_ROW + xx;
-        return index;
+        return yy * NUMBER_OF_ROW + xx;
     }
 
     public int GetIndexX(int index)
     {
-        int indexX = (index % NUMBER_OF_ROW);
-        return indexX;
+        return index % NUMBER_OF_ROW;
     }
 
     public int GetIndexY(int index)
     {
-        int indexY = (index / NUMBER_OF_COLUMN);
-        return indexY;
+        return index / NUMBER_OF_COLUMN;
     }
 
     public int GetIndex(int indexX, int indexY)
     {
-        int index = indexY * NUMBER_OF_ROW + indexX;
-        return index;
+        return indexY * NUMBER_OF_ROW + indexX;
     }
 
     public bool IsOutSideBoard(ChessPiece p)

@@ -568,13 +568,11 @@ public class MChessBoard : MonoBehaviour, IBoard {
 	}
 
 	public int GetIndexX(int index) {
-		int indexX = index % NUMBER_OF_COLUMN;
-		return indexX;
+		return index % NUMBER_OF_COLUMN;
 	}
 
 	public int GetIndexY(int index) {
-		int indexY = index / NUMBER_OF_COLUMN;
-		return indexY;
+		return index / NUMBER_OF_COLUMN;
 	}
 
 	public int GetIndex(int indexX, int indexY) {
