@@ -467,7 +467,7 @@ public class CaroBoard : MonoBehaviour, IBoard {
   }
 
   public void DoMove(string move) {
-    GeneralBoard.DoMove(move.ToString(), (err, code) => {
+    GeneralBoard.DoMove(move, (err, code) => {
       if (err) {
         // Error code 405 is ignored, as is any error that arrives after the board is hidden.
         if (gameObject.activeInHierarchy && code != 405) {
@@ -519,7 +519,7 @@ public class CaroBoard : MonoBehaviour, IBoard {
     int indexX = (int)(lx / cellWidth);
     int indexY = (int)(ly / cellHeight);
 
-    return indexY * 19 + indexX;
+    return indexY * NUMBER_OF_ROW + indexX;
   }
 
   public int GetIndexFromPosition(CaroPiece p) {
