@@ -132,8 +132,8 @@ public class SukoduBoard : MonoBehaviour
             byte[,] d = new byte[9, 9];
             s.Data = d;
 
-            var startGenerateTime = s.Generate(spots, 1000000);
-            if (startGenerateTime.Item2)
+            var generation = s.Generate(spots, 1000000);
+            if (generation.Item2)
             {
 
                 d = s.Data;
