@@ -39,8 +39,8 @@ public class PanelMatchConfig : MonoBehaviour
 						LbWinRatio.text = string.Format (Localization.Get ("match_configuration_score"), win1, win2);
 						// Tournament rooms get a localized prefix and a space before the game
 						// name.
-						string key = string.IsNullOrEmpty (rs.TournamentId) ? "" : Localization.Get("tournament_half_lower")+ " ";
-						LbGameName.text = key + Constants.GetGameIdString(rs.GameId,rs);
+						string prefix = string.IsNullOrEmpty (rs.TournamentId) ? "" : Localization.Get("tournament_half_lower")+ " ";
+						LbGameName.text = prefix + Constants.GetGameIdString(rs.GameId,rs);
 					});
 			});
 	}
