@@ -636,7 +636,7 @@ public class CChessBoard : MonoBehaviour, IEngineCallBack, IBoard
         if (selectedIndex != index)
         {
             selectedIndex = index;
-            List<int> possiblemove = engine.getPosibleMoves(index);
+            List<int> possiblemove = engine.getPossibleMoves(index);
             ClearAllPossibleMove();
             Selected.gameObject.SetActive(false);
             if (possiblemove != null && possiblemove.Count > 0)

@@ -711,7 +711,7 @@ public class ChessBoard : MonoBehaviour , GUIInterface,IBoard
             //calculate path
 
             //选中高光
-            MoveList moves = engine.getPosibleMoves(index);
+            MoveList moves = engine.getPossibleMoves(index);
 
             ClearAllPossibleMove();
             Selected.gameObject.SetActive(false);

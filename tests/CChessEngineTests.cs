@@ -38,7 +38,7 @@ public class CChessEngineTests : IEngineCallBack
     public void StartCannonSlidesAndCapturesOverAScreen()
     {
         engine.newGame();
-        List<int> moves = engine.getPosibleMoves(Sq(1, 2));
+        List<int> moves = engine.getPossibleMoves(Sq(1, 2));
         // Along rank 2 up to the other cannon, back to b1, up to b6, and over the black cannon onto the horse on b9.
         int[] expected = { Sq(0, 2), Sq(2, 2), Sq(3, 2), Sq(4, 2), Sq(5, 2), Sq(6, 2), Sq(1, 1),
                            Sq(1, 3), Sq(1, 4), Sq(1, 5), Sq(1, 6), Sq(1, 9) };
@@ -50,7 +50,7 @@ public class CChessEngineTests : IEngineCallBack
     {
         engine.newGame();
         // b0's leg towards d1 is c0, where the elephant stands.
-        Assert.Equal(new SortedSet<int> { Sq(0, 2), Sq(2, 2) }, new SortedSet<int>(engine.getPosibleMoves(Sq(1, 0))));
+        Assert.Equal(new SortedSet<int> { Sq(0, 2), Sq(2, 2) }, new SortedSet<int>(engine.getPossibleMoves(Sq(1, 0))));
         Assert.False(engine.isValidMove(Move.getMoveInt(1, 0, 3, 1)));
     }
 
@@ -59,7 +59,7 @@ public class CChessEngineTests : IEngineCallBack
     {
         // The red horse on e4 is all that stands between the two generals.
         engine.loadGame("4k4/9/9/9/9/4N4/9/9/9/4K4 w - - 0 1");
-        Assert.Empty(engine.getPosibleMoves(Sq(4, 4)));
+        Assert.Empty(engine.getPossibleMoves(Sq(4, 4)));
         Play(4, 4, 2, 5);
         Assert.Equal(new List<int> { EngineConstant.RESP_ILLEGAL }, responses);
     }
@@ -79,11 +79,11 @@ public class CChessEngineTests : IEngineCallBack
         for (int i = 0; i < 5; i++)
         {
             // The rook checks from a9 and a8 in turn while the general shuttles between d8 and d9.
-            Assert.Contains(Sq(0, 8 + (i + 1) % 2), engine.getPosibleMoves(Sq(0, 8 + i % 2)));
+            Assert.Contains(Sq(0, 8 + (i + 1) % 2), engine.getPossibleMoves(Sq(0, 8 + i % 2)));
             Play(0, 8 + i % 2, 0, 8 + (i + 1) % 2);
             Play(3, 9 - i % 2, 3, 8 + i % 2);
         }
-        List<int> moves = engine.getPosibleMoves(Sq(0, 9));
+        List<int> moves = engine.getPossibleMoves(Sq(0, 9));
         Assert.DoesNotContain(Sq(0, 8), moves);
         Assert.Contains(Sq(0, 7), moves);
     }
@@ -125,6 +125,6 @@ public class CChessEngineTests : IEngineCallBack
         }
         Assert.NotNull(hint);
         Assert.InRange(watch.ElapsedMilliseconds, 0, 1500);
-        Assert.Contains(Sq(hint[2], hint[3]), engine.getPosibleMoves(Sq(hint[0], hint[1])));
+        Assert.Contains(Sq(hint[2], hint[3]), engine.getPossibleMoves(Sq(hint[0], hint[1])));
     }
 }

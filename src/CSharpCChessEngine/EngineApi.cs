@@ -219,7 +219,7 @@ namespace CSharpCChessEngine
 		}
 
 		/* arg is screen coordinate, not core. return type is also screen coordinate */
-		public List<int> getPosibleMoves(int src)
+		public List<int> getPossibleMoves(int src)
 		{
 
 			int fx = src % 9;

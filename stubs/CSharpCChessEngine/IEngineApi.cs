@@ -13,7 +13,7 @@ namespace CSharpCChessEngine
         bool inCheck();
         bool isValidMove(int move);
         void makeMove(int mv);
-        List<int> getPosibleMoves(int src);
+        List<int> getPossibleMoves(int src);
         bool requestHint(int hintTimeMilis);
         void update();
         void setLv(int lv);

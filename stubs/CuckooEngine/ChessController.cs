@@ -117,7 +117,7 @@ namespace CuckooEngine
         private bool canMove() { return active && game.getGameState() == GameState.ALIVE; }
 
         /// <summary>The legal moves from sq, one per target square (a promotion is listed once, as a queen).</summary>
-        public MoveList getPosibleMoves(int sq)
+        public MoveList getPossibleMoves(int sq)
         {
             MoveList list = MoveList.obtain();
             if (!canMove()) return list;
