@@ -79,7 +79,7 @@ namespace CSharpCChessEngine
 		private volatile int result = 0;
 		private volatile int resultInMatchId = 0;
 
-		private int hintMilis = 5 * 1000;
+		private int hintMillis = 5 * 1000;
 
 		private Move tempMove = new Move(0);
 
@@ -384,7 +384,7 @@ namespace CSharpCChessEngine
 			int move = 0;
 			try
 			{
-				move = search.suggestMove(hintMilis);
+				move = search.suggestMove(hintMillis);
 			}
 			catch (Exception)
 			{
@@ -437,7 +437,7 @@ namespace CSharpCChessEngine
 			long THINK_TIME_MIN = 1 * 1000; // 1 sec
 			// Time budget grows with the level: level 0 thinks 1 second, level 9 thinks 10
 			// seconds.
-			long thinkTimeMilis = (this.currentLv + 1) * THINK_TIME_MIN;
+			long thinkTimeMillis = (this.currentLv + 1) * THINK_TIME_MIN;
 
 			long timeBegin = 0;
 			if (this.remainTime > 0)
@@ -449,7 +449,7 @@ namespace CSharpCChessEngine
 			try
 			{
 				// A thrown search leaves move as 0, which fails legalMove and so plays nothing.
-				move = search.searchMain(searchDepth, (int)thinkTimeMilis);
+				move = search.searchMain(searchDepth, (int)thinkTimeMillis);
 			}
 			catch (Exception)
 			{
@@ -770,9 +770,9 @@ namespace CSharpCChessEngine
 		}
 
 
-		public bool requestHint(int hintTimeMilis)
+		public bool requestHint(int hintTimeMillis)
 		{
-			hintMilis = hintTimeMilis;
+			hintMillis = hintTimeMillis;
 			if (thinkingBool)
 			{
 				return false;

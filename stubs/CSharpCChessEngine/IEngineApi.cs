@@ -14,7 +14,7 @@ namespace CSharpCChessEngine
         bool isValidMove(int move);
         void makeMove(int mv);
         List<int> getPossibleMoves(int src);
-        bool requestHint(int hintTimeMilis);
+        bool requestHint(int hintTimeMillis);
         void update();
         void setLv(int lv);
     }
