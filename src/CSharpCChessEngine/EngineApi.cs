@@ -242,7 +242,7 @@ namespace CSharpCChessEngine
 			{
 				int newMv = possibleMvs[i];
 
-				int dstx = Position.FILE_X(newMv) - 3;
+				int dstx = Position.FILE_X(newMv) - Position.FILE_LEFT;
 				int dsty = 9 - Position.RANK_Y(newMv) + Position.RANK_TOP;
 				int dst = dstx + dsty * 9;
 

@@ -50,13 +50,13 @@ namespace CSharpCChessEngine
         {
             int src = Position.SRC(mv);
 
-            int fx = Position.FILE_X(src) - 3;
+            int fx = Position.FILE_X(src) - Position.FILE_LEFT;
             // Screen y is flipped from core rank, so fy is 0 at the top and 9 at the bottom.
-            int fy = 9 - Position.RANK_Y(src) + 3;
+            int fy = 9 - Position.RANK_Y(src) + Position.RANK_TOP;
 
             int dst = Position.DST(mv);
-            int tx = Position.FILE_X(dst) - 3;
-            int ty = 9 - Position.RANK_Y(dst) + 3;
+            int tx = Position.FILE_X(dst) - Position.FILE_LEFT;
+            int ty = 9 - Position.RANK_Y(dst) + Position.RANK_TOP;
 
             if (fx < 0 || fx > 8 || fy < 0 || fy > 9 || tx < 0 || tx > 8 || ty < 0 || ty > 9)
             {
