@@ -590,11 +590,11 @@ namespace MChess
 				
 				
 				// && binds tighter than ||. The palace bounds (x 3-5, RED y 0-2, BLACK y 7-9)
-				// therefore apply only when board.isInvisivePiece(posX, posY) is true; otherwise
+				// therefore apply only when board.isInvisiblePiece(posX, posY) is true; otherwise
 				// any on-board diagonal step qualifies.
 				if ((!board.IsInsideXY (target)) ||
-				    (target[0] < 3 || target[0] > 5 || target[1] > 2) && player == PieceColor.RED && board.isInvisivePiece(posX,posY) ||
-				    (target[0] < 3 || target[0] > 5 || target[1] < 7) && player == PieceColor.BLACK  && board.isInvisivePiece(posX,posY)
+				    (target[0] < 3 || target[0] > 5 || target[1] > 2) && player == PieceColor.RED && board.isInvisiblePiece(posX,posY) ||
+				    (target[0] < 3 || target[0] > 5 || target[1] < 7) && player == PieceColor.BLACK  && board.isInvisiblePiece(posX,posY)
 				   )
 				{
 					continue;

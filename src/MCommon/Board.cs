@@ -116,7 +116,7 @@ namespace MCommon
         /// <summary>
         /// True when the piece on (x, y) is still face down (Q I F B D M, either case).
         /// </summary>
-        public bool isInvisivePiece(int x, int y)
+        public bool isInvisiblePiece(int x, int y)
         {
             var piece = GetPiece(x, y);
             return piece != null && "QIFBDM".Contains(piece.GetPieceId().ToUpper());

@@ -342,7 +342,7 @@ namespace MCommon
                         continue;
                     }
                     // The piece that just moved face down has no known moves until it is revealed.
-                    if (piece == currentPiece && board.isInvisivePiece(currentPiece.GetPosX(), currentPiece.GetPosY())) {
+                    if (piece == currentPiece && board.isInvisiblePiece(currentPiece.GetPosX(), currentPiece.GetPosY())) {
                         continue;
                     }
                     var moves = GetMovesOfPiece(board, piece);
