@@ -13,9 +13,9 @@ namespace EldaFen
 		private bool _finished;
 		private OXPiece _winner;
 		
-		private OXPiece[,] _cell = new OXPiece[19, 19]; // # of cell = [0..(boardSize-1)][0..(boardSize-1)]
+		private OXPiece[,] _cell = new OXPiece[OXTypes.MAX_BOARD_WIDTH, OXTypes.MAX_BOARD_HEIGHT]; // # of cell = [0..(boardSize-1)][0..(boardSize-1)]
 		                                // store piece type (X or O) of each cell
-		private OXPoint[] _move = new OXPoint[19 * 19]; // store history of move
+		private OXPoint[] _move = new OXPoint[OXTypes.MAX_CELLS]; // store history of move
 		private OXPoint[] _winPoint = new OXPoint[5];
 
 		public Boolean caroStrict5 = false;
@@ -283,7 +283,7 @@ namespace EldaFen
 
 		public static OXPiece OPPONENT(OXPiece x)
 		{
-			return (OXPiece)(x == OXPiece.X_Player ? OXPiece.O_Player : OXPiece.X_Player);
+			return (x == OXPiece.X_Player ? OXPiece.O_Player : OXPiece.X_Player);
 		}
 	}
 	public struct OXPoint {
