@@ -327,8 +327,8 @@ namespace MCommon
         public bool InCheck()
         {
             int turn = GetTurn();
-            var oppositeBossId = GetPieceIdBoss(turn);
-            var bossPiece = board.GetPieceBossFromPieceId(oppositeBossId);
+            var bossId = GetPieceIdBoss(turn);
+            var bossPiece = board.GetPieceBossFromPieceId(bossId);
             if (bossPiece == null)
                 return true;
 
@@ -447,8 +447,8 @@ namespace MCommon
         public bool CheckBoss()
         {
             int turn = GetTurn();
-            var oppositeBossId = GetPieceIdBoss(turn);
-            var bossPiece = board.GetPieceBossFromPieceId(oppositeBossId);
+            var bossId = GetPieceIdBoss(turn);
+            var bossPiece = board.GetPieceBossFromPieceId(bossId);
             if (bossPiece == null)
                 return true;
 
