@@ -111,8 +111,8 @@ namespace MCommon
 								}
 								// The streak counters are updated here; a refused sixth check leaves
 								// the streak at five.
-								bool opBossKilled = this.controller.CheckOpBoss(piece);
-								if (opBossKilled) {
+								bool tooManyChecks = this.controller.CheckOpBoss(piece);
+								if (tooManyChecks) {
 									this.board.BoardBeforeVirtualMove(piece, newPiece, currentX, currentY, newPosX, newPosY);
 									return CommandMessage.ERROR;
 								}
@@ -261,9 +261,7 @@ namespace MCommon
 				return moves;
 			}
 			
-			var hintMoves = this.controller.GetHintMovesOfPiece(this.board, x, y);
-
-			return hintMoves;
+			return this.controller.GetHintMovesOfPiece(this.board, x, y);
 		}
 
 		public void SetCallback(Action<string> cb)
