@@ -327,8 +327,8 @@ namespace MCommon
         public bool InCheck()
         {
             int turn = GetTurn();
-            var oppositeBossId = GetPieceIdBoss(turn);
-            var bossPiece = board.GetPieceBossFromPieceId(oppositeBossId);
+            var bossId = GetPieceIdBoss(turn);
+            var bossPiece = board.GetPieceBossFromPieceId(bossId);
             if (bossPiece == null)
                 return true;
 
@@ -342,7 +342,7 @@ namespace MCommon
                         continue;
                     }
                     // The piece that just moved face down has no known moves until it is revealed.
-                    if (piece == currentPiece && board.isInvisivePiece(currentPiece.GetPosX(), currentPiece.GetPosY())) {
+                    if (piece == currentPiece && board.isInvisiblePiece(currentPiece.GetPosX(), currentPiece.GetPosY())) {
                         continue;
                     }
                     var moves = GetMovesOfPiece(board, piece);
@@ -447,8 +447,8 @@ namespace MCommon
         public bool CheckBoss()
         {
             int turn = GetTurn();
-            var oppositeBossId = GetPieceIdBoss(turn);
-            var bossPiece = board.GetPieceBossFromPieceId(oppositeBossId);
+            var bossId = GetPieceIdBoss(turn);
+            var bossPiece = board.GetPieceBossFromPieceId(bossId);
             if (bossPiece == null)
                 return true;
 

@@ -13,8 +13,8 @@ namespace CSharpCChessEngine
         bool inCheck();
         bool isValidMove(int move);
         void makeMove(int mv);
-        List<int> getPosibleMoves(int src);
-        bool requestHint(int hintTimeMilis);
+        List<int> getPossibleMoves(int src);
+        bool requestHint(int hintTimeMillis);
         void update();
         void setLv(int lv);
     }
