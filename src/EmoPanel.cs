@@ -12,7 +12,7 @@ public class EmoPanel : MonoBehaviour {
     /// The "\n" and "\r\n" separators let the file use either line ending; Trim removes any stray
     /// "\r".
     /// </summary>
-    private string[] seperators = new string[] { "\n", "\r\n" };
+    private string[] separators = new string[] { "\n", "\r\n" };
     private List<EmoItem> createdItems = new List<EmoItem>();
     public void Show() {
         // The chat scroll position is saved here and restored in Hide so opening the panel does
@@ -35,7 +35,7 @@ public class EmoPanel : MonoBehaviour {
             TextAsset emoData = (TextAsset)Resources.Load("Emos");
 
 
-            string[] items = emoData.text.Split(seperators, System.StringSplitOptions.None);
+            string[] items = emoData.text.Split(separators, System.StringSplitOptions.None);
             for(int i=0, n=items.Length; i<n; i++) {
                 string content = items[i].Trim();
                 // Blank lines, including the trailing one, produce no item.

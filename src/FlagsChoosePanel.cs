@@ -25,7 +25,7 @@ public class FlagsChoosePanel : MonoBehaviour {
     /// </summary>
     public int SceneWidth = 720;
 
-    private static string[] seperators = new string[] { "\n", "\r\n" };
+    private static string[] separators = new string[] { "\n", "\r\n" };
     private System.Collections.IEnumerator  init() {
         // Items are built only when the table is empty, so this runs once.
         if(this.Table.transform.childCount == 0) {
@@ -34,7 +34,7 @@ public class FlagsChoosePanel : MonoBehaviour {
                 this.FlagItemPrefab.transform.localScale = new Vector3(rate, rate, 1);
             }
             TextAsset flags = (TextAsset)Resources.Load("FlagData");
-            string[] items = flags.text.Split(seperators, System.StringSplitOptions.None);
+            string[] items = flags.text.Split(separators, System.StringSplitOptions.None);
             int NumberOfFlags = items.Length;
 
             this.Items = new FlagItem[NumberOfFlags];
