@@ -54,7 +54,7 @@ public class PanelChat : MonoBehaviour
 	private int currentIndex = 0;
 	private string currentGroupName;
 	private bool historyLoaded;
-	private JSONArray chaterUsernames = new JSONArray();
+	private JSONArray chatterUsernames = new JSONArray();
 	private List<RoomSetting> createdRooms = new List<RoomSetting>();
 
 	private Coroutine currentAnim;
@@ -670,7 +670,7 @@ public class PanelChat : MonoBehaviour
 	private IEnumerator createList(JSONArray compressedChatHistory)
 	{
 		HashSet<string> chatters = new HashSet<string>();
-		chaterUsernames.Clear();
+		chatterUsernames.Clear();
 
 		ClearChatList();
 
@@ -749,7 +749,7 @@ public class PanelChat : MonoBehaviour
 		}
 
 		foreach (String username in chatters) {
-			chaterUsernames.Add (username);
+			chatterUsernames.Add (username);
 		}
 
 		// Waits for any profile fetch already running before starting this one, then for
@@ -758,13 +758,13 @@ public class PanelChat : MonoBehaviour
 			yield return 0;
 		}
 		
-		ProfileCaches.FetchUserProfiles (chaterUsernames);
+		ProfileCaches.FetchUserProfiles (chatterUsernames);
 		
 		while (ProfileCaches.IsLoadingData ()) {
 			yield return 0;
 		}
 		
-		NicknameUtil.LoadNicknamesData (chaterUsernames);
+		NicknameUtil.LoadNicknamesData (chatterUsernames);
 		
 		while (NicknameUtil.IsLoadingData ()) {
 			yield return 0;
@@ -850,7 +850,7 @@ public class PanelChat : MonoBehaviour
 	private IEnumerator createPlayingMatchesList(JSONArray createdRoom, JSONArray playingMatches)
 	{
 		HashSet<string> usernames = new HashSet<string>();
-		chaterUsernames.Clear();
+		chatterUsernames.Clear();
 
 		ClearChatList();
 
@@ -889,20 +889,20 @@ public class PanelChat : MonoBehaviour
 		}
 		
 		foreach (String username in usernames) {
-			chaterUsernames.Add (username);
+			chatterUsernames.Add (username);
 		}
 		
 		while (ProfileCaches.IsLoadingData ()) {
 			yield return 0;
 		}
 		
-		ProfileCaches.FetchUserProfiles (chaterUsernames);
+		ProfileCaches.FetchUserProfiles (chatterUsernames);
 		
 		while (ProfileCaches.IsLoadingData ()) {
 			yield return 0;
 		}
 		
-		NicknameUtil.LoadNicknamesData (chaterUsernames);
+		NicknameUtil.LoadNicknamesData (chatterUsernames);
 		
 		while (NicknameUtil.IsLoadingData ()) {
 			yield return 0;

@@ -74,9 +74,9 @@ public class PanelChatProfile : MonoBehaviour {
 		IsSystemRoom = false;
 	}
 
-	private void setProfile(BaasUserData bassUser) {
-		SetProfile (bassUser.AvatarId, bassUser.Nickname, bassUser.Gold, 
-		            bassUser.Nationality);
+	private void setProfile(BaasUserData baasUser) {
+		SetProfile (baasUser.AvatarId, baasUser.Nickname, baasUser.Gold, 
+		            baasUser.Nationality);
 	}
 
 	public void SetSystemProfile(GameId gameId) {

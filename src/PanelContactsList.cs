@@ -84,10 +84,10 @@ public class PanelContactsList : MonoBehaviour
 
 	void OnEnable()
 	{
-		animQueue.Add(reoderContacts());
+		animQueue.Add(reorderContacts());
 	}
 
-	IEnumerator reoderContacts()
+	IEnumerator reorderContacts()
 	{
 		// Waits one frame so the grid lays out children that were activated or moved in the frame
 		// just ended.

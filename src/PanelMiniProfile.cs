@@ -131,16 +131,16 @@ public class PanelMiniProfile : MonoBehaviour
 		Flag.spriteName = string.IsNullOrEmpty (nationality) ? "empty" : nationality.ToLower ();
 	}
 
-	void setProfile(BaasUserData bassUser)
+	void setProfile(BaasUserData baasUser)
 	{
-		if (bassUser != null) 
+		if (baasUser != null) 
 		{
-			SetProfile (string.IsNullOrEmpty (bassUser.AvatarId) ? "0" : bassUser.AvatarId ,
-				string.IsNullOrEmpty (bassUser.Nickname) ? string.Empty : bassUser.Nickname ,
-				bassUser.Gold, 
-				string.IsNullOrEmpty (bassUser.Nationality) ? "us" : bassUser.Nationality);
+			SetProfile (string.IsNullOrEmpty (baasUser.AvatarId) ? "0" : baasUser.AvatarId ,
+				string.IsNullOrEmpty (baasUser.Nickname) ? string.Empty : baasUser.Nickname ,
+				baasUser.Gold, 
+				string.IsNullOrEmpty (baasUser.Nationality) ? "us" : baasUser.Nationality);
 			// Any gender other than Male is reported to Analytics as Female.
-			Analytics.SetUserGender(bassUser.Gender == Gender.Male ? UnityEngine.Analytics.Gender.Male : UnityEngine.Analytics.Gender.Female);
+			Analytics.SetUserGender(baasUser.Gender == Gender.Male ? UnityEngine.Analytics.Gender.Male : UnityEngine.Analytics.Gender.Female);
 		}
 	}
 
