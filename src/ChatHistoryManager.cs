@@ -52,12 +52,12 @@ public static class ChatHistoryManager {
             {
                 // AsObject gives the stored node itself, so setting groupName also changes the
                 // cached message.
-                var clone = messages[messages.Count - 1].AsObject;
-                if (!clone.HasKey("groupName"))
+                var lastMessage = messages[messages.Count - 1].AsObject;
+                if (!lastMessage.HasKey("groupName"))
                 {
-                    clone["groupName"] = groupName;
+                    lastMessage["groupName"] = groupName;
                 }
-                return clone;
+                return lastMessage;
             }
         }
         return null;

@@ -161,10 +161,10 @@ public class Leaderboard : MonoBehaviour
             return lbi;
         }
 
-        GameObject ohc = NGUITools.AddChild(Grid.gameObject, LeaderboardItemPrefab);
-        LeaderboardItem hi = ohc.GetComponent<LeaderboardItem>();
-        createdItem.Add(hi);
-        return hi;
+        GameObject go = NGUITools.AddChild(Grid.gameObject, LeaderboardItemPrefab);
+        LeaderboardItem item = go.GetComponent<LeaderboardItem>();
+        createdItem.Add(item);
+        return item;
     }
 
     public void LoadLeaderboard(GameId gameId, LeaderboardMode mode)

@@ -634,9 +634,9 @@ public class PanelChat : MonoBehaviour
 	/// </summary>
 	private ChatItem obtainItem(int index) {
 		if(index < CreatedItems.Count) {
-			ChatItem route = CreatedItems[index];
-			route.gameObject.SetActive(true);
-			return route;
+			ChatItem item = CreatedItems[index];
+			item.gameObject.SetActive(true);
+			return item;
 		}
 
 		if (index <= 128)

@@ -379,8 +379,8 @@ public class PanelContactsList : MonoBehaviour
 		}
 		else
 		{
-			var trans = NGUITools.AddChild(Grid.gameObject, ContactItemPrefab);
-			var contactItem = trans.GetComponent<ContactItem>();
+			var go = NGUITools.AddChild(Grid.gameObject, ContactItemPrefab);
+			var contactItem = go.GetComponent<ContactItem>();
 			CreatedItems.Add(contactItem);
 			return contactItem;
 		}
