@@ -55,14 +55,14 @@ public class BaasUserData
 
     public void SetData(JSONNode userData)
     {
-        var cache = userData["visibleByRegisteredUsers"].AsObject;
+        var registered = userData["visibleByRegisteredUsers"].AsObject;
         var private_ = userData["visibleByTheUser"].AsObject;
         var public_ = userData["visibleByAnonymousUsers"].AsObject;
         // Nickname falls back to the username when it is missing or empty.
         Username = userData["user"].AsObject["name"];
 
         Nickname = public_.HasKey("nickname") ? public_["nickname"] : Username;
-        // Only the private section is null-checked; public_ and cache are assumed to be present.
+        // Only the private section is null-checked; public_ and registered are assumed to be present.
         Email = private_ != null && private_.HasKey("email") ? private_["email"] : String.Empty;
         if (String.IsNullOrEmpty(Nickname))
             Nickname = userData["user"].AsObject["name"];
@@ -71,30 +71,30 @@ public class BaasUserData
         Language = (Language)(public_.HasKey("language") ? public_["language"].AsInt : 0);
         Gender = (Gender)(public_.HasKey("gender") ? public_["gender"].AsInt : 0);
         // long.Parse throws if gold is present but not numeric.
-        Gold = cache.HasKey("gold") ? long.Parse(cache["gold"]) : 0;
+        Gold = registered.HasKey("gold") ? long.Parse(registered["gold"]) : 0;
         Status = public_.HasKey("status") ? public_["status"] : String.Empty;
         BlockChat = public_.HasKey("blockChat") ? (public_["blockChat"].AsInt != 0) : false;
 
-        ChessWin = cache["chessWin"].AsInt;
-        ChessDraw = cache["chessDraw"].AsInt;
-        ChessLose = cache["chessLose"].AsInt;
+        ChessWin = registered["chessWin"].AsInt;
+        ChessDraw = registered["chessDraw"].AsInt;
+        ChessLose = registered["chessLose"].AsInt;
         // Percent of games won, rounded: 3 wins, 1 draw, 2 losses gives round(300/6) = 50. No wins
         // gives 0, which also avoids dividing by zero.
         ChessWinRatio = ChessWin == 0 ? 0 : Mathf.RoundToInt(100f * ChessWin / (ChessWin + ChessDraw + ChessLose));
 
-        ChineseChessWin = cache["cChessWin"].AsInt;
-        ChineseChessDraw = cache["cChessDraw"].AsInt;
-        ChineseChessLose = cache["cChessLose"].AsInt;
+        ChineseChessWin = registered["cChessWin"].AsInt;
+        ChineseChessDraw = registered["cChessDraw"].AsInt;
+        ChineseChessLose = registered["cChessLose"].AsInt;
         ChineseChessWinRatio = ChineseChessWin == 0 ? 0 : Mathf.RoundToInt(100f * ChineseChessWin / (ChineseChessWin + ChineseChessDraw + ChineseChessLose));
 
-        MysteryChessWin = cache["mChessWin"].AsInt;
-        MysteryChessDraw = cache["mChessDraw"].AsInt;
-        MysteryChessLose = cache["mChessLose"].AsInt;
+        MysteryChessWin = registered["mChessWin"].AsInt;
+        MysteryChessDraw = registered["mChessDraw"].AsInt;
+        MysteryChessLose = registered["mChessLose"].AsInt;
         MysteryChessWinRatio = MysteryChessWin == 0 ? 0 : Mathf.RoundToInt(100f * MysteryChessWin / (MysteryChessWin + MysteryChessDraw + MysteryChessLose));
 
-        CaroWin = cache["caroWin"].AsInt;
-        CaroDraw = cache["caroDraw"].AsInt;
-        CaroLose = cache["caroLose"].AsInt;
+        CaroWin = registered["caroWin"].AsInt;
+        CaroDraw = registered["caroDraw"].AsInt;
+        CaroLose = registered["caroLose"].AsInt;
         CaroWinRatio = CaroWin == 0 ? 0 : Mathf.RoundToInt(100f * CaroWin / (CaroWin + CaroDraw + CaroLose));
 
         RecalculateScore();
