@@ -15,7 +15,7 @@ public class PanelAddContact : MonoBehaviour
 			return;
 		}
 
-		if (ContactList.GetNumberOfContacts() >= 50)
+		if (ContactList.GetNumberOfContacts() >= Constants.MAX_NUMBER_OF_CONTACTS)
 		{
 			LbStatus.text = Localization.Get("too_many_contacts");
 			return;
