@@ -171,7 +171,7 @@ public class PanelContactsList : MonoBehaviour
 			return;
 		}
 		var settInfo = new JSONClass();
-		var sett = new RoomSetting((JSONNode) message["roomSetting"].AsObject);
+		var sett = new RoomSetting(message["roomSetting"].AsObject);
 		settInfo["groupName"] = sett.GroupName;
 		settInfo["sender"] = sett.Owner;
 		settInfo["time"] = sett.TimeCreated.ToString();

@@ -70,9 +70,9 @@ public static class ProfileCaches
         profiles[data.Username] = data;
     }
 
-    public static void RemoveEntry(string Username)
+    public static void RemoveEntry(string username)
     {
-        profiles.Remove(Username);
+        profiles.Remove(username);
     }
 
     public static bool HasAllData(JSONArray usernames)
