@@ -84,10 +84,10 @@ public class PanelContactsList : MonoBehaviour
 
 	void OnEnable()
 	{
-		animQueue.Add(reoderContacts());
+		animQueue.Add(reorderContacts());
 	}
 
-	IEnumerator reoderContacts()
+	IEnumerator reorderContacts()
 	{
 		// Waits one frame so the grid lays out children that were activated or moved in the frame
 		// just ended.
@@ -171,7 +171,7 @@ public class PanelContactsList : MonoBehaviour
 			return;
 		}
 		var settInfo = new JSONClass();
-		var sett = new RoomSetting((JSONNode) message["roomSetting"].AsObject);
+		var sett = new RoomSetting(message["roomSetting"].AsObject);
 		settInfo["groupName"] = sett.GroupName;
 		settInfo["sender"] = sett.Owner;
 		settInfo["time"] = sett.TimeCreated.ToString();
@@ -379,8 +379,8 @@ public class PanelContactsList : MonoBehaviour
 		}
 		else
 		{
-			var trans = NGUITools.AddChild(Grid.gameObject, ContactItemPrefab);
-			var contactItem = trans.GetComponent<ContactItem>();
+			var go = NGUITools.AddChild(Grid.gameObject, ContactItemPrefab);
+			var contactItem = go.GetComponent<ContactItem>();
 			CreatedItems.Add(contactItem);
 			return contactItem;
 		}
