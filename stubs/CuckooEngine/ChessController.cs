@@ -77,11 +77,6 @@ namespace CuckooEngine
             game = new Game(Position.fromFEN(Position.START));
         }
 
-        public void newGame(int mode, int ttLogSize, bool verbose)
-        {
-            newGame((GameMode)mode, ttLogSize, verbose);
-        }
-
         /// <summary>Sets up the start position; nothing can be played until startGame.</summary>
         public void newGame(GameMode mode, int ttLogSize, bool verbose)
         {

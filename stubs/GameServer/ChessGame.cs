@@ -11,7 +11,7 @@ namespace GameServer
 		public ChessGame()
 		{
 			engine.reportGameStatus = false;
-			engine.newGame(GameMode.P2P, ChessBoard.NUMBER_OF_ROW, false);
+			engine.newGame(GameMode.P2P, 8, false);
 			engine.startGame(null);
 		}
 
